@@ -1,0 +1,78 @@
+using System;
+using System.Data;
+using System.Linq;
+
+namespace Bravevia.IMotion.Lib
+{
+    /// <summary>
+    ///     DataTable类辅助操作
+    /// </summary>
+    public static class DataTableHelper
+    {
+        /// <summary>
+        ///     获取DataRow特定字段的内容
+        /// </summary>
+        /// <typeparam name="T"></typeparam>
+        /// <param name="row"></param>
+        /// <param name="columnName"></param>
+        /// <returns></returns>
+        public static T GetFieldContent<T>(this DataRow row, string columnName) where T : IComparable
+        {
+            return GetFieldContent<T>(row, columnName, default);
+        }
+
+        /// <summary>
+        ///     获取DataRow特定字段的内容
+        /// </summary>
+        /// <typeparam name="T"></typeparam>
+        /// <param name="row"></param>
+        /// <param name="columnName"></param>
+        /// <param name="default"></param>
+        /// <returns></returns>
+        public static T GetFieldContent<T>(this DataRow row, string columnName, T @default) where T : IComparable
+        {
+            // A missing column or an unparseable cell gives the default; the cell is trimmed
+            // before it is converted.
+            return row.Table.Columns.Contains(columnName) ? ConvertHelper.Convert(row[columnName]?.ToString().Trim(), @default) : @default;
+        }
+
+        /// <summary>
+        ///     获取DataRow特定字段的内容
+        /// </summary>
+        /// <param name="row"></param>
+        /// <param name="separator"></param>
+        /// <param name="columnName"></param>
+        /// <returns></returns>
+        public static T[] GetFieldContents<T>(this DataRow row, char separator, string columnName) where T : IComparable
+        {
+            // Returns null, not an empty array, when the column is missing; empty pieces are
+            // dropped, so "1,,2" gives two items.
+            return row.Table.Columns.Contains(columnName) && row[columnName] != null
+                ? row[columnName].ToString().Trim().Split(new[] { separator }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Convert<T>()).ToArray()
+                : null;
+        }
+
+        /// <summary>
+        ///     获取DataRow特定字段的内容
+        /// </summary>
+        /// <typeparam name="T"></typeparam>
+        /// <param name="row"></param>
+        /// <param name="columnNames"></param>
+        /// <returns></returns>
+        public static T GetFieldsContent<T>(this DataRow row, params string[] columnNames) where T : IComparable
+        {
+            // Names are tried in order, ignoring case; the first column that exists wins, even
+            // when its value fails to convert.
+            for (int i = 0; row != null && columnNames != null && i < columnNames.Length; i++)
+            {
+                foreach (DataColumn t in row.Table.Columns.Cast<DataColumn>().Where(t =>
+                    string.Equals(t.ColumnName, columnNames[i], StringComparison.OrdinalIgnoreCase)))
+                {
+                    return row[t].ToString().Trim().Convert<T>();
+                }
+            }
+
+            return default;
+        }
+    }
+}
