@@ -39,7 +39,7 @@ namespace Bravevia.IMotion.Component.WaveControl
         {
             MonitorItem = monitorItem ?? throw new ArgumentNullException(nameof(monitorItem));
             Name = monitorItem.CompleteName;
-            Magnification = monitorItem.PickFactor * monitorItem.PickRate;
+            Magnification = (double)(monitorItem.PickFactor * monitorItem.PickRate);
             Offset = monitorItem.Offset;
             OffsetX = monitorItem.OffsetX;
             Visible = monitorItem.Enabled;
@@ -81,7 +81,7 @@ namespace Bravevia.IMotion.Component.WaveControl
             {
                 case nameof(IMonitorItem.PickRate):
                 case nameof(IMonitorItem.PickFactor):
-                    this.SetProperty(magnification: this.MonitorItem.PickFactor * this.MonitorItem.PickRate);
+                    this.SetProperty(magnification: (double)(this.MonitorItem.PickFactor * this.MonitorItem.PickRate));
                     break;
                 case nameof(IMonitorItem.Offset):
                     this.SetProperty(offset: this.MonitorItem.Offset);

@@ -60,7 +60,7 @@ namespace Bravevia.IMotion.Config
             }
             catch (Exception ex) { LogHelper.Error("AxisConfig Constructor", ex.GetChainMessage(" => "), LogLevel.TotalAbort); }
         }
-        private AxisConfig() : base(new string[] { "Axis" })
+        private AxisConfig() : base(null, "Axis")
         {
         }
         public static List<AxisConfigItem> GetChainAxisConfigItems(params string[] axisIds)
@@ -124,7 +124,7 @@ namespace Bravevia.IMotion.Config
         }
         private void InitGroup(DataTable dataTable)
         {
-            GroupConfigs = dataTable.Select().ToDictionary(p => p.GetFieldContent<string>("id"), p => new AxisGroupConfigItem(p.GetFieldContents<string>("AxisIds", ',').Select(q => FindAxisConfigItem(q)))
+            GroupConfigs = dataTable.Select().ToDictionary(p => p.GetFieldContent<string>("id"), p => new AxisGroupConfigItem(p.GetFieldContents<string>(',', "AxisIds").Select(q => FindAxisConfigItem(q)))
             {
                 Id = p.GetFieldContent<string>("id"),
                 Code = p.GetFieldContent<string>("code"),

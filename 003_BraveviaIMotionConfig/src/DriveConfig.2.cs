@@ -33,6 +33,10 @@ namespace Bravevia.IMotion.Config
 		/// </summary>
 		public ModelConfigItem Model { get; set; }
 		/// <summary>
+		/// 轴组
+		/// </summary>
+		public AxisGroupConfigItem AxisGroup { get; set; }
+		/// <summary>
 		/// 系列信息
 		/// </summary>
 		public SeriesConfigItem Series { get; set; }
@@ -167,6 +171,20 @@ namespace Bravevia.IMotion.Config
 		/// </summary>
 		public bool IsServo { get; internal set; }
 		/// <summary>
+		/// 名称
+		/// </summary>
+		public string Name { get; internal set; }
+		/// <summary>
+		/// 父轴Id，逗号分隔
+		/// </summary>
+		public string FatherIds { get; internal set; }
+		public List<AxisConfigItem> Fathers { get; } = new List<AxisConfigItem>();
+		public List<AxisConfigItem> Sons { get; } = new List<AxisConfigItem>();
+		/// <summary>
+		/// 轴支持的模块
+		/// </summary>
+		public List<AxisModuleConfigItem> Modules { get; } = new List<AxisModuleConfigItem>();
+		/// <summary>
 		/// 实例化
 		/// </summary>
 		public AxisConfigItem() : base() { }
@@ -205,6 +223,10 @@ namespace Bravevia.IMotion.Config
 		/// 是否允许
 		/// </summary>
 		public bool Enabled { get; internal set; }
+		/// <summary>
+		/// 系列类型
+		/// </summary>
+		public SeriesType SeriesType { get; internal set; }
 		/// <summary>
 		/// 实例化
 		/// </summary>
@@ -321,6 +343,14 @@ namespace Bravevia.IMotion.Config
 		/// </summary>
 		public BaseConfigItem[] SpecificationOptions { get; internal set; }
 		/// <summary>
+		/// 尺寸配置项
+		/// </summary>
+		public BaseConfigItem[] SizeOptions { get; internal set; }
+		/// <summary>
+		/// 轴组配置项
+		/// </summary>
+		public AxisGroupConfigItem[] AxisGroupOptions { get; internal set; }
+		/// <summary>
 		/// 原始型号格式
 		/// </summary>
 		public string OriginalFormat { get; internal set; }
@@ -329,7 +359,7 @@ namespace Bravevia.IMotion.Config
 		/// </summary>
 		public string DisplayFormat { get; internal set; }
 
-		public (int, DriveConfigItem) Filter(string originalModel)
+		public (int index, DriveConfigItem model) Filter(string originalModel)
 		{
 			AxisConfigItem axisConfig = this.ServoAxisConfigs.FirstOrDefault();
 			CommConfigItem commConfig = this.CommOptions.FirstOrDefault();
@@ -505,6 +535,7 @@ namespace Bravevia.IMotion.Config
 				OriginalModel = this.ConvertModelString(this.OriginalFormat, servoAxis, powers, voltage, comm, specification, string.Empty),
 				DisplayedModel = this.ConvertModelString(this.DisplayFormat, servoAxis, powers, voltage, comm, specification, string.Empty),
 				Model = this,
+				AxisGroup = this.AxisGroupOptions?.FirstOrDefault(),
 				Name = this.Name,
 				Description = this.Description,
 				Series = this.Series,

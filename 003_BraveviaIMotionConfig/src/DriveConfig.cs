@@ -181,6 +181,32 @@ namespace Bravevia.IMotion.Config
             return driveModels[result.OriginalModel] = result;
         }
 
+        /// <summary>
+        /// 按轴组、尺寸等选项组合出驱动器型号
+        /// </summary>
+        public static DriveConfigItem GetModel(ModelConfigItem model, AxisGroupConfigItem axisGroup, IEnumerable<PowerConfigItem> powers, VoltageConfigItem voltage, CommConfigItem comm, BaseConfigItem encoder, BaseConfigItem motor, BaseConfigItem specification, BaseConfigItem size)
+        {
+            var result = GetDriverModel(model, model?.ServoAxisConfigs?.FirstOrDefault(), powers, voltage, comm, encoder, motor, specification);
+            if (result != null && axisGroup != null)
+            {
+                result.AxisGroup = axisGroup;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// 型号的继承链，从最上层的父型号到型号自身
+        /// </summary>
+        public static List<ModelConfigItem> GetChainModelConfigItems(string modelId)
+        {
+            var chain = new List<ModelConfigItem>();
+            for (var model = modelId == null ? null : ModelConfigs.TryGetValue(modelId, out var m) ? m : null; model != null && !chain.Contains(model); model = model.Father)
+            {
+                chain.Insert(0, model);
+            }
+            return chain;
+        }
+
         public override void Extract(DataSet dataSet)
         {
             InitAxis(dataSet.Tables["Axis"]);
@@ -222,7 +248,8 @@ namespace Bravevia.IMotion.Config
                 Id = DataTableHelper.GetFieldContent<string>(row, "ID"),
                 Code = DataTableHelper.GetFieldContent<string>(row, "Code"),
                 Description = DataTableHelper.GetFieldContent<string>(row, "Description"),
-                Enabled = DataTableHelper.GetFieldContent<bool>(row, "enabled")
+                Enabled = DataTableHelper.GetFieldContent<bool>(row, "enabled"),
+                SeriesType = DataTableHelper.GetFieldContent(row, "SeriesType", SeriesType.None)
             }).Where(p => p.Enabled).ToArray();
         }
 
@@ -329,6 +356,7 @@ namespace Bravevia.IMotion.Config
                       model.EncoderOptions = Split(EncoderConfigs, DataTableHelper.GetFieldContent<string>(a.a.a.row, "encoder_id"));
                       model.MotorOptions = Split(MotorConfigs, DataTableHelper.GetFieldContent<string>(a.a.a.row, "motor_id"));
                       model.SpecificationOptions = new BaseConfigItem[0];
+                      model.AxisGroupOptions = (DataTableHelper.GetFieldContents<string>(a.a.a.row, ',', "axis_group_id") ?? new string[0]).Select(AxisConfig.Instance.FindAxisGroupConfigItem).ToArray();
 
                       model.OriginalFormat = DataTableHelper.GetFieldContent<string>(a.a.a.row, "original_format");
                       model.DisplayFormat = DataTableHelper.GetFieldContent<string>(a.a.a.row, "display_format");

@@ -18,6 +18,9 @@ namespace Bravevia.IMotion.Config
         VT_1000S,
         MU2010,
         MFINGER,
-        HJD
+        HJD,
+        DriverNode,
+        EngraverSeries,
+        整机
     }
 }

@@ -61,6 +61,14 @@ namespace Bravevia.IMotion.Lib
         /// <returns></returns>
         public static T GetFieldsContent<T>(this DataRow row, params string[] columnNames) where T : IComparable
         {
+            return GetFieldsContent(row, columnNames, default(T));
+        }
+
+        /// <summary>
+        ///     获取DataRow特定字段的内容，无法转换时返回默认值
+        /// </summary>
+        public static T GetFieldsContent<T>(this DataRow row, string[] columnNames, T @default) where T : IComparable
+        {
             // Names are tried in order, ignoring case; the first column that exists wins, even
             // when its value fails to convert.
             for (int i = 0; row != null && columnNames != null && i < columnNames.Length; i++)
@@ -68,11 +76,19 @@ namespace Bravevia.IMotion.Lib
                 foreach (DataColumn t in row.Table.Columns.Cast<DataColumn>().Where(t =>
                     string.Equals(t.ColumnName, columnNames[i], StringComparison.OrdinalIgnoreCase)))
                 {
-                    return row[t].ToString().Trim().Convert<T>();
+                    return row[t].ToString().Trim().Convert(@default);
                 }
             }
 
-            return default;
+            return @default;
+        }
+
+        /// <summary>
+        ///     按名称（不区分大小写）获取列，不存在时返回null
+        /// </summary>
+        public static DataColumn GetDataColumn(DataTable table, string columnName)
+        {
+            return table.Columns.Cast<DataColumn>().FirstOrDefault(t => string.Equals(t.ColumnName, columnName, StringComparison.OrdinalIgnoreCase));
         }
     }
 }

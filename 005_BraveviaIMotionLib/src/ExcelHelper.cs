@@ -13,13 +13,6 @@ namespace Bravevia.IMotion.Lib
     /// </summary>
     public static class ExcelHelper
     {
-        static ExcelHelper()
-        {
-            // EPPlus needs a license context set before any package is used; the static
-            // constructor sets it once.
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
-        }
-
         /// <summary>
         ///     从文件导入数据
         /// </summary>

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace Bravevia.IMotion.Servo
+namespace Bravevia.IMotion.Lib
 {
     /// <summary>
     /// Changes to these items are raised through PropertyChanged.
@@ -42,6 +42,11 @@ namespace Bravevia.IMotion.Servo
         /// 偏移
         /// </summary>
         double Offset { get; }
+
+        /// <summary>
+        /// 水平偏移
+        /// </summary>
+        double OffsetX { get; }
 
         /// <summary>
         /// 水平轴的数据是否指示在上面

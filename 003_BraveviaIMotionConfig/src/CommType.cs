@@ -1,0 +1,9 @@
+namespace Bravevia.IMotion.Config
+{
+    public enum CommType
+    {
+        None,
+        Virtual,
+        EtherCAT
+    }
+}

@@ -1,0 +1,10 @@
+namespace Bravevia.IMotion.Config
+{
+    public enum RegisterItem
+    {
+        Count,
+        PositionOffset,
+        ServoBase,
+        AssemblyType
+    }
+}

@@ -1,0 +1,46 @@
+// Part of a stand-in for the DotNetBar library, written from this project's use of it.
+// Namespace DevComponents.DotNetBar.Controls: input controls on their plain System.Windows.Forms counterparts.
+using System.Windows.Forms;
+
+namespace DevComponents.DotNetBar.Controls
+{
+    public class CheckBoxX : CheckBox
+    {
+        public ElementStyle BackgroundStyle { get; } = new ElementStyle();
+
+        public eDotNetBarStyle Style { get; set; }
+
+        public object CheckValue { get; set; }
+    }
+
+    public class ComboBoxEx : ComboBox
+    {
+        public eDotNetBarStyle Style { get; set; }
+    }
+
+    public class TextBoxX : TextBox
+    {
+        public ElementStyle Border { get; } = new ElementStyle();
+
+        /// <summary>When true, Enter in a single-line box does not beep.</summary>
+        public bool PreventEnterBeep { get; set; }
+
+        protected override void OnKeyPress(KeyPressEventArgs e)
+        {
+            if (PreventEnterBeep && !Multiline && e.KeyChar == '\r')
+            {
+                e.Handled = true;
+            }
+            base.OnKeyPress(e);
+        }
+    }
+
+    public class DataGridViewX : DataGridView
+    {
+    }
+
+    public class ReflectionLabel : Label
+    {
+        public ElementStyle BackgroundStyle { get; } = new ElementStyle();
+    }
+}
