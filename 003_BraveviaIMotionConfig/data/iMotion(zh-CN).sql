@@ -1,0 +1,83 @@
+-- Parameter/configuration database iMotion(zh-CN): the build turns this text into the SQLite file.
+-- Tables are <Classification>_<Name>; columns are the ones DriveConfig, AxisConfig and
+-- DriveParameterCatalogLoader read.
+CREATE TABLE Driver_Axis (ID TEXT PRIMARY KEY, Code TEXT, Description TEXT, Num INTEGER, "Index" TEXT, isservo INTEGER);
+INSERT INTO Driver_Axis VALUES ('1', 'S', '单轴', 1, '0', 1);
+
+CREATE TABLE Driver_Series (ID TEXT PRIMARY KEY, Code TEXT, Description TEXT, enabled INTEGER, SeriesType TEXT);
+INSERT INTO Driver_Series VALUES ('1', 'CDA', 'CAN 总线伺服驱动器 A', 1, 'DriverNode');
+INSERT INTO Driver_Series VALUES ('2', 'CDB', 'CAN 总线伺服驱动器 B', 1, 'DriverNode');
+
+CREATE TABLE Driver_Power (ID TEXT PRIMARY KEY, Code TEXT, Description TEXT, IBase TEXT);
+INSERT INTO Driver_Power VALUES ('1', '04', '400W', '2.8');
+INSERT INTO Driver_Power VALUES ('2', '07', '750W', '4.5');
+
+CREATE TABLE Driver_Voltage (ID TEXT PRIMARY KEY, Code TEXT, Description TEXT);
+INSERT INTO Driver_Voltage VALUES ('1', '2', '220V');
+INSERT INTO Driver_Voltage VALUES ('2', '4', '48V');
+
+CREATE TABLE Driver_Resistance (Series TEXT, Power TEXT, Voltage TEXT, Resistance REAL);
+INSERT INTO Driver_Resistance VALUES ('CDA', '400W', '220V', 50);
+
+CREATE TABLE Driver_Extra (ID TEXT PRIMARY KEY, Code TEXT, Description TEXT);
+
+CREATE TABLE Driver_Comm (ID TEXT PRIMARY KEY, Code TEXT, Description TEXT, Type TEXT);
+INSERT INTO Driver_Comm VALUES ('1', 'C', 'CAN-FD', 'None');
+
+CREATE TABLE Driver_Encoder (ID TEXT PRIMARY KEY, Code TEXT, Description TEXT);
+INSERT INTO Driver_Encoder VALUES ('1', 'A', '23 位绝对值编码器');
+
+CREATE TABLE Driver_Motor (ID TEXT PRIMARY KEY, Code TEXT, Description TEXT);
+INSERT INTO Driver_Motor VALUES ('1', 'M', '伺服电机');
+
+CREATE TABLE Driver_Model (ID TEXT PRIMARY KEY, father_id TEXT, series_id TEXT, param_group TEXT, model_sn_name TEXT, model_description TEXT,
+  servo_axis_id TEXT, common_axis_id TEXT, power_num INTEGER, power_id TEXT, voltage_id TEXT, comm_id TEXT, encoder_id TEXT, motor_id TEXT,
+  original_format TEXT, display_format TEXT, axis_group_id TEXT);
+INSERT INTO Driver_Model VALUES ('1', '', '1', 'CDA', 'CDA', 'CDA 单轴驱动器', '1', '', 1, '1,2', '1', '1', '1', '1', 'CDA{P:2}{V:1}', 'CDA-{P:2}{V:1}', '1');
+INSERT INTO Driver_Model VALUES ('2', '', '2', 'CDB', 'CDB', 'CDB 低压驱动器', '1', '', 1, '1', '2', '1', '1', '1', 'CDB{P:2}{V:1}', 'CDB-{P:2}{V:1}', '1');
+
+CREATE TABLE Driver_Module (module TEXT, supportNormal INTEGER, supportBoot INTEGER, model_id TEXT);
+INSERT INTO Driver_Module VALUES ('parameter', 1, 0, '1,2');
+INSERT INTO Driver_Module VALUES ('firmware', 1, 1, '1,2');
+
+CREATE TABLE Driver_Register (Name TEXT, Axis TEXT, Assortment TEXT, No TEXT, model_id TEXT);
+
+CREATE TABLE Driver_Product (PdCode INTEGER, DriverModel TEXT, Description TEXT);
+INSERT INTO Driver_Product VALUES (1, 'CDA042', 'CDA 400W 220V');
+INSERT INTO Driver_Product VALUES (2, 'CDB044', 'CDB 400W 48V');
+
+CREATE TABLE Axis_Model (id TEXT PRIMARY KEY, Father_Id TEXT, Name TEXT, Description TEXT, IsServo INTEGER);
+INSERT INTO Axis_Model VALUES ('1', '', 'Servo', '伺服轴', 1);
+
+CREATE TABLE Axis_Group (id TEXT PRIMARY KEY, code TEXT, Description TEXT, AxisIds TEXT);
+INSERT INTO Axis_Group VALUES ('1', 'S1', '单轴', '1');
+
+CREATE TABLE Axis_Module (axis_Id TEXT, module TEXT, SupportNormal INTEGER, SupportBoot INTEGER, Access INTEGER);
+INSERT INTO Axis_Module VALUES ('1', 'parameter', 1, 0, 1);
+
+-- Parameter catalog of axis 1: PrIndex/PrSubIndex are the CAN parameter address; Bit8 = read-only, Bit9 = saved to EEPROM.
+CREATE TABLE Parameter_Info (Axis_Id TEXT, PrIndex INTEGER, PrSubIndex INTEGER, Name TEXT, Unit TEXT, MinValue INTEGER, MaxValue INTEGER,
+  "Default" INTEGER, Sign INTEGER, Enabled INTEGER, Bit0 INTEGER, Bit8 INTEGER, Bit9 INTEGER, PRIMARY KEY (Axis_Id, PrIndex, PrSubIndex));
+INSERT INTO Parameter_Info VALUES ('1', 0, 0, '控制模式', '', 0, 2, 0, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 0, 1, '旋转方向', '', 0, 1, 0, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 0, 2, '节点号', '', 1, 127, 1, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 1, 0, '位置环增益', '0.1/s', 0, 30000, 480, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 1, 1, '速度环增益', '0.1Hz', 1, 32767, 270, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 1, 2, '速度积分时间常数', '0.1ms', 1, 10000, 210, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 2, 0, '最大转速', 'rpm', 0, 10000, 6000, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 2, 1, '转矩限制', '%', 0, 500, 300, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 2, 2, '速度偏置', 'rpm', -1000, 1000, 0, 1, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 3, 0, '软件版本', '', 0, 65535, 0, 0, 1, 1, 1, 0);
+
+CREATE TABLE Parameter_Description (Axis_Id TEXT, PrIndex INTEGER, PrSubIndex INTEGER, Description TEXT, Inputs TEXT, PRIMARY KEY (Axis_Id, PrIndex, PrSubIndex));
+INSERT INTO Parameter_Description VALUES ('1', 0, 0, '选择驱动器的控制方式。', '0:位置控制
+1:速度控制
+2:转矩控制');
+INSERT INTO Parameter_Description VALUES ('1', 0, 1, '电机正转方向。', '0:逆时针为正
+1:顺时针为正');
+
+CREATE TABLE Parameter_Category (Axis_Id TEXT, "Index" INTEGER, Name TEXT, Category TEXT, PRIMARY KEY (Axis_Id, "Index"));
+INSERT INTO Parameter_Category VALUES ('1', 0, '基本设定', '0');
+INSERT INTO Parameter_Category VALUES ('1', 1, '增益调整', '1');
+INSERT INTO Parameter_Category VALUES ('1', 2, '限制与速度', '2');
+INSERT INTO Parameter_Category VALUES ('1', 3, '状态', '3');
