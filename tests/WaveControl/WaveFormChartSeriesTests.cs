@@ -11,10 +11,10 @@ namespace Bravevia.IMotion.Tests.WaveControl
         private sealed class Item : IMonitorItem
         {
             public event PropertyChangedEventHandler PropertyChanged;
-            public string Name => "Speed";
-            public string CompleteName => "Speed";
-            public string SimpleName => "Speed";
-            public string Classification => "rpm";
+            public string Name { get; set; } = "Speed";
+            public string CompleteName => Name;
+            public string SimpleName => Name;
+            public string Classification { get; set; } = "rpm";
             public decimal PickRate { get; set; } = 2;
             public decimal PickFactor { get; set; } = 0.5M;
             public double Offset { get; set; } = 10;
@@ -54,6 +54,25 @@ namespace Bravevia.IMotion.Tests.WaveControl
 
             Assert.Equal(3, series.RawDatas.Count);
             Assert.Equal(new[] { 101.0, 102.0 }, series.SeriesPoints.Select(p => (double)p.ValueX));
+        }
+    
+        [Fact]
+        public void VerticalModeDecidesWhichYAxisEachSeriesUses()
+        {
+            var chart = new _ChartXy();
+            var speed = chart.AddChartSeries(new Item { Name = "Speed", Classification = "rpm" });
+            var command = chart.AddChartSeries(new Item { Name = "Command", Classification = "rpm" });
+            var torque = chart.AddChartSeries(new Item { Name = "Torque", Classification = "%" });
+
+            Assert.All(new[] { speed, command, torque }, p => Assert.Same(chart.AxisY, p.AxisY));
+
+            chart.VerticalMode = VerticalMode.Classified;
+            Assert.Same(speed.AxisY, command.AxisY);
+            Assert.NotSame(speed.AxisY, torque.AxisY);
+            Assert.Equal(2, chart.AncillaryAxesY.Count);
+
+            chart.VerticalMode = VerticalMode.Alone;
+            Assert.Equal(3, new[] { speed.AxisY, command.AxisY, torque.AxisY }.Distinct().Count());
         }
     }
 }
