@@ -16,7 +16,7 @@ namespace Bravevia.IMotion.Data
         /// EtherCAT transmitters get an EtherCATChannel so its own framing is used; any other
         /// transmitter gets the base Channel.
         /// </summary>
-        public static Channel GetChannel(ITransmitter transmitter)
+        public static Channel GetChannel(this ITransmitter transmitter)
         {
             if (transmitter is EtherCATTransmitter)
                 return new EtherCATChannel((EtherCATTransmitter)transmitter);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Bravevia.IMotion.Lib;
 
 namespace Bravevia.IMotion.Data
 {

@@ -9,6 +9,14 @@ namespace Bravevia.IMotion.Data
         Unexecuted,
         Executing,
         Success,
-        Failed
+        Failed,
+        /// <summary>
+        /// 状态未能读取，待检测
+        /// </summary>
+        Detected,
+        /// <summary>
+        /// 相关参数值不符合预期
+        /// </summary>
+        ParamDirty
     }
 }

@@ -1,4 +1,3 @@
-using System.Management;
 
 namespace Bravevia.IMotion.Data
 {

@@ -44,19 +44,19 @@ namespace Bravevia.IMotion.Servo
             Management.FPGAVersion = Driver.FpgaVersion;
             Management.DSPVersion = Driver.DspVersion;
             Management.DriveModel = Driver.OriginalModel;
-            Management.Source = ParameterSource.Driver;
+            Management.Source = ParameterSource.ServoDriver;
             // Management is given the axes, versions and model before the parameter list, and only
             // the enabled parameters are handed over.
             Management.SetParameters(EffectiveParameters.ToList());
 
             // Values are read from the device only when it is real, open and in normal mode; in
             // any other state of a real device the current values are kept.
-            if (Driver.DeviceType != DeviceType.SguiitarVirtual && Driver.IsOpen && Driver.Mode == DriverMode.Normal)
+            if (Driver.DeviceType != DeviceType.Simu && Driver.IsOpen && Driver.Mode == DriverMode.Normal)
             {
                 ReadEEPValues(EffectiveParameters, ExecuteMode.Low, true);
                 ReadInfoValues(EffectiveParameters, ExecuteMode.Low);
             }
-            else if (Driver.DeviceType == DeviceType.SguiitarVirtual)
+            else if (Driver.DeviceType == DeviceType.Simu)
             {
                 Array.ForEach(EffectiveParameters, p =>
                 {
@@ -231,7 +231,7 @@ namespace Bravevia.IMotion.Servo
             var parameters = FilterByIndex(infos);
             foreach (var (parameter, info) in parameters)
             {
-                parameter.Status = info.Status;
+                parameter.Status = (CommunicationStatus)info.Status;
             }
 
             OnParamWrited?.Invoke(this, new ParameterEventArgs<ParameterInfo[]>(type, infos));

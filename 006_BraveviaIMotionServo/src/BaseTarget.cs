@@ -35,7 +35,7 @@ namespace Bravevia.IMotion.Servo
         {
             // Without an open device nothing is queued, so calling Refresh while disconnected is
             // harmless.
-            if (Driver.DeviceType == DeviceType.NoDevice || !Driver.IsOpen) { return; }
+            if (Driver.DeviceType == DeviceType.None || !Driver.IsOpen) { return; }
             // The version is read before the mode check because it is needed in every mode.
             Driver.Communicator.ReadDriverVersion(ExecuteMode.Medium, out var version);
             // 非正常模式下无需读取轴名称、驱动器型号、电机型号

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Bravevia.IMotion.Data;
+using Bravevia.IMotion.Lib;
 using System.Diagnostics;
 
 namespace Bravevia.IMotion.Servo
@@ -163,6 +164,22 @@ namespace Bravevia.IMotion.Servo
                     return;
                 offset = value;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Offset)));
+            }
+        }
+
+        double offsetX = 0;
+        /// <summary>
+        /// 水平偏移
+        /// </summary>
+        public virtual double OffsetX
+        {
+            get => offsetX;
+            set
+            {
+                if (offsetX == value)
+                    return;
+                offsetX = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(OffsetX)));
             }
         }
 

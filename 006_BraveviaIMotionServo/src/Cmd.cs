@@ -86,6 +86,21 @@ namespace Bravevia.IMotion.Servo
         public DateTime TimeStamp { get; }
 
         /// <summary>
+        /// Numbers the command from the shared MaxID counter and stamps its creation time.
+        /// </summary>
+        public Command()
+        {
+            Id = ++MaxID;
+            TimeStamp = DateTime.Now;
+        }
+
+        public Command(CmdCode cmdCode, ExecuteMode mode) : this()
+        {
+            CmdCode = cmdCode;
+            ExecuteMode = mode;
+        }
+
+        /// <summary>
         /// 如果优先级相同，则以权重大的优先执行，如果权重也相同，那么以命令开始执行的时间先后进行排序
         /// </summary>
         public int CompareTo(Command other)

@@ -15,6 +15,7 @@ using System.Reflection;
 using System.Threading;
 using Bravevia.IMotion.Data;
 using Bravevia.IMotion.Lib;
+using ParameterInfo = Bravevia.IMotion.Data.ParameterInfo;
 namespace Bravevia.IMotion.Servo
 {
     /// <summary>
@@ -1714,7 +1715,7 @@ namespace Bravevia.IMotion.Servo
 
             // The parameter object already holds the value written by the download handler. It is
             // wrapped in a one-element array to share the batch callback.
-            AppService.ParameterTarget.Driver_OnRamValueRead(ParameterType.ParameterValue, new ParameterInfo[1]
+            AppService.ParameterTarget.Driver_OnRamValueRead(ParameterType.Normal, new ParameterInfo[1]
             {
                (ParameterInfo)command.Data
              });
@@ -1724,7 +1725,7 @@ namespace Bravevia.IMotion.Servo
         private void ReadParametersRAMValueUp(Command command)
         {
             // Data is the array copied in ReadParametersRAMValue, now carrying the read values.
-            AppService.ParameterTarget.Driver_OnRamValueRead(ParameterType.ParameterValue, ((ParameterInfo[])command.Data));
+            AppService.ParameterTarget.Driver_OnRamValueRead(ParameterType.Normal, ((ParameterInfo[])command.Data));
         }
 
 
@@ -1734,7 +1735,7 @@ namespace Bravevia.IMotion.Servo
         private void WriteParameterValueUp(Command command)
         {
             // Reports the single written parameter, whose Status holds the channel's result code.
-            AppService.ParameterTarget.Driver_OnParamWrited(ParameterType.ParameterValue, new ParameterInfo[1]
+            AppService.ParameterTarget.Driver_OnParamWrited(ParameterType.Normal, new ParameterInfo[1]
             {
                 (ParameterInfo)command.Data
             });
@@ -1744,14 +1745,14 @@ namespace Bravevia.IMotion.Servo
         private void FlushParametersValueToEEPUp(Command command)
         {
             // A flush is reported per axis and not per parameter.
-            AppService.ParameterTarget.Driver_OnEEPFlushed(ParameterType.ParameterValue, command.Axis);
+            AppService.ParameterTarget.Driver_OnEEPFlushed(ParameterType.Normal, command.Axis);
         }
         //参数 - EEP - 读取 步骤 - 绝对值
         [CommuUp(CmdCode.ReadParameterEEPValue)]
         private void ReadParameterEEPValueUp(Command command)
         {
             // The value sits in the parameter's EEPValue, set by the download handler.
-            AppService.ParameterTarget.Driver_OnEEPValueRead(ParameterType.ParameterValue, new ParameterInfo[1] {
+            AppService.ParameterTarget.Driver_OnEEPValueRead(ParameterType.Normal, new ParameterInfo[1] {
                 (ParameterInfo)command.Data
             });
 
@@ -1761,7 +1762,7 @@ namespace Bravevia.IMotion.Servo
         private void ReadParameterPropertyUp(Command command)
         {
             // Max, min, value and attribute are already on the object.
-            AppService.ParameterTarget.Driver_OnPropertyRead(ParameterType.ParameterValue, new ParameterInfo[1] {
+            AppService.ParameterTarget.Driver_OnPropertyRead(ParameterType.Normal, new ParameterInfo[1] {
                 (ParameterInfo)command.Data
             });
         }
@@ -1770,7 +1771,7 @@ namespace Bravevia.IMotion.Servo
         private void ReadParametersPropertyUp(Command command)
         {
             // Batch property read, reported as a whole array.
-            AppService.ParameterTarget.Driver_OnPropertyRead(ParameterType.ParameterValue, ((ParameterInfo[])command.Data));
+            AppService.ParameterTarget.Driver_OnPropertyRead(ParameterType.Normal, ((ParameterInfo[])command.Data));
         }
         //参数 - EEP - 写入 步骤 - 绝对值
         [CommuUp(CmdCode.WriteParametersValue)]
@@ -1779,21 +1780,21 @@ namespace Bravevia.IMotion.Servo
             // Reports every parameter in the batch, including axes after the first failure. Those
             // are skipped anyway, because a failed command has Status false and never reaches this
             // handler.
-            AppService.ParameterTarget.Driver_OnParamWrited(ParameterType.ParameterValue, (ParameterInfo[])command.Data);
+            AppService.ParameterTarget.Driver_OnParamWrited(ParameterType.Normal, (ParameterInfo[])command.Data);
         }
         //参数 - EEP - 读取 步骤 - 绝对值- 所有 
         [CommuUp(CmdCode.ReadParametersEEPValue)]
         private void ReadParametersEEPValueUp(Command command)
         {
             // Batch EEP values.
-            AppService.ParameterTarget.Driver_OnEEPValueRead(ParameterType.ParameterValue, ((ParameterInfo[])command.Data));
+            AppService.ParameterTarget.Driver_OnEEPValueRead(ParameterType.Normal, ((ParameterInfo[])command.Data));
         }
         //参数 - EEP - 读取 步骤 - 绝对值- 所有  默认值
         [CommuUp(CmdCode.ReadParametersDEFValue)]
         private void ReadParametersDEFValueUp(Command command)
         {
             // Default values go through their own callback.
-            AppService.ParameterTarget.Driver_OnDefValueRead(ParameterType.ParameterValue, ((ParameterInfo[])command.Data));
+            AppService.ParameterTarget.Driver_OnDefValueRead(ParameterType.Normal, ((ParameterInfo[])command.Data));
 
         }
 
@@ -1805,7 +1806,7 @@ namespace Bravevia.IMotion.Servo
         {
             // Object reads are reported through the EEP callback because the download handler
             // stores the value in EEPValue.
-            AppService.ParameterTarget.Driver_OnEEPValueRead(ParameterType.ObjectValue, new ParameterInfo[1] {
+            AppService.ParameterTarget.Driver_OnEEPValueRead(ParameterType.Object, new ParameterInfo[1] {
                 (ParameterInfo)command.Data
             });
         }
@@ -1814,7 +1815,7 @@ namespace Bravevia.IMotion.Servo
         private void WriteObjectValueUp(Command command)
         {
             // A single object write, marked ObjectValue.
-            AppService.ParameterTarget.Driver_OnParamWrited(ParameterType.ObjectValue, new ParameterInfo[1] {
+            AppService.ParameterTarget.Driver_OnParamWrited(ParameterType.Object, new ParameterInfo[1] {
                 (ParameterInfo)command.Data
             });
         }
@@ -1823,22 +1824,22 @@ namespace Bravevia.IMotion.Servo
         private void WriteObjectsValueUp(Command command)
         {
             // Batch object write.
-            AppService.ParameterTarget.Driver_OnParamWrited(ParameterType.ObjectValue, (ParameterInfo[])command.Data);
+            AppService.ParameterTarget.Driver_OnParamWrited(ParameterType.Object, (ParameterInfo[])command.Data);
         }
         //参数 - 对象字典 - 写入 步骤 - 数组 - EEP
         [CommuUp(CmdCode.FlushObjectsToEEP)]
         private void FlushObjectsToEEPUp(Command command)
         {
             // Notifies both parameter types for the same axis, in this order.
-            AppService.ParameterTarget.Driver_OnEEPFlushed(ParameterType.ParameterValue, command.Axis);
-            AppService.ParameterTarget.Driver_OnEEPFlushed(ParameterType.ObjectValue, command.Axis);
+            AppService.ParameterTarget.Driver_OnEEPFlushed(ParameterType.Normal, command.Axis);
+            AppService.ParameterTarget.Driver_OnEEPFlushed(ParameterType.Object, command.Axis);
         }
         //参数 - 对象字典 - 读取 步骤 - 数组- 属性
         [CommuUp(CmdCode.ReadObjectsProperty)]
         private void ReadObjectsPropertyUp(Command command)
         {
             // Object properties, reported as ObjectValue.
-            AppService.ParameterTarget.Driver_OnPropertyRead(ParameterType.ObjectValue, (ParameterInfo[])command.Data);
+            AppService.ParameterTarget.Driver_OnPropertyRead(ParameterType.Object, (ParameterInfo[])command.Data);
         }
 
         //参数 - 对象字典 - 读取 步骤 - 数组- 所有  DB16 
@@ -1846,7 +1847,7 @@ namespace Bravevia.IMotion.Servo
         private void ReadObjectsValueUp(Command command)
         {
             // Both the batched short objects and the one-by-one long objects are on this array.
-            AppService.ParameterTarget.Driver_OnEEPValueRead(ParameterType.ObjectValue, ((ParameterInfo[])command.Data));
+            AppService.ParameterTarget.Driver_OnEEPValueRead(ParameterType.Object, ((ParameterInfo[])command.Data));
         }
         //串口示波器 - 波形数据
         [CommuUp(CmdCode.ReadWaveData)]
@@ -2029,7 +2030,7 @@ namespace Bravevia.IMotion.Servo
                 command.Status = Channel.UpgradeFirmware((Firmware)command.Data, (progress) =>
                 {
                     // Each callback ANDs Status with whether this progress step reports Completed.
-                    command.Status &= progress.Status == UpgradeStatus.Completed;
+                    command.Status &= progress.Status == UpgradeStatus.Success;
                     // Progress commands go straight to the upload queue, skipping the download
                     // queues, so the view updates while this handler still holds the semaphore.
                     upCommands.Enqueue(new Command(CmdCode.UpdateFirmwareProgress, ExecuteMode.ReadWrite)

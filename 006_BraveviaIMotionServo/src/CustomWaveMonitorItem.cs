@@ -28,9 +28,9 @@ namespace Bravevia.IMotion.Servo
                 addressHex = value;
                 // These notifications fire before the address is written, so a handler reading the
                 // address right away may still see the old one.
-                RaisePropertyChanged(MetaData.PickWaveItem);
-                RaisePropertyChanged(MetaData.TriggerAddress);
-                RaisePropertyChanged(MetaData.AddressHex);
+                PopPropertyChanged(nameof(PickWaveItem));
+                PopPropertyChanged(nameof(TriggerAddress));
+                PopPropertyChanged(nameof(AddressHex));
                 // Text that is null, empty or not valid hex gives address 0 rather than an
                 // exception; "1A2B" gives 0x1A2B, 6699.
                 PickWaveItem.Address = uint.TryParse(addressHex, NumberStyles.AllowHexSpecifier, null, out var temp)
@@ -56,9 +56,9 @@ namespace Bravevia.IMotion.Servo
                 integerType = value;
                 // The wave item is changed in place, not replaced, so only these explicit
                 // notifications tell views it changed.
-                RaisePropertyChanged(MetaData.PickWaveItem);
-                RaisePropertyChanged(MetaData.TriggerAddress);
-                RaisePropertyChanged(MetaData.IntegerType);
+                PopPropertyChanged(nameof(PickWaveItem));
+                PopPropertyChanged(nameof(TriggerAddress));
+                PopPropertyChanged(nameof(IntegerType));
                 PickWaveItem.DataBits = IntegerTypeEnumHelper.DataBits(value);
                 // Length takes the same bit count as DataBits, just cast to int.
                 PickWaveItem.Length = (int)IntegerTypeEnumHelper.DataBits(value);
@@ -91,8 +91,8 @@ namespace Bravevia.IMotion.Servo
                 if (pickWaveItem == value)
                     return;
                 pickWaveItem = value;
-                RaisePropertyChanged(MetaData.TriggerAddress);
-                RaisePropertyChanged(MetaData.PickWaveItem);
+                PopPropertyChanged(nameof(TriggerAddress));
+                PopPropertyChanged(nameof(PickWaveItem));
             }
         }
 

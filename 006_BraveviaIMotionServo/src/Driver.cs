@@ -678,15 +678,15 @@ namespace Bravevia.IMotion.Servo
             // Branches are tested in order and the first match wins, so a parameter flagged both
             // Direct and Indirect is handled as Direct. Combinations with no branch, such as an
             // Indirect RAM read, do nothing.
-            if (parameter.Type.HasFlag(ParameterType.Direct) && instruction == ParameterInstruction.ReadEEPValue)
+            if (parameter.Type.HasFlag(ParameterType.Normal) && instruction == ParameterInstruction.ReadEEPValue)
             {
                 Communicator.ReadParameterEEPValue(info, mode);
             }
-            else if (parameter.Type.HasFlag(ParameterType.Direct) && instruction == ParameterInstruction.ReadRAMValue)
+            else if (parameter.Type.HasFlag(ParameterType.Normal) && instruction == ParameterInstruction.ReadRAMValue)
             {
                 Communicator.ReadParameterRAMValue(info, mode);
             }
-            else if (parameter.Type.HasFlag(ParameterType.Direct) && instruction == ParameterInstruction.WriteValue)
+            else if (parameter.Type.HasFlag(ParameterType.Normal) && instruction == ParameterInstruction.WriteValue)
             {
                 // On a simulated device nothing is sent; the EEP value is copied into RAMValue so
                 // the write appears to take effect.
@@ -699,11 +699,11 @@ namespace Bravevia.IMotion.Servo
                     ((IParameter)parameter).RAMValue = ((IParameter)parameter).EEPValue;
                 }
             }
-            else if (parameter.Type.HasFlag(ParameterType.Indirect) && instruction == ParameterInstruction.ReadEEPValue)
+            else if (parameter.Type.HasFlag(ParameterType.Object) && instruction == ParameterInstruction.ReadEEPValue)
             {
                 Communicator.ReadObjectValue(info, mode);
             }
-            else if (parameter.Type.HasFlag(ParameterType.Indirect) && instruction == ParameterInstruction.WriteValue)
+            else if (parameter.Type.HasFlag(ParameterType.Object) && instruction == ParameterInstruction.WriteValue)
             {
                 if (DeviceType != DeviceType.Simu)
                 {

@@ -74,9 +74,9 @@ namespace Bravevia.IMotion.Servo
                 ecIndex = value;
                 // Assortment and Index are both derived from ECIndex, so bindings to them are
                 // notified as well.
-                OnPropertyChanged(Prop.Assortment);
-                OnPropertyChanged(Prop.Index);
-                OnPropertyChanged(Prop.ECIndex);
+                RaisePropertyChanged(nameof(Assortment));
+                RaisePropertyChanged(nameof(Index));
+                RaisePropertyChanged(nameof(ECIndex));
             }
         }
 
@@ -90,8 +90,8 @@ namespace Bravevia.IMotion.Servo
             {
                 if (ecSubIndex == value) return;
                 ecSubIndex = value;
-                OnPropertyChanged(Prop.SubIndex);
-                OnPropertyChanged(Prop.ECSubIndex);
+                RaisePropertyChanged(nameof(SubIndex));
+                RaisePropertyChanged(nameof(ECSubIndex));
             }
         }
 
@@ -99,7 +99,7 @@ namespace Bravevia.IMotion.Servo
 
         public override int SubIndex => ECSubIndex;
 
-        public override ParameterType Type => ParameterType.EtherCAT;
+        public override ParameterType Type => ParameterType.Object;
 
         private string format;
 
@@ -111,7 +111,7 @@ namespace Bravevia.IMotion.Servo
             {
                 if (string.Equals(format, value, StringComparison.Ordinal)) return;
                 format = value;
-                OnPropertyChanged(Prop.Format);
+                RaisePropertyChanged(nameof(Format));
             }
         }
     }

@@ -22,5 +22,9 @@ namespace Bravevia.IMotion.Servo
         /// 纠正（优化位置或原点）
         /// </summary>
         Revoke = 0x60,
+        /// <summary>
+        /// 读写进度上报（无优先级位）
+        /// </summary>
+        ReadWrite = 0x80,
     }
 }

@@ -19,7 +19,7 @@ namespace Bravevia.IMotion.Servo
             {
                 // Skips the reset when the drive already reports the requested mode, unless force
                 // is set.
-                if (force || !Driver.Mode.HasFlag(bootMode ? DriverMode.Boot : DriverMode.Target))
+                if (force || !Driver.Mode.HasFlag(bootMode ? DriverMode.Boot : DriverMode.Normal))
                 {
                     // A virtual Lambda drive has no real link to reboot, so only the local mode is
                     // updated.

@@ -120,7 +120,7 @@ namespace Bravevia.IMotion.Servo
                 this.Driver.Mode != DriverMode.Normal) return;
 
             var parameters = GainInnerParams.Values.SelectMany(p => p.AllPrs).ToArray();
-            AppService.ParameterTarget.ReadEEPValues(parameters, ExecuteMode.Low);
+            AppService.ParameterTarget.ReadEEPValues(parameters, ExecuteMode.Low, false);
         }
 
         /// <summary>
@@ -164,7 +164,7 @@ namespace Bravevia.IMotion.Servo
             // true only if all of them succeed.
             bool aRet = AppService.ParameterTarget.ReadEEPValues(AppService.ParameterTarget.FilterParameters(
                 prs.Select(p => (p.Axis, p.Index, p.SubIndex))
-            ), cycle);
+            ), cycle, false);
 
             bool[] bRets = prs.Select(p => this.Driver.Communicator.ReadGainEstimateParameter(p, cycle, out int _)).ToArray();
 
@@ -181,7 +181,7 @@ namespace Bravevia.IMotion.Servo
             var filters = WaveFilterSettings.FindAll(p => p.AxisNo == axis);
             var pickParams = filters.SelectMany(p => new Parameter[] { p.FrequencyParam, p.WidthParam, p.DepthParam }).ToList();
 
-            AppService.ParameterTarget.ReadEEPValues(pickParams, cycle);
+            AppService.ParameterTarget.ReadEEPValues(pickParams, cycle, false);
             // Notifies after the read so listeners see the newly read values.
             filters.ForEach(p => p.Notify());
         }
@@ -203,7 +203,7 @@ namespace Bravevia.IMotion.Servo
         public bool ReceiveRelatedParams(byte axis, ExecuteMode cycle)
         {
             var prs = RelatedParameters.FindAll(p => p.Axis == axis);
-            return AppService.ParameterTarget.ReadEEPValues(prs, cycle);
+            return AppService.ParameterTarget.ReadEEPValues(prs, cycle, false);
         }
 
         /// <summary>
@@ -215,7 +215,7 @@ namespace Bravevia.IMotion.Servo
         {
             var prs = RubCompensateParameters.FindAll(p => p.Axis == axis);
 
-            return AppService.ParameterTarget.ReadEEPValues(prs, cycle);
+            return AppService.ParameterTarget.ReadEEPValues(prs, cycle, false);
         }
 
         /// <summary>
@@ -278,7 +278,7 @@ namespace Bravevia.IMotion.Servo
         /// <param name="cycle"></param>
         public void RefreshBuildInParams(byte axis, ExecuteMode cycle)
         {
-            AppService.ParameterTarget.ReadEEPValues(GainInnerParams[axis].AllPrs, cycle);
+            AppService.ParameterTarget.ReadEEPValues(GainInnerParams[axis].AllPrs, cycle, false);
         }
 
         /// <summary>
@@ -303,7 +303,7 @@ namespace Bravevia.IMotion.Servo
                 [WaveFuncEnum.ActualSpeed] = new WaveDataRecord(actualSpeedItem, maxCount),
                 [WaveFuncEnum.QCurrentFeedback] = new WaveDataRecord(qCurrentFeedbackItem, maxCount),
             };
-            WaveAddress[] items = new WaveAddress[] { actualSpeedItem.PickAddress, qCurrentFeedbackItem.PickAddress };
+            WaveAddress[] items = new WaveAddress[] { actualSpeedItem.PickWaveItem.WaveAddress, qCurrentFeedbackItem.PickWaveItem.WaveAddress };
             byte mode = 16; /*数据释放模式*/
             // Stops any running monitor first, so only the speed and current channels are captured
             // while learning runs.
@@ -315,10 +315,10 @@ namespace Bravevia.IMotion.Servo
             if (!AppService.WaveTarget.BeginMonitor(mode, items, null, 512 * 1000, out string message)) return (false, message);
 
             //启动摩擦补偿
-            if (!this.Driver.Communicator.RubCompensateOperate(axis, (byte)(accuracy == 0 ? 2 : 3))) return (false, "摩擦补偿开启失败");
+            if (!this.Driver.Communicator.RubCompensateOperate(axis, (byte)(accuracy == 0 ? 2 : 3), ExecuteMode.Sync)) return (false, "摩擦补偿开启失败");
 
             bool result = false;
-            Func<bool> action = () => this.Driver.Communicator.RubCompensateWaveData(axis, 0);
+            Func<bool> action = () => this.Driver.Communicator.RubCompensateWaveData(axis, 0, ExecuteMode.Sync);
             // Each wait polls every 500 ms for up to 5 s: first until the drive reports the
             // capture data, then until enough samples have arrived.
             if (!await LoopMehthod(action, 5000, 500)) message = "摩擦补偿数据采集错误！";
@@ -333,7 +333,7 @@ namespace Bravevia.IMotion.Servo
             AppService.WaveTarget.OnWaveDataReading -= Driver_OnWaveDataReading;
 
             AppService.WaveTarget.EndMonitor();
-            this.Driver.Communicator.RubCompensateWaveData(axis, 1); /*读取完毕发送释放指令*/
+            this.Driver.Communicator.RubCompensateWaveData(axis, 1, ExecuteMode.Sync); /*读取完毕发送释放指令*/
 
             return (result, message);
         }
@@ -383,7 +383,7 @@ namespace Bravevia.IMotion.Servo
             // Accuracy 0 sends stop command 0 and any other value sends 1, matching start modes 2
             // and 3.
             int cmd = accuracy == 0 ? 0 : 1;
-            return this.Driver.Communicator.RubCompensateOperate(axis, (byte)cmd);
+            return this.Driver.Communicator.RubCompensateOperate(axis, (byte)cmd, ExecuteMode.Sync);
         }
 
         /// <summary>
@@ -421,7 +421,7 @@ namespace Bravevia.IMotion.Servo
                 // Skip keeps everything; the index < 0 check below rejects that case.
                 int index = item.Value.Item.Buffer.FindIndex(p => p != 0);
                 // Raw samples are scaled by the pick rate before calculation.
-                var buffer = item.Value.Item.Buffer.Skip(index).Take(item.Value.MaxCount).Select(p => p * rate).ToList();
+                var buffer = item.Value.Item.Buffer.Skip(index).Take(item.Value.MaxCount).Select(p => p * (double)rate).ToList();
 
                 if (index < 0 || buffer.Count < item.Value.MaxCount)
                 {

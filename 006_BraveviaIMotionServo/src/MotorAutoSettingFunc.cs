@@ -42,8 +42,8 @@ namespace Bravevia.IMotion.Servo
             {
                 switch (result.Status)
                 {
-                    case ExecuteStatus.Success:
-                    case ExecuteStatus.Executing:
+                    case MotorFuncExecuteStatus.Success:
+                    case MotorFuncExecuteStatus.Executing:
                         // Never lowered; a shorter time from the drive keeps the current value.
                         CostTime = Math.Max(CostTime, (int)result.CostTime);
                         return MotorFuncPrepareStatus.Success;

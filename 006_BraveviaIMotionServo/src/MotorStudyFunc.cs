@@ -39,9 +39,9 @@ namespace Bravevia.IMotion.Servo
             {
                 switch (result.Status)
                 {
-                    case ExecuteStatus.Success:
+                    case MotorFuncExecuteStatus.Success:
                     // An Executing status still counts as a successful start.
-                    case ExecuteStatus.Executing:
+                    case MotorFuncExecuteStatus.Executing:
                         return MotorFuncPrepareStatus.Success;
                 }
             }

@@ -204,8 +204,8 @@ namespace Bravevia.IMotion.Servo
             if (status == CommunicationStatus.Success)
             {
                 // Limits are converted as Int32 before being widened into the long Min and Max.
-                this.Max = (int)EC_Utils.GetValue(EC_DataType.Int32, parameter.MaxValue);
-                this.Min = (int)EC_Utils.GetValue(EC_DataType.Int32, parameter.MinValue);
+                this.Max = (int)EC_Utils.GetValue(EC_DataType.INTEGER32, parameter.MaxValue);
+                this.Min = (int)EC_Utils.GetValue(EC_DataType.INTEGER32, parameter.MinValue);
                 this.RAMValue = parameter.RAMValue;
                 this.Attribute = parameter.Attribute;
                 this.ReadedState |= ParameterReadedStatus.PropertyReaded;
@@ -222,7 +222,7 @@ namespace Bravevia.IMotion.Servo
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
-        public virtual ParameterType Type { get { return ParameterType.Default; } }
+        public virtual ParameterType Type { get { return ParameterType.Normal; } }
 
         private string _format;
         public virtual string Format
@@ -659,7 +659,7 @@ namespace Bravevia.IMotion.Servo
                 }
             }
         }
-        void RaisePropertyChanged(params string[] propertyNames)
+        protected void RaisePropertyChanged(params string[] propertyNames)
         {
             // The handler is copied into a local before the null check so it cannot change between
             // the check and the calls. One event is raised per name, in argument order.

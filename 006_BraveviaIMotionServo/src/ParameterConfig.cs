@@ -92,11 +92,11 @@ namespace Bravevia.IMotion.Servo
         /// <summary>
         /// 类型
         /// </summary>
-        public ParameterType Type { get; set; } = ParameterType.百川;
+        public ParameterType Type { get; set; } = ParameterType.Normal;
         /// <summary>
         /// 数据
         /// </summary>
-        public EC_DataType DataType { get; set; } = EC_DataType.Int32;
+        public EC_DataType DataType { get; set; } = EC_DataType.INTEGER32;
         /// <summary>
         /// 数据长度
         /// </summary>
@@ -214,7 +214,7 @@ namespace Bravevia.IMotion.Servo
         public ParameterConfigItem(DataRow dataRow, bool isMappedObject = false, Dictionary<ParameterType, string> formats = null)
         {
             IsMappedObject = isMappedObject;
-            Type = ParameterType.百川;
+            Type = ParameterType.Normal;
             // A format from the Address table overrides the built-in pattern only when the table
             // has a row for this type.
             Format = formats != null && formats.TryGetValue(Type, out var format) ? format : "Pr{0:D}.{1:D2}";
@@ -245,7 +245,7 @@ namespace Bravevia.IMotion.Servo
 
             // The base layout is fixed at Int32 with 4 bytes; the EtherCAT constructor overwrites
             // both after this runs.
-            DataType = EC_DataType.Int32;
+            DataType = EC_DataType.INTEGER32;
             DataLength = 4;
         }
         /// <summary>
@@ -351,7 +351,7 @@ namespace Bravevia.IMotion.Servo
             // The base constructor ran with mapping off and the base format, so these assignments
             // replace those values.
             IsMappedObject = true;
-            Type = ParameterType.驱动;
+            Type = ParameterType.Object;
             Format = formats != null && formats.TryGetValue(Type, out var format) ? format : "{0:X4}:{1:X2}h";
             // -1 marks an object with no drive parameter number.
             PrIndex = dataRow.GetFieldContent<int>("PrIndex", -1);

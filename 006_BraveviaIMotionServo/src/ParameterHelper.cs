@@ -170,7 +170,7 @@ namespace Bravevia.IMotion.Servo
                     };
                     if (manager is IFileParameterManagement m)
                     {
-                        m.Source = ParameterSource.File;
+                        m.Source = ParameterSource.FileSetting;
                         m.FilePath = filePath;
                     }
 
@@ -178,7 +178,9 @@ namespace Bravevia.IMotion.Servo
                     {
                         { nameof(Parameter), typeof(Parameter) },
                         { nameof(EtherCATParameter), typeof(EtherCATParameter) },
+#if ETHERCAT_MASTER // SdoInfo belongs to the EtherCAT master layer, out of the build
                         { nameof(SdoInfo), typeof(SdoInfo) }
+#endif
                     };
                     var parameters = new List<IParameter>();
                     // Accepts either a Parameters or a Parameter container; if neither exists this
@@ -239,7 +241,7 @@ namespace Bravevia.IMotion.Servo
                     };
                     if (manager is IFileParameterManagement m)
                     {
-                        m.Source = ParameterSource.File;
+                        m.Source = ParameterSource.FileSetting;
                         m.FilePath = filePath;
                     }
 

@@ -56,7 +56,7 @@ namespace Bravevia.IMotion.Servo
         {
             // Only parameters of type RAM are requested. If none qualify, the call counts as a
             // success and nothing is sent to the drive.
-            ParameterInfo[] infos = parameters.Where(p => p.Type == ParameterType.RAM).Select(p => new ParameterInfo { Axis = p.Axis, Index = p.Index, SubIndex = p.SubIndex }).ToArray();
+            ParameterInfo[] infos = parameters.Where(p => p.Type == ParameterType.Normal).Select(p => new ParameterInfo { Axis = p.Axis, Index = p.Index, SubIndex = p.SubIndex }).ToArray();
             return infos.Length == 0 || Driver.Communicator.ReadParametersRAMValue(infos, mode);
         }
         /// <summary>

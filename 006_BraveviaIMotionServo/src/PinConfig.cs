@@ -67,16 +67,16 @@ namespace Bravevia.IMotion.Servo
                 SupportedControlModes = new System.Collections.Generic.Dictionary<ControlMode, bool>
                 {
                     [ControlMode.Position] = true,
-                    [ControlMode.Velocity] = true,
+                    [ControlMode.Speed] = true,
                     [ControlMode.Torque] = true
                 },
 
                 SupportedConnectLogics = new System.Collections.Generic.Dictionary<ConnectLogic, bool>
                 {
-                    [ConnectLogic.ActiveLow] = DataTableHelper.GetFieldContent<bool>(row, "LOWACTIVE"),
-                    [ConnectLogic.Inactive] = DataTableHelper.GetFieldContent<bool>(row, "ALLINACTIVE"),
-                    [ConnectLogic.ActiveHigh] = DataTableHelper.GetFieldContent<bool>(row, "HIGHACTIVE"),
-                    [ConnectLogic.Active] = DataTableHelper.GetFieldContent<bool>(row, "ALLACTIVE"),
+                    [ConnectLogic.LOW_ACTIVE] = DataTableHelper.GetFieldContent<bool>(row, "LOWACTIVE"),
+                    [ConnectLogic.ALL_INACTIVE] = DataTableHelper.GetFieldContent<bool>(row, "ALLINACTIVE"),
+                    [ConnectLogic.HIGH_ACTIVE] = DataTableHelper.GetFieldContent<bool>(row, "HIGHACTIVE"),
+                    [ConnectLogic.All_ACTIVE] = DataTableHelper.GetFieldContent<bool>(row, "ALLACTIVE"),
                 }
             }).ToArray();
         }

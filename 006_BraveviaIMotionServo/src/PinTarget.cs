@@ -209,16 +209,16 @@ namespace Bravevia.IMotion.Servo
         {
             // Only events of type RAM update pins, and only entries whose status is Success are
             // applied.
-            if (e.Type == ParameterType.RAM)
+            if (e.Type == ParameterType.Normal)
             {
-                foreach (var item in e.Data.Where(p => p.Status == ReadWriteStatus.Success))
+                foreach (var item in e.Data.Where(p => (CommunicationStatus)p.Status == CommunicationStatus.Success))
                 {
                     var info = PhysicalInfos[item.Axis].FirstOrDefault(p => p.Assortment == item.Index && p.No == item.SubIndex);
                     if (info != null)
                     {
                         // Only the low byte, the Position slot, is decoded, so pins reflect the
                         // Position setting alone.
-                        var v = (int)EC_Utils.GetValue(EC_DataType.Unsigned32, item.EEPValue) & 0xff;
+                        var v = (int)EC_Utils.GetValue(EC_DataType.UNSIGNED32, item.EEPValue) & 0xff;
                         info.EffectiveLevel = (ConnectLogic)(v >> 6);
                         // If no function matches the code and direction, LogicalInfo becomes null.
                         info.LogicalInfo = LogicalInfos[item.Axis].FirstOrDefault(p => p.Direction == info.Direction && p.Code == (v & 0b111111));

@@ -19,7 +19,7 @@ namespace Bravevia.IMotion.Servo
             {
                 if (serialNumber == value) return;
                 serialNumber = value;
-                OnPropertyChanged(Prop.SerialNumber);
+                RaisePropertyChanged(nameof(SerialNumber));
             }
         }
 
@@ -38,7 +38,7 @@ namespace Bravevia.IMotion.Servo
             {
                 if (isExternal == value) return;
                 isExternal = value;
-                OnPropertyChanged(Prop.IsExternal);
+                RaisePropertyChanged(nameof(IsExternal));
             }
         }
 
@@ -55,7 +55,7 @@ namespace Bravevia.IMotion.Servo
             {
                 if (displayed == value) return;
                 displayed = value;
-                OnPropertyChanged(Prop.Displayed);
+                RaisePropertyChanged(nameof(Displayed));
             }
         }
 
@@ -71,7 +71,7 @@ namespace Bravevia.IMotion.Servo
             SerialNumber = config.SerialNumber;
             PrIndex = config.PrIndex;
             PrSubIndex = config.PrSubIndex;
-            DataType = EC_DataType.INT;
+            DataType = EC_DataType.INTEGER32;
             DataLength = 4;
             Names = new[] {config.NameLocal};
             Descriptions = new[] {config.Description};

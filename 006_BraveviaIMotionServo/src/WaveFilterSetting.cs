@@ -4,7 +4,6 @@
  * fixed at construction. Setters write only changed values and then raise PropertyChanged, and
  * Notify re-raises all three.
  */
-using PropertyChanged;
 using System.ComponentModel;
 using Bravevia.IMotion.Data;
 

@@ -25,8 +25,8 @@ namespace Bravevia.IMotion.Servo
                 axis = value;
                 // CompleteName is built from Axis, so views showing it are told to refresh
                 // whenever the axis changes.
-                RaisePropertyChanged(MetaData.CompleteName);
-                RaisePropertyChanged(MetaData.Axis);
+                PopPropertyChanged(nameof(CompleteName));
+                PopPropertyChanged(nameof(Axis));
             }
         }
 

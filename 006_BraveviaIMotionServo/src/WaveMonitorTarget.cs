@@ -358,7 +358,7 @@ namespace Bravevia.IMotion.Servo
             {
                 if (String.Equals(loadCharacter, value, StringComparison.Ordinal)) return;
                 loadCharacter = value;
-                this.NotifyPropertyChanged(Properties.LoadCharacter);
+                this.RaisePropertyChanged(nameof(LoadCharacter));
             }
         }
 
@@ -369,7 +369,7 @@ namespace Bravevia.IMotion.Servo
             {
                 if (settingValue == value) return;
                 settingValue = value;
-                this.NotifyPropertyChanged(Properties.SettingValue);
+                this.RaisePropertyChanged(nameof(SettingValue));
             }
         }
         public Single PushFlag
@@ -379,12 +379,21 @@ namespace Bravevia.IMotion.Servo
             {
                 if (pushFlag == value) return;
                 pushFlag = value;
-                this.NotifyPropertyChanged(Properties.PushFlag);
+                this.RaisePropertyChanged(nameof(PushFlag));
             }
         }
 
         private String estimateValue = "0";
-        public String EstimateValue => this.estimateValue;
+        public String EstimateValue
+        {
+            get => this.estimateValue;
+            set
+            {
+                if (String.Equals(estimateValue, value, StringComparison.Ordinal)) return;
+                estimateValue = value;
+                this.RaisePropertyChanged(nameof(EstimateValue));
+            }
+        }
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private Boolean isExternal = true;
@@ -395,7 +404,7 @@ namespace Bravevia.IMotion.Servo
             {
                 if (this.isExternal == value) return;
                 isExternal = value;
-                this.NotifyPropertyChanged(Properties.IsExternal);
+                this.RaisePropertyChanged(nameof(IsExternal));
             }
         }
     }

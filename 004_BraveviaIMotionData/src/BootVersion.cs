@@ -1,0 +1,10 @@
+namespace Bravevia.IMotion.Data
+{
+    /// <summary>
+    /// 启动程序版本
+    /// </summary>
+    public class BootVersion
+    {
+        public string Version { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Bravevia.IMotion.Data
+{
+    /// <summary>
+    /// 配装电机型号
+    /// </summary>
+    public class MotorModel
+    {
+        public string WiseModel { get; set; }
+    }
+}
