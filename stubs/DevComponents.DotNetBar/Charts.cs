@@ -878,8 +878,11 @@ namespace DevComponents.DotNetBar.Charts
                     {
                         continue;
                     }
-                    foreach (SeriesPoint point in series.SeriesPoints)
+                    // Indexed so that points added meanwhile by another thread do not break the loop.
+                    List<SeriesPoint> points = series.SeriesPoints;
+                    for (int i = 0; i < points.Count; i++)
                     {
+                        SeriesPoint point = points[i];
                         double value = Orientation == AxisOrientation.X
                             ? ChartPaint.ToDouble(point.ValueX)
                             : ChartPaint.ToDouble(point.ValueY != null && point.ValueY.Length > 0 ? point.ValueY[0] : null);
@@ -1372,8 +1375,9 @@ namespace DevComponents.DotNetBar.Charts
                 return;
             }
             var points = new List<Point>(SeriesPoints.Count);
-            foreach (SeriesPoint point in SeriesPoints)
+            for (int i = 0; i < SeriesPoints.Count; i++)
             {
+                SeriesPoint point = SeriesPoints[i];
                 double x = ChartPaint.ToDouble(point.ValueX);
                 double y = ChartPaint.ToDouble(point.ValueY != null && point.ValueY.Length > 0 ? point.ValueY[0] : null);
                 if (!double.IsNaN(x) && !double.IsNaN(y))
