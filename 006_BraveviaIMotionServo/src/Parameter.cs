@@ -360,8 +360,8 @@ namespace Bravevia.IMotion.Servo
         /// Min -10 and Max 100 give "-10 ~ 100".
         /// </summary>
         public string Range { get { return string.Format("{0} ~ {1}", Min, Max); } }
-        public override object MinValue { get { return Min; } }
-        public override object MaxValue { get { return Max; } }
+        public override object MinValue { get { return Min; } set { Min = Convert.ToInt64(value); } }
+        public override object MaxValue { get { return Max; } set { Max = Convert.ToInt64(value); } }
 
         object defValue;
         public override object DEFValue

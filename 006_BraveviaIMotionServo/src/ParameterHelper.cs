@@ -236,7 +236,7 @@ namespace Bravevia.IMotion.Servo
                     {
                         DateTime = DateTime.Parse(driveElement.Attributes["DateTime"]?.Value ?? "1900-01-01"),
                         DriveModel = driveElement.Attributes["DriveModel"]?.Value,
-                        DSPVersion = driveElement.Attributes["DSPVersion"]?.Value ?? driveElement.Attributes["DSPVersionNo"]?.Value,
+                        DSPVersion = driveElement.Attributes["DSPVersion"]?.Value ?? driveElement.Attributes["DSPVersionNo"]?.Value ?? driveElement.Attributes["DspVersionNo"]?.Value,
                         FPGAVersion = driveElement.Attributes["FPGAVersion"]?.Value ?? driveElement.Attributes["FPGAVersionNo"]?.Value,
                     };
                     if (manager is IFileParameterManagement m)
