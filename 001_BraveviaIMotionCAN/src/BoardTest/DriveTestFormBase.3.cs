@@ -254,7 +254,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
                 return;
             // Independent vertical mode gives each series its own Y scale, which is why the
             // average lines look up each series' axis instead of using the primary one.
-            chartXy.VerticalMode = VerticalMode.Independent;
+            chartXy.VerticalMode = VerticalMode.Alone;
             chartXy.ChartLineDisplayMode =
                 ChartLineDisplayMode.XUnion | ChartLineDisplayMode.XYIntersect;
             //背景颜色

@@ -10,10 +10,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using DevComponents.DotNetBar;
-using DevComponents.Editors;
 using Bravevia.IMotion.CAN.Common;
 using Bravevia.IMotion.CAN.Common.Protocol;
-using Bravevia.IMotion.CAN.Setting;
 using Bravevia.IMotion.CAN.Wave;
 using Bravevia.IMotion.CAN.Localization;
 

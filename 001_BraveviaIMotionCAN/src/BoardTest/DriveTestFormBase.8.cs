@@ -267,7 +267,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
                                     if (xyRef != null && wXSec > 0.05)
                                     {
                                         DriveChartAbscissaXRange.TryPinCounterchartColumnAxisAndXyElaXWindow(
-                                            _driveWaveChartPrimary,
+                                            chartDriveTest,
                                             xyRef,
                                             !chkDriveWaveScrollPauseForScope.Checked,
                                             (long)Math.Round(wXSec * 1000d, MidpointRounding.AwayFromZero),

@@ -10,7 +10,6 @@ using System.Threading;
 using System.Windows.Forms;
 using DevComponents.DotNetBar;
 using DevComponents.DotNetBar.Controls;
-using DevComponents.DotNetBar.SuperGrid;
 using Bravevia.IMotion.Lib;
 using Bravevia.IMotion.Config;
 using Bravevia.IMotion.Component.WaveControl;
@@ -530,7 +529,8 @@ namespace Bravevia.IMotion.CAN.BoardTest
             bool redText = emphasis == TestResultEmphasis.FailBoldRed
                 || emphasis == TestResultEmphasis.PassBoldRed
                 || emphasis == TestResultEmphasis.PassBoldRedAligned
-                || emphasis == TestResultEmphasis.FailBoldRedAligned;
+                || emphasis == TestResultEmphasis.FailBoldRedAligned
+                || emphasis == TestResultEmphasis.FailDetailRed;
             Color textColor = redText ? Color.Red : e.ForeColor;
             TextFormatFlags flags = TestResultDrawFlags;
             Font listFont = listTestResults.Font;

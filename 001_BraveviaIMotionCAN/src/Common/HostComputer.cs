@@ -15,7 +15,7 @@ using Bravevia.IMotion.CAN.StatusMonitor;
 
 namespace Bravevia.IMotion.CAN.Common
 {
-    public sealed class HostComputer
+    public sealed partial class HostComputer
     {
         /// <summary>
         /// 当前使用的 CAN FD 通信分析器（收发帧接口）。

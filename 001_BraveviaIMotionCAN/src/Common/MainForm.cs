@@ -2592,7 +2592,7 @@ namespace Bravevia.IMotion.CAN.Common
                 return false;
             }
 
-            var cfg = DriveConfig.GetModel(trimmed);
+            var cfg = DriveConfig.GetDriveModel(trimmed);
             if (cfg == null || string.IsNullOrWhiteSpace(cfg.OriginalModel))
             {
                 return false;

@@ -43,6 +43,17 @@ namespace ECAN
         public byte[] Passive_ErrData;
         public byte ArLost_ErrData;
     }
+    public struct GCAN_BOARD_INFO
+    {
+        public ushort hw_Version;
+        public ushort fw_Version;
+        public byte can_Num;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 20)]
+        public byte[] str_Serial_Num;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 40)]
+        public byte[] str_hw_Type;
+    }
+
     [Flags]
     public enum GCAN_STATUS : uint
     {

@@ -14,6 +14,7 @@ namespace Bravevia.IMotion.CAN.Localization
     using DevComponents.DotNetBar;
     using DevComponents.DotNetBar.Controls;
     using Bravevia.IMotion.Component.WaveControl;
+    using Bravevia.IMotion.CAN.Wave;
 
     /// <summary>
     /// 波形设置窗体在 InitializeComponent 之后按当前语言（en-US / ja-JP）按控件名刷新文本；未知项保留 designer 文本。
@@ -102,7 +103,7 @@ namespace Bravevia.IMotion.CAN.Localization
             if (combo is null)
                 return;
 
-            VerticalMode selected = VerticalMode.JointMode;
+            VerticalMode selected = VerticalMode.Joint;
             if (combo.SelectedValue is VerticalMode current)
                 selected = current;
 
@@ -130,10 +131,10 @@ namespace Bravevia.IMotion.CAN.Localization
         {
             switch (mode)
             {
-                case VerticalMode.IndependentMode:
+                case VerticalMode.Alone:
                     return Ican.T("ICAN.Wave.VerticalMode.Alone");
 
-                case VerticalMode.ClassifiedMode:
+                case VerticalMode.Classified:
                     return Ican.T("ICAN.Wave.VerticalMode.Classified");
 
                 default:

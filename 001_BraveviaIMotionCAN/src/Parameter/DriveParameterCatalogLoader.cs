@@ -24,7 +24,7 @@ namespace Bravevia.IMotion.CAN.Parameter
             }
 
             modelId = modelId.Trim();
-            var drive = DriveConfig.GetModel(modelId);
+            var drive = DriveConfig.GetDriveModel(modelId);
             if (drive == null)
             {
                 throw new InvalidOperationException("未在配置库中解析到型号: " + modelId);

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml;
-using Bravevia.IMotion.CAN.FunExtensionMethod;
 
 namespace Bravevia.IMotion.CAN.Parameter
 {

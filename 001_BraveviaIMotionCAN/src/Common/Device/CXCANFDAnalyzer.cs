@@ -4,8 +4,6 @@ using System.Threading;
 using System.Windows.Forms;
 using Bravevia.IMotion.CAN.Common.Device.CXCAN;
 using Bravevia.IMotion.CAN.Localization;
-using Bravevia.IMotion.CAN.Services;
-using Bravevia.IMotion.Component.Util;
 
 namespace Bravevia.IMotion.CAN.Common.Device
 {

@@ -2,8 +2,6 @@ using System;
 using System.Threading;
 using System.Windows.Forms;
 using Bravevia.IMotion.CAN.Localization;
-using Bravevia.IMotion.CAN.Services;
-using Bravevia.IMotion.Component.Util;
 using hcanbus;
 
 namespace Bravevia.IMotion.CAN.Common.Device

@@ -1,0 +1,76 @@
+// Stand-in for a servo drive on a CAN-FD bus, reachable through two adapter stand-ins (SLCAN pty, CX library).
+// Usage: mono DriveSim.exe [--node N] [--model TEXT] [--pty-link PATH|none] [--cx HOST:PORT|none]
+//                          [--catalog FILE.sql] [--tick-ms MS] [--verbose]
+// Environment defaults: DRIVESIM_PTY_LINK (/dev/ttyACM9), DRIVESIM_CX_ADDR (127.0.0.1:29536), DRIVESIM_CATALOG.
+using System;
+using System.IO;
+using System.Threading;
+
+namespace DriveSim
+{
+    static class Program
+    {
+        const string CatalogRelative = "003_BraveviaIMotionConfig/data/iMotion(zh-CN).sql";
+
+        // Used only when the catalog file is not found; same rows as the catalog had when this was written.
+        const string FallbackCatalog = @"CREATE TABLE Parameter_Info (Axis_Id TEXT, PrIndex INTEGER, PrSubIndex INTEGER, Name TEXT, Unit TEXT, MinValue INTEGER, MaxValue INTEGER,
+  ""Default"" INTEGER, Sign INTEGER, Enabled INTEGER, Bit0 INTEGER, Bit8 INTEGER, Bit9 INTEGER, PRIMARY KEY (Axis_Id, PrIndex, PrSubIndex));
+INSERT INTO Parameter_Info VALUES ('1', 0, 0, '', '', 0, 2, 0, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 0, 1, '', '', 0, 1, 0, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 0, 2, '', '', 1, 127, 1, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 1, 0, '', '', 0, 30000, 480, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 1, 1, '', '', 1, 32767, 270, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 1, 2, '', '', 1, 10000, 210, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 2, 0, '', '', 0, 10000, 6000, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 2, 1, '', '', 0, 500, 300, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 2, 2, '', '', -1000, 1000, 0, 1, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 3, 0, '', '', 0, 65535, 0, 0, 1, 1, 1, 0);
+";
+
+        static int Main(string[] args)
+        {
+            string Arg(string name, string env, string dflt)
+            {
+                int i = Array.IndexOf(args, name);
+                if (i >= 0 && i + 1 < args.Length) return args[i + 1];
+                return Environment.GetEnvironmentVariable(env ?? "") is string e && e.Length > 0 ? e : dflt;
+            }
+
+            string catalog = Arg("--catalog", "DRIVESIM_CATALOG", null);
+            if (catalog == null)
+                for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null && catalog == null; dir = dir.Parent)
+                    if (File.Exists(Path.Combine(dir.FullName, CatalogRelative))) catalog = Path.Combine(dir.FullName, CatalogRelative);
+            var table = Drive.LoadCatalog(catalog != null && File.Exists(catalog) ? File.ReadAllText(catalog) : FallbackCatalog);
+
+            var drive = new Drive(table, Arg("--model", "DRIVESIM_MODEL", "CDA042"))
+            {
+                AppNode = byte.Parse(Arg("--node", "DRIVESIM_NODE", "1")),
+                TickMs = double.Parse(Arg("--tick-ms", "DRIVESIM_TICK_MS", "10"), System.Globalization.CultureInfo.InvariantCulture),
+            };
+            var bus = new Bus(drive) { Verbose = Array.IndexOf(args, "--verbose") >= 0 };
+
+            string link = Arg("--pty-link", "DRIVESIM_PTY_LINK", "/dev/ttyACM9");
+            SlcanPty pty = null;
+            if (link != "none")
+            {
+                pty = new SlcanPty(bus, link);
+                bus.Attach(pty);
+                Console.WriteLine("PTY {0} {1}", pty.SlavePath, link);
+            }
+
+            string cx = Arg("--cx", "DRIVESIM_CX_ADDR", "127.0.0.1:29536");
+            if (cx != "none")
+            {
+                new CxServer(bus, cx);
+                Console.WriteLine("CX {0}", cx);
+            }
+
+            Console.WriteLine("CATALOG {0} ({1} parameters)", catalog ?? "built-in", table.Count);
+            Console.WriteLine("READY node {0} model {1} bit rate {2}/{3}", drive.AppNode, Arg("--model", "DRIVESIM_MODEL", "CDA042"), drive.NomBps, drive.DatBps);
+            Console.Out.Flush();
+            Console.CancelKeyPress += (s, e) => pty?.RemoveLink();
+            Thread.Sleep(Timeout.Infinite);
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Bravevia.IMotion.Config;
+using DevComponents.DotNetBar;
+using Xunit;
+
+namespace Bravevia.IMotion.Tests.Config
+{
+    /// <summary>
+    /// The series and model dialogs, shown for real (under Xvfb) over the parameter database.
+    /// </summary>
+    public class SelectDriverFormTests
+    {
+        private static IEnumerable<Control> All(Control root) => root.Controls.Cast<Control>().SelectMany(p => new[] { p }.Concat(All(p)));
+
+        [Fact]
+        public void SeriesDialogListsTheDatabaseSeries()
+        {
+            using (var form = new SelectDriverSeriesForm(null, p => p.SeriesType == SeriesType.DriverNode))
+            {
+                form.Show();
+
+                Assert.Equal(new[] { "CDA", "CDB" }, All(form).OfType<SeriesControl>().Select(p => p.Tag as string).Select(id => DriveConfig.SeriesConfigs.Single(s => s.Id == id).Code).OrderBy(p => p));
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void ModelDialogComposesTheModelFromTheCheckedOptions()
+        {
+            using (var form = new SelectDriverModelButtonForm(null, "1"))
+            {
+                form.Show();
+                Assert.Equal("CDA-042", form.SelectedModel.DisplayedModel);
+
+                All(form).OfType<ButtonX>().Single(p => p.Text == "07").PerformClick();
+
+                Assert.Equal("CDA-072", form.SelectedModel.DisplayedModel);
+                Assert.Equal("750W", form.SelectedModel.Powers.Single().Description);
+                form.Close();
+            }
+        }
+    }
+}
