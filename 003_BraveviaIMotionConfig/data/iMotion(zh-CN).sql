@@ -81,3 +81,18 @@ INSERT INTO Parameter_Category VALUES ('1', 0, '基本设定', '0');
 INSERT INTO Parameter_Category VALUES ('1', 1, '增益调整', '1');
 INSERT INTO Parameter_Category VALUES ('1', 2, '限制与速度', '2');
 INSERT INTO Parameter_Category VALUES ('1', 3, '状态', '3');
+
+-- Read by the servo library's configs (006) for the parameter, trial-run and base targets.
+ALTER TABLE Parameter_Info ADD COLUMN Axis TEXT DEFAULT '0';
+CREATE TABLE Parameter_ExtraDescriptionCondition ("Index" INTEGER, Condition TEXT);
+
+CREATE TABLE TestRunParameter_Setting (Assortment INTEGER, No INTEGER);
+INSERT INTO TestRunParameter_Setting VALUES (0, 0);
+CREATE TABLE TestRunParameter_SetZone (Name TEXT, NameLocal TEXT, "Order" INTEGER, Assortment INTEGER, No INTEGER, Min INTEGER, Max INTEGER, "Default" INTEGER, Unit TEXT, Description TEXT, Modify INTEGER);
+CREATE TABLE TestRunParameter_Motion (Name TEXT, NameLocal TEXT, "Order" INTEGER, Assortment INTEGER, No INTEGER, Min INTEGER, Max INTEGER, "Default" INTEGER, Unit TEXT, Description TEXT, Modify INTEGER);
+INSERT INTO TestRunParameter_Motion VALUES ('SpeedJog', '点动速度', 1, 0, 4, 0, 6000, 100, 'rpm', '', 1);
+INSERT INTO TestRunParameter_Motion VALUES ('PositionMin', '位置下限', 2, 0, 14, -1073741823, 1073741823, -1073741823, 'pulse', '', 0);
+INSERT INTO TestRunParameter_Motion VALUES ('PositionMax', '位置上限', 3, 0, 15, -1073741823, 1073741823, 1073741823, 'pulse', '', 0);
+
+CREATE TABLE Base_AxisAddress (Name TEXT, Axis TEXT, MinAddress INTEGER, MaxAddress INTEGER, Repeative INTEGER);
+INSERT INTO Base_AxisAddress VALUES ('轴地址', '0', 1, 127, 0);

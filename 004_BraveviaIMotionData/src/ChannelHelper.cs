@@ -18,8 +18,10 @@ namespace Bravevia.IMotion.Data
         /// </summary>
         public static Channel GetChannel(this ITransmitter transmitter)
         {
+#if ETHERCAT
             if (transmitter is EtherCATTransmitter)
                 return new EtherCATChannel((EtherCATTransmitter)transmitter);
+#endif
             return new Channel(transmitter);
         }
 

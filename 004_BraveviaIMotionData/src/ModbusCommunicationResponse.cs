@@ -42,13 +42,13 @@ namespace Bravevia.IMotion.Data
 
         public override bool Deserialize(byte[] buffer)
         {
-            // The body is read as two 4-byte ints, so four bytes are the minimum.
+            // The body is the register offset and count, two big-endian 16-bit values.
             if (buffer != null && buffer.Length >= 4)
             {
                 using (var m = new MemoryStream(buffer))
                 {
-                    this.Offset = m.ReadInt32(false);
-                    this.Count = m.ReadInt32(false);
+                    this.Offset = (m.ReadByte() << 8) | m.ReadByte();
+                    this.Count = (m.ReadByte() << 8) | m.ReadByte();
                     return true;
                 }
             }

@@ -288,7 +288,7 @@ namespace Bravevia.IMotion.Servo
         {
             if (this.Driver.Communicator.ReadAlarms(axis, mode, out int[] latest))
             {
-                this.InitHistoryAlarms(axis, latest);
+                this.InitAlarms(axis, latest);
                 return true;
             }
             return false;
@@ -308,7 +308,7 @@ namespace Bravevia.IMotion.Servo
         {
             if (this.Driver.Communicator.ReadHistoryAlarms(axis, mode, out int[] latest))
             {
-                this.InitAlarms(axis, latest);
+                this.InitHistoryAlarms(axis, latest);
                 return true;
             }
             return false;

@@ -231,6 +231,9 @@ namespace Bravevia.IMotion.Servo
             {
                 if (Enabled)
                 {
+                    // A loop command can come back before its upload ran: it stays queued once
+                    // (its Results hold every chunk) instead of being finalized as failed.
+                    if (commands.Contains(command)) return;
                     // A queued copy with equal or lower priority value is replaced by the new
                     // command.
                     Remove(commands, command.CmdCode, command.GUID, ExecuteModeHelper.Priority(command.ExecuteMode));

@@ -1,0 +1,120 @@
+// Example caller of the servo library: opens the drive's serial port, identifies the drive, sets up
+// AppService and runs the targets' jobs; then drives the bench power supply through HSPYChannel.
+// Usage: mono ServoExample.exe [DRIVE_PORT] [PSU_PORT]   (defaults /dev/ttyS40, /dev/ttyS41)
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Bravevia.IMotion.Data;
+using Bravevia.IMotion.Servo;
+
+namespace ServoExample
+{
+    /// <summary>The power supply on a named port (HSPYChannel itself takes the first port found).</summary>
+    class PowerSupplyChannel : HSPYChannel
+    {
+        public PowerSupplyChannel(string portName) => Transmitter = new SerialPortTransmitter(portName) { BaudRate = 9600 };
+    }
+
+    static class Program
+    {
+        static int Main(string[] args)
+        {
+            string port = args.Length > 0 ? args[0] : "/dev/ttyS40", psuPort = args.Length > 1 ? args[1] : "/dev/ttyS41";
+            const byte axis = 0;
+
+            // Identify the drive
+            var transmitter = new SerialPortTransmitter(port);
+            var info = transmitter.GetChannel().GetDeviceInfo();
+            if (info == null || info.UnknownModel)
+            {
+                Console.WriteLine($"no drive on {port}");
+                return 1;
+            }
+            Console.WriteLine($"drive: {info.OriginalModel} series {info.SeriesNo} DSP {info.DSPVersion} FPGA {info.FPGAVersion} boot={info.IsBoot} registers {info.RegisterCount}");
+            AppService.Initialize(info);
+            var driver = AppService.Driver;
+            Console.WriteLine($"connect: {driver.Connect()} ({driver.DisplayedModel}, {driver.ServoAxisNum} axis)");
+
+            // Parameters: read, write one, save, reset to defaults
+            var pt = AppService.ParameterTarget;
+            var prs = pt.EffectiveParameters.Where(p => p.Axis == axis).ToArray();
+            Console.WriteLine($"parameters: read EEP {pt.ReadEEPValues(prs, ExecuteMode.Sync, true)}, properties {pt.ReadInfoValues(prs, ExecuteMode.Sync)}, RAM {pt.ReadRAMValues(prs, ExecuteMode.Sync)}");
+            foreach (var p in prs.Take(4))
+                Console.WriteLine($"  Pr{p.PrIndex}.{p.PrSubIndex:D2} {p.Names?.FirstOrDefault()}: EEP {p.EEPValue} RAM {p.RAMValue} default {p.DEFValue} [{p.Min}..{p.Max}]");
+            var gain = pt.GetParameter(axis, 1, 0);
+            gain.WriteSync(600);
+            Console.WriteLine($"  write Pr1.00 = 600: RAM now {gain.ReadRam()}");
+            gain.EEPValue = 650;
+            Console.WriteLine($"  save: {pt.Save(axis, ExecuteMode.Sync)}, EEP read back {gain.ReadEEPValueSync()}");
+            Console.WriteLine($"  reset to defaults: {pt.RollBackParam(axis, ExecuteMode.Sync, out var code)} (code {code}), EEP now {gain.ReadEEPValueSync()}");
+
+            // Status and monitor values
+            var bt = AppService.BaseTarget;
+            var tt = AppService.TrialRunTarget;
+            tt.ReadServoStatus(axis, ExecuteMode.Sync, out var status);
+            bt.ReadDriverLVT(axis, ExecuteMode.Sync, out var lvt);
+            bt.ReadAxisName(axis, ExecuteMode.Sync, out var name);
+            bt.ReadAxisAddress(axis, ExecuteMode.Sync, out var address);
+            Console.WriteLine($"status: 0x{status?.Status:X} boot={status?.IsBoot}; axis '{name}' address {address?.Address}; bus {lvt?.SupplyVoltage} V, {lvt?.DriverTemperature} °C");
+
+            // Trial run: jog forward for a while
+            Console.WriteLine($"trial run: window {tt.EnableTrialRun(true)}, speed {tt.SetParameter(axis, TrialRunUse.Motion, TrialParam.SpeedJog, 300)}, servo on {tt.TurnOnServo(axis)}, jog + {tt.JogTrialRun(axis, true)}");
+            for (int i = 0; i < 5; i++)
+            {
+                bt.ReadSpeed(axis, ExecuteMode.Sync, out var speed);
+                bt.ReadCmdPulse(axis, ExecuteMode.Sync, out var pulse);
+                Console.WriteLine($"  speed {speed}, command pulse {pulse}");
+            }
+            tt.ReadTrialRunState(axis, ExecuteMode.Sync, out var state);
+            tt.ReadServoStatus(axis, ExecuteMode.Sync, out status);
+            Console.WriteLine($"  state: moving {state.Moving}, position {state.CurPulse}; servo on {tt.ServoON[axis]}");
+            Console.WriteLine($"  stop {tt.StopTrialRun(axis)}, servo off {tt.TurnOffServo(axis)}, window {tt.EnableTrialRun(false)}");
+
+            // Wave capture: two channels, 200 samples
+            var wt = AppService.WaveTarget;
+            var done = new ManualResetEvent(false);
+            wt.OnWaveDataReadingComplete += () => done.Set();
+            var started = wt.BeginMonitor(1, new[] { new WaveAddress(0xFF000005, 32), new WaveAddress(0xFF000007, 32) }, null, 200, out var msg);
+            var complete = done.WaitOne(10000);
+            Console.WriteLine($"wave: start {started} {msg}, complete {complete}");
+            foreach (var pair in wt.WaveData)
+            {
+                pair.Value.ReadAll(out var values);
+                Console.WriteLine($"  0x{pair.Key.Address:X8}: {values.Count} samples, first {string.Join(" ", values.Take(6))}");
+            }
+            Console.WriteLine($"  stop {wt.EndMonitor()}");
+
+            // Alarms
+            var at = AppService.AlarmTarget;
+            at.ReadAlarms(axis);
+            at.ReadHistoryAlarms(axis);
+            Console.WriteLine($"alarms: current [{string.Join(",", at.Alarms[axis].Select(p => p.ToString("X2")))}], history [{string.Join(",", at.HistoryAlarms[axis].Select(p => p.ToString("X2")))}]");
+            Console.WriteLine($"  clear {at.ClearAlarms(axis)}, clear history {at.ClearHistoryAlarms(axis)}");
+            at.ReadAlarms(axis);
+            at.ReadHistoryAlarms(axis);
+            Console.WriteLine($"  now current [{string.Join(",", at.Alarms[axis])}], history [{string.Join(",", at.HistoryAlarms[axis])}]");
+
+            // Firmware: write a small image file, reset into boot, upgrade, reset back
+            var file = Path.Combine(Path.GetTempPath(), "servo-example-firmware.hex");
+            var image = Enumerable.Range(0, 1000).Select(n => (byte)(n * 7)).ToArray();
+            File.WriteAllText(file, string.Concat(image.Select(b => b.ToString("X2"))), Encoding.ASCII);
+            var firmware = new Firmware { Code = 1, Description = "DSP", FrameLength = 192, FileName = file, FileData = File.ReadAllBytes(file) };
+            var ft = AppService.FirmwareTarget;
+            ft.FirmwareUpgrading += (s, e) => { if (e.Status == UpgradeStatus.Success || e.Status == UpgradeStatus.Failed) Console.WriteLine($"  progress: {e.Status} {e.Progress:0}% {e.Message}"); };
+            Console.WriteLine($"firmware: reset into boot {ft.ResetSoftware(true)}, mode {driver.Mode}");
+            Console.WriteLine($"  upgrade {file} ({image.Length} bytes): {ft.Upgrade(firmware)}");
+            Console.WriteLine($"  reset to normal {ft.ResetSoftware(false)}, mode {driver.Mode}, DSP {driver.DspVersion}");
+
+            // Bench power supply (Modbus RTU)
+            var psu = new PowerSupplyChannel(psuPort);
+            Console.WriteLine($"power supply: set 24.0 V / 2.5 A {psu.SetVoltageAndCurrent(24.0, 2.5)}, output on {psu.OperatePowerSwitch(true)}");
+            Console.WriteLine(psu.ReadSetVoltageAndCurrent(out var volts, out var amps) ? $"  read back {volts} V, {amps} A" : "  read failed");
+            Console.WriteLine($"  output off {psu.OperatePowerSwitch(false)}");
+
+            AppService.Clear();
+            return 0;
+        }
+    }
+}

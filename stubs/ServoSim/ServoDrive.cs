@@ -1,0 +1,284 @@
+// The drive: the serial handshake of Channel.Transmit seen from the drive's side, and the drive's state.
+// Host: ENQ -> drive: EOT; host: [len][code][axis][data len bytes][sum] -> drive: ACK ENQ (NAK on a bad sum);
+// host: EOT -> drive: [len][code][axis][data][error][sum] -> host: ACK (NAK and a resend on a bad sum).
+// The two's-complement sum makes the whole frame add up to 0. Integers are little-endian.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace ServoSim
+{
+    public sealed class ServoDrive
+    {
+        const byte ENQ = 0x05, EOT = 0x04, ACK = 0x06, NAK = 0x15;
+        const byte OK = 0x00, PROTECTED = 0x01, UNSUPPORTED = 0x03, BUSY = 0x04, NOT_BOOT = 0x20;
+
+        public sealed class Param { public int Min, Max, Def, Eep, Ram; public ushort Attribute; }
+
+        public Action<byte[]> Output = _ => { };
+        public bool Verbose;
+
+        // Faults, for the handshake's error paths: replies sent with a wrong sum, requests left unanswered.
+        public int CorruptReplies, SilentRequests;
+        // What the drive saw.
+        public int NaksReceived, BadFrames, Requests;
+
+        // State
+        public bool Boot;
+        public string Model = "CDA042", SeriesNo = "2024120001", MotorModel = "MSM-0401", Company = "Bravevia";
+        public string AxisName = "X";
+        public uint AxisAddress = 1;
+        public int RegisterCount = 3, RegisterRemain = 0xFFFF;
+        public readonly Dictionary<(int, int), Param> Parameters = new Dictionary<(int, int), Param>();
+        public bool EepFlushPending;
+        public readonly Dictionary<int, int> TrialParams = new Dictionary<int, int>();
+        public bool TrialWindow, ServoOn;
+        public int JogDirection, Position, MinPulse = -1073741823, MaxPulse = 1073741823;
+        public List<int> Alarms = new List<int> { 0x21 }, History = new List<int> { 0x10, 0x21 };
+        public byte[] AlarmMasks = new byte[32];
+        public bool WaveRunning;
+        public uint[] WaveAddresses = new uint[0];
+        public int WaveSample;
+        public int FirmwareFrames, FirmwareBytes;
+        public byte FirmwareType;
+
+        enum State { Idle, Length, Frame, WaitEot, WaitAck }
+        State state;
+        int length;
+        readonly List<byte> frame = new List<byte>();
+        byte[] reply;
+
+        public ServoDrive(string catalogSql = null)
+        {
+            var rows = Regex.Matches(catalogSql ?? "", @"INSERT INTO Parameter_Info VALUES \((.*)\);")
+                .Cast<Match>().Select(m => Regex.Matches(m.Groups[1].Value, @"'[^']*'|[^,\s]+").Cast<Match>().Select(p => p.Value).ToArray()).ToList();
+            if (rows.Count == 0)
+                rows.Add(new[] { "'1'", "1", "0", "''", "''", "0", "30000", "480", "0", "1", "1", "0", "1" });
+            foreach (var r in rows)
+            {
+                int v(int i) => int.Parse(r[i]);
+                var def = v(7);
+                Parameters[(v(1), v(2))] = new Param { Min = v(5), Max = v(6), Def = def, Eep = def, Ram = def, Attribute = (ushort)((v(11) << 8) | (v(12) << 9)) };
+            }
+        }
+
+        public void Input(byte[] data, int count)
+        {
+            lock (this)
+                for (int i = 0; i < count; i++) Feed(data[i]);
+        }
+
+        void Send(params byte[] data)
+        {
+            if (Verbose) Console.WriteLine("> {0}", BitConverter.ToString(data));
+            Output(data);
+        }
+
+        void Feed(byte b)
+        {
+            switch (state)
+            {
+                case State.Length:
+                    length = b; frame.Clear(); state = State.Frame;
+                    return;
+                case State.Frame:
+                    frame.Add(b);
+                    if (frame.Count < length + 3) return;
+                    state = State.Idle;
+                    if ((byte)(length + frame.Sum(p => p)) != 0) { BadFrames++; Send(NAK); return; }
+                    Requests++;
+                    if (Verbose) Console.WriteLine("< {0:X2}-{1}", length, BitConverter.ToString(frame.ToArray()));
+                    reply = Handle(frame[0], frame[1], frame.Skip(2).Take(length).ToArray());
+                    Send(ACK, ENQ);
+                    state = State.WaitEot;
+                    return;
+                case State.WaitEot when b == EOT:
+                    var r = (byte[])reply.Clone();
+                    if (CorruptReplies > 0) { CorruptReplies--; r[r.Length - 1] ^= 0x5A; }
+                    Send(r);
+                    state = State.WaitAck;
+                    return;
+                case State.WaitAck when b == ACK:
+                    state = State.Idle;
+                    return;
+                case State.WaitAck when b == NAK:
+                    NaksReceived++; state = State.Idle;
+                    return;
+            }
+            if (b != ENQ) return;   // anything else out of turn is dropped; a new ENQ starts over
+            if (SilentRequests > 0) { SilentRequests--; state = State.Idle; return; }
+            Send(EOT);
+            state = State.Length;
+        }
+
+        /// <summary>Runs one request; the reply frame carries the data and the error code last.</summary>
+        byte[] Handle(byte code, byte axis, byte[] data)
+        {
+            var rd = new BinaryReader(new MemoryStream(data));
+            var m = new MemoryStream();
+            var w = new BinaryWriter(m);
+            byte err = OK;
+            try { err = Run(code, rd, w); }
+            catch (EndOfStreamException) { err = UNSUPPORTED; }
+            w.Flush();
+            var body = m.ToArray();
+            var f = new byte[body.Length + 5];
+            f[0] = (byte)(body.Length + 1); f[1] = code; f[2] = axis;
+            body.CopyTo(f, 3);
+            f[f.Length - 2] = err;
+            f[f.Length - 1] = (byte)-f.Take(f.Length - 1).Sum(p => p);
+            return f;
+        }
+
+        static void Ascii(BinaryWriter w, string s, int n) { var b = new byte[n]; Encoding.ASCII.GetBytes(s).Take(n).ToArray().CopyTo(b, 0); w.Write(b); }
+        static string Ascii(BinaryReader r, int n) => Encoding.ASCII.GetString(r.ReadBytes(n)).Trim('\0');
+
+        void Property(BinaryWriter w, int a, int n, Param p)
+        {
+            w.Write((byte)a); w.Write((byte)n); w.Write(p.Ram); w.Write(p.Min); w.Write(p.Max); w.Write(p.Attribute);
+        }
+
+        /// <summary>Drive time advances one step per request: a jog moves the position, wave samples accrue.</summary>
+        void Tick()
+        {
+            if (ServoOn && JogDirection != 0)
+                Position = Math.Max(MinPulse, Math.Min(MaxPulse, Position + JogDirection * (TrialParams.TryGetValue(4, out var s) ? s : 100)));
+        }
+
+        int Speed => ServoOn ? JogDirection * (TrialParams.TryGetValue(4, out var s) ? s : 100) : 0;
+
+        byte Run(byte code, BinaryReader r, BinaryWriter w)
+        {
+            Tick();
+            if (Boot && code != 0x01 && code != 0x02 && code != 0x03 && code != 0x05 && code != 0x06 && code != 0x20) return NOT_BOOT;
+            switch (code)
+            {
+                case 0x01: if (Boot) w.Write(new byte[] { 1, 2 }); else w.Write(new byte[] { 1, 23, 4, 2, 5, 1 }); return OK;   // DSP 1.23.4, FPGA 2.05.1 / boot 1.2
+                case 0x02: Boot = r.ReadBoolean(); WaveRunning = false; ServoOn = false; if (Boot) FirmwareFrames = FirmwareBytes = 0; return OK;
+                case 0x03:
+                    if (!Boot) return NOT_BOOT;
+                    FirmwareType = r.ReadByte();
+                    FirmwareFrames++; FirmwareBytes += r.ReadBytes(255).Length;
+                    return OK;
+                case 0x04: r.ReadInt32(); return OK;
+                case 0x05: Ascii(w, Model, 32); Ascii(w, SeriesNo, 16); return OK;
+                case 0x06:
+                    var sn = r.ReadBytes(32); var month = r.ReadUInt16(); var make = r.ReadUInt16(); var number = r.ReadUInt16();
+                    if (r.ReadByte() == 1) return PROTECTED;
+                    Model = Encoding.ASCII.GetString(sn).Trim('\0'); SeriesNo = $"{month:D4}{make:D4}{number:D5}";
+                    return OK;
+                case 0x07: w.Write((ushort)RegisterCount); w.Write((ushort)RegisterRemain); Ascii(w, Company, 32); return OK;
+                case 0x08: r.ReadBytes(16); if (r.ReadByte() == 2) RegisterCount++; return OK;
+                case 0x09: Ascii(w, $"alarm history: {string.Join(",", History.Select(p => p.ToString("X2")))}", 48); return OK;
+                case 0x10: w.Write(AxisAddress); return OK;
+                case 0x11: AxisAddress = (ushort)r.ReadInt16(); return OK;
+                case 0x12: Ascii(w, AxisName, 16); return OK;
+                case 0x13: if (r.ReadByte() == 1) return PROTECTED; AxisName = Ascii(r, 16); return OK;
+                case 0x16: return OK;
+                case 0x17: Ascii(w, MotorModel, 32); return OK;
+                case 0x18: MotorModel = Ascii(r, 32); return OK;
+                case 0x20:
+                    w.Write(ServoOn ? 0x83 : 0); w.Write((byte)((Boot ? 1 : 0) | 0));
+                    return OK;
+                case 0x21: w.Write(Position); return OK;
+                case 0x22: w.Write(Position - Speed / 10); return OK;
+                case 0x23: w.Write((short)(ServoOn ? 125 : 0)); w.Write((short)0); w.Write((short)3105); w.Write((short)352); return OK;
+                case 0x24: w.Write((short)Speed); return OK;
+                case 0x25: w.Write((short)(ServoOn ? 12 * JogDirection : 0)); return OK;
+                case 0x26: w.Write(Speed / 10); w.Write(0); return OK;
+                case 0x27: case 0x28: w.Write(ServoOn ? 1u : 0u); w.Write(ServoOn ? 1u : 0u); return OK;
+                case 0x2A: return OK;
+                case 0x2B: w.Write((short)250); w.Write((short)-120); return OK;
+                case 0x2D: w.Write(Position & 0x7FFFFF); w.Write(Position >> 23); w.Write((byte)0); return OK;
+                case 0x2E: w.Write((short)356); w.Write((short)1800); w.Write(Position & 0x7FFFFF); w.Write((byte)0); return OK;
+                case 0x30: TrialParams[r.ReadByte()] = r.ReadInt32(); MinPulse = TrialParams.TryGetValue(14, out var lo) ? lo : MinPulse; MaxPulse = TrialParams.TryGetValue(15, out var hi) ? hi : MaxPulse; return OK;
+                case 0x31: w.Write((sbyte)JogDirection); w.Write(MinPulse); w.Write(Position); w.Write(MaxPulse); return OK;
+                case 0x32:
+                    if (!TrialWindow) return PROTECTED;
+                    switch (r.ReadByte())
+                    {
+                        case 0: ServoOn = false; JogDirection = 0; break;
+                        case 1: ServoOn = true; break;
+                        case 2: case 4: case 6: JogDirection = ServoOn ? 1 : 0; break;
+                        case 3: case 5: case 7: JogDirection = ServoOn ? -1 : 0; break;
+                        default: JogDirection = 0; break;
+                    }
+                    return OK;
+                case 0x33: TrialWindow = r.ReadBoolean(); if (!TrialWindow) { ServoOn = false; JogDirection = 0; } return OK;
+                case 0x60: case 0x65: case 0x66:
+                    {
+                        int a = r.ReadByte(), n = r.ReadByte();
+                        if (!Parameters.TryGetValue((a, n), out var p)) return 0x02;
+                        if (code == 0x66) Property(w, a, n, p); else w.Write(code == 0x60 ? p.Ram : p.Eep);
+                        return OK;
+                    }
+                case 0x61:
+                    {
+                        int a = r.ReadByte(), n = r.ReadByte(), value = r.ReadInt32();
+                        if (!Parameters.TryGetValue((a, n), out var p) || value < p.Min || value > p.Max || (p.Attribute & 0x100) != 0) return 0x02;
+                        p.Ram = value;
+                        return OK;
+                    }
+                case 0x67: case 0x6A: case 0x6B:
+                    {
+                        var count = r.ReadByte();
+                        for (int i = 0; i < count; i++)
+                        {
+                            int a = r.ReadByte(), n = r.ReadByte();
+                            if (!Parameters.TryGetValue((a, n), out var p)) return 0x02;
+                            if (code == 0x67) Property(w, a, n, p);
+                            else { w.Write((byte)a); w.Write((byte)n); w.Write(code == 0x6A ? p.Eep : p.Def); }
+                        }
+                        return OK;
+                    }
+                case 0x68:
+                    {
+                        var count = r.ReadByte();
+                        var items = Enumerable.Range(0, count).Select(i => (a: (int)r.ReadByte(), n: (int)r.ReadByte(), v: r.ReadInt32())).ToList();
+                        if (items.Any(q => !Parameters.TryGetValue((q.a, q.n), out var p) || q.v < p.Min || q.v > p.Max)) return 0x02;
+                        items.ForEach(q => Parameters[(q.a, q.n)].Ram = q.v);
+                        return OK;
+                    }
+                case 0x62: case 0x69:
+                    // Long operations: the first request (operate 1) starts it and answers busy; a poll (operate 2) finds it done.
+                    if (r.ReadByte() == 1) { EepFlushPending = true; return BUSY; }
+                    if (!EepFlushPending) return OK;
+                    EepFlushPending = false;
+                    foreach (var p in Parameters.Values)
+                        if (code == 0x62) p.Eep = p.Ram; else p.Eep = p.Ram = p.Def;
+                    return OK;
+                case 0x70:
+                    {
+                        var action = r.ReadByte(); r.ReadByte();
+                        var addresses = Enumerable.Range(0, 4).Select(i => { var a = r.ReadUInt32(); r.ReadByte(); return a; }).Where(a => a != 0).ToArray();
+                        if (action == 1) { WaveAddresses = addresses; WaveSample = 0; WaveRunning = true; }
+                        else WaveRunning = false;
+                        return OK;
+                    }
+                case 0x71:
+                    {
+                        var channels = WaveRunning ? WaveAddresses.Length : 0;
+                        var perPoll = channels == 0 ? 0 : Math.Min(40, (250 - 1 - 2 * channels) / (4 * channels));   // a reply holds at most 255 bytes
+                        w.Write((byte)channels);
+                        for (int c = 0; c < channels; c++) w.Write((ushort)perPoll);
+                        for (int c = 0; c < channels; c++)
+                            for (int i = 0; i < perPoll; i++)
+                                w.Write((int)Math.Round(1000 * Math.Sin((WaveSample + i) * 2 * Math.PI / 64 + c * Math.PI / 2)));
+                        WaveSample += perPoll;
+                        return OK;
+                    }
+                case 0x72: return OK;
+                case 0x80: Alarms.ForEach(p => w.Write((ushort)p)); return OK;
+                case 0x81: History.ForEach(p => w.Write((ushort)p)); return OK;
+                case 0x82: History.Clear(); return OK;
+                case 0x83: Alarms.Clear(); return OK;
+                case 0x84: w.Write(AlarmMasks); return OK;
+                case 0x85: AlarmMasks = r.ReadBytes(32); return OK;
+                default: return UNSUPPORTED;
+            }
+        }
+    }
+}

@@ -1,0 +1,142 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Bravevia.IMotion.Data;
+using Bravevia.IMotion.Servo;
+using ServoSim;
+using Xunit;
+
+namespace Bravevia.IMotion.Tests.Channel
+{
+    /// <summary>
+    /// The library's jobs through AppService, Driver, Communicator and Channel against the drive stand-in.
+    /// </summary>
+    [Collection("Servo commands")]
+    public class ServoJobTests : IDisposable
+    {
+        private const byte Axis = 0;
+        private readonly ServoDrive drive = new ServoDrive(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../003_BraveviaIMotionConfig/data/iMotion(zh-CN).sql")));
+        private readonly DeviceInfo info;
+
+        public ServoJobTests()
+        {
+            var link = new SimLink(drive.Input, output => drive.Output = output);
+            info = link.GetChannel().GetDeviceInfo();
+            AppService.Initialize(info);
+            Assert.True(AppService.Driver.Connect());
+        }
+
+        public void Dispose() => AppService.Clear();
+
+        [Fact]
+        public void DeviceInfoIdentifiesTheDrive()
+        {
+            Assert.Equal("CDA042", info.OriginalModel);
+            Assert.Equal("2024120001", info.SeriesNo);
+            Assert.Equal("1.23.4", info.DSPVersion);
+            Assert.Equal(false, info.IsBoot);
+            Assert.Equal(3, info.RegisterCount);
+            Assert.Equal("CDA-042", AppService.Driver.DisplayedModel);
+        }
+
+        [Fact]
+        public void ParametersAreReadWrittenSavedAndReset()
+        {
+            var pt = AppService.ParameterTarget;
+            var prs = pt.EffectiveParameters.Where(p => p.Axis == Axis).ToArray();
+            drive.Parameters[(1, 1)].Eep = 275;
+            Assert.True(pt.ReadEEPValues(prs, ExecuteMode.Sync, true));
+            Assert.True(pt.ReadInfoValues(prs, ExecuteMode.Sync));
+            var speedGain = pt.GetParameter(Axis, 1, 1);
+            Assert.Equal("275", speedGain.EEPValue.ToString());
+            Assert.Equal("32767", speedGain.Max.ToString());
+
+            var gain = pt.GetParameter(Axis, 1, 0);
+            gain.WriteSync(600);
+            Assert.Equal(600, drive.Parameters[(1, 0)].Ram);
+            gain.EEPValue = 650;
+            Assert.True(pt.Save(Axis, ExecuteMode.Sync));
+            Assert.Equal(650, drive.Parameters[(1, 0)].Eep);
+
+            Assert.True(pt.RollBackParam(Axis, ExecuteMode.Sync, out var code));
+            Assert.Equal(0, code);
+            Assert.Equal(480, drive.Parameters[(1, 0)].Eep);
+            Assert.Equal("480", gain.ReadEEPValueSync().ToString());
+        }
+
+        [Fact]
+        public void TrialRunJogMovesTheAxisAndMonitorValuesFollow()
+        {
+            var tt = AppService.TrialRunTarget;
+            var bt = AppService.BaseTarget;
+            Assert.True(tt.EnableTrialRun(true));
+            Assert.True(tt.SetParameter(Axis, TrialRunUse.Motion, TrialParam.SpeedJog, 300));
+            Assert.True(tt.TurnOnServo(Axis));
+            Assert.True(tt.JogTrialRun(Axis, true));
+            Assert.True(tt.ReadServoStatus(Axis, ExecuteMode.Sync, out var status));
+            Assert.Equal(0x83, status.Status);
+            Assert.True(bt.ReadSpeed(Axis, ExecuteMode.Sync, out var speed));
+            Assert.Equal(300, speed);
+            Assert.True(bt.ReadDriverLVT(Axis, ExecuteMode.Sync, out var lvt));
+            Assert.Equal(310.5, lvt.SupplyVoltage);
+            tt.ReadTrialRunState(Axis, ExecuteMode.Sync, out var state);
+            Assert.Equal(1, state.Moving);
+            Assert.Equal(drive.Position, state.CurPulse);
+            Assert.True(state.CurPulse > 0);
+
+            Assert.True(tt.StopTrialRun(Axis) && tt.TurnOffServo(Axis) && tt.EnableTrialRun(false));
+            Assert.False(drive.ServoOn);
+            Assert.True(bt.ReadSpeed(Axis, ExecuteMode.Sync, out speed));
+            Assert.Equal(0, speed);
+        }
+
+        [Fact]
+        public void WaveCaptureCollectsTheRequestedSamples()
+        {
+            var wt = AppService.WaveTarget;
+            var done = new ManualResetEvent(false);
+            wt.OnWaveDataReadingComplete += () => done.Set();
+            Assert.True(wt.BeginMonitor(1, new[] { new WaveAddress(0xFF000005, 32), new WaveAddress(0xFF000007, 32) }, null, 100, out _));
+            Assert.True(done.WaitOne(10000));
+            var speed = wt.WaveData.Single(p => p.Key.Address == 0xFF000005).Value;
+            Assert.True(speed.ReadAll(out var values));
+            Assert.Equal(100, values.Count);
+            Assert.Equal(Math.Round(1000 * Math.Sin(5 * 2 * Math.PI / 64)), values[5]);
+            Assert.True(wt.EndMonitor());
+            Assert.False(drive.WaveRunning);
+        }
+
+        [Fact]
+        public void AlarmsAreReadAndCleared()
+        {
+            var at = AppService.AlarmTarget;
+            Assert.True(at.ReadAlarms(Axis));
+            Assert.True(at.ReadHistoryAlarms(Axis));
+            Assert.Equal(new[] { 0x21 }, at.Alarms[Axis]);
+            Assert.Equal(new[] { 0x10, 0x21 }, at.HistoryAlarms[Axis]);
+            Assert.True(at.ClearAlarms(Axis));
+            Assert.True(at.ClearHistoryAlarms(Axis));
+            Assert.Empty(drive.Alarms);
+            Assert.Empty(drive.History);
+        }
+
+        [Fact]
+        public void FirmwareIsUpgradedInBootMode()
+        {
+            var ft = AppService.FirmwareTarget;
+            var image = Enumerable.Range(0, 600).Select(n => (byte)n).ToArray();
+            var firmware = new Firmware { Code = 1, FrameLength = 192, FileData = Encoding.ASCII.GetBytes(string.Concat(image.Select(b => b.ToString("X2")))) };
+            Assert.False(ft.Upgrade(firmware));   // not in boot mode
+            Assert.True(ft.ResetSoftware(true));
+            Assert.True(drive.Boot);
+            Assert.True(AppService.Driver.Mode.HasFlag(DriverMode.Boot));
+            Assert.True(ft.Upgrade(firmware));
+            Assert.Equal(600, drive.FirmwareBytes);
+            Assert.Equal(5, drive.FirmwareFrames);   // 16 + 3 x 192 + 8
+            Assert.True(ft.ResetSoftware(false));
+            Assert.False(drive.Boot);
+        }
+    }
+}
