@@ -64,7 +64,7 @@ INSERT INTO Parameter_Info VALUES ('1', 0, 2, '节点号', '', 1, 127, 1, 0, 1, 
 INSERT INTO Parameter_Info VALUES ('1', 1, 0, '位置环增益', '0.1/s', 0, 30000, 480, 0, 1, 1, 0, 1);
 INSERT INTO Parameter_Info VALUES ('1', 1, 1, '速度环增益', '0.1Hz', 1, 32767, 270, 0, 1, 1, 0, 1);
 INSERT INTO Parameter_Info VALUES ('1', 1, 2, '速度积分时间常数', '0.1ms', 1, 10000, 210, 0, 1, 1, 0, 1);
-INSERT INTO Parameter_Info VALUES ('1', 2, 0, '最大转速', 'rpm', 0, 10000, 6000, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 2, 0, '最大转速', 'rpm', 0, 10000, 10000, 0, 1, 1, 0, 1);
 INSERT INTO Parameter_Info VALUES ('1', 2, 1, '转矩限制', '%', 0, 500, 300, 0, 1, 1, 0, 1);
 INSERT INTO Parameter_Info VALUES ('1', 2, 2, '速度偏置', 'rpm', -1000, 1000, 0, 1, 1, 1, 0, 1);
 INSERT INTO Parameter_Info VALUES ('1', 3, 0, '软件版本', '', 0, 65535, 0, 0, 1, 1, 1, 0);

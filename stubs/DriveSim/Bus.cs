@@ -192,6 +192,7 @@ namespace DriveSim
         public const int RecordSize = 76;
         readonly Bus bus;
         readonly TcpListener listener;
+        public string Endpoint => listener.LocalEndpoint.ToString();   // port 0 in the address = a free port
 
         public CxServer(Bus bus, string addr)
         {

@@ -31,6 +31,7 @@ namespace DriveSim
         public byte Node => Boot ? (byte)1 : AppNode;
         public uint NomBps = 1000000, DatBps = 5000000;
         public double TickMs = 10;
+        public double SpeedCap = double.PositiveInfinity;   // a faulty drive: the motor never turns faster
         public byte[] Version = { 1, 2, 3 };
         static readonly byte[] BootVersion = { 0, 9, 1 };
         public byte RxErr, TxErr;
@@ -426,6 +427,7 @@ namespace DriveSim
                 spd = Toward(spd, 0, 0.5 * h);   // coasting
                 spdCmd = spd;
             }
+            spd = Math.Max(-SpeedCap, Math.Min(SpeedCap, spd));
             pos += spd / 60000.0 * CountsPerRev * h;
             if (!(enabled && mode == 1)) posCmd = pos;
             double tq = !enabled ? 0 : mode == 3 ? tgtTorque : J * (spd - prev) / h + B * spd + (Math.Abs(spd) > 1 ? C * Math.Sign(spd) : 0);

@@ -1,6 +1,7 @@
 // Stand-in for a servo drive on a CAN-FD bus, reachable through two adapter stand-ins (SLCAN pty, CX library).
 // Usage: mono DriveSim.exe [--node N] [--model TEXT] [--pty-link PATH|none] [--cx HOST:PORT|none]
-//                          [--catalog FILE.sql] [--tick-ms MS] [--verbose]
+//                          [--catalog FILE.sql] [--tick-ms MS] [--speed-cap RPM] [--verbose] [--exit-on-eof]
+// --speed-cap: a faulty drive whose motor never turns faster than RPM (DRIVESIM_SPEED_CAP).
 // Environment defaults: DRIVESIM_PTY_LINK (/dev/ttyACM9), DRIVESIM_CX_ADDR (127.0.0.1:29536), DRIVESIM_CATALOG.
 using System;
 using System.IO;
@@ -21,7 +22,7 @@ INSERT INTO Parameter_Info VALUES ('1', 0, 2, '', '', 1, 127, 1, 0, 1, 1, 0, 1);
 INSERT INTO Parameter_Info VALUES ('1', 1, 0, '', '', 0, 30000, 480, 0, 1, 1, 0, 1);
 INSERT INTO Parameter_Info VALUES ('1', 1, 1, '', '', 1, 32767, 270, 0, 1, 1, 0, 1);
 INSERT INTO Parameter_Info VALUES ('1', 1, 2, '', '', 1, 10000, 210, 0, 1, 1, 0, 1);
-INSERT INTO Parameter_Info VALUES ('1', 2, 0, '', '', 0, 10000, 6000, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 2, 0, '', '', 0, 10000, 10000, 0, 1, 1, 0, 1);
 INSERT INTO Parameter_Info VALUES ('1', 2, 1, '', '', 0, 500, 300, 0, 1, 1, 0, 1);
 INSERT INTO Parameter_Info VALUES ('1', 2, 2, '', '', -1000, 1000, 0, 1, 1, 1, 0, 1);
 INSERT INTO Parameter_Info VALUES ('1', 3, 0, '', '', 0, 65535, 0, 0, 1, 1, 1, 0);
@@ -46,6 +47,7 @@ INSERT INTO Parameter_Info VALUES ('1', 3, 0, '', '', 0, 65535, 0, 0, 1, 1, 1, 0
             {
                 AppNode = byte.Parse(Arg("--node", "DRIVESIM_NODE", "1")),
                 TickMs = double.Parse(Arg("--tick-ms", "DRIVESIM_TICK_MS", "10"), System.Globalization.CultureInfo.InvariantCulture),
+                SpeedCap = double.Parse(Arg("--speed-cap", "DRIVESIM_SPEED_CAP", "Infinity"), System.Globalization.CultureInfo.InvariantCulture),
             };
             var bus = new Bus(drive) { Verbose = Array.IndexOf(args, "--verbose") >= 0 };
 
@@ -61,14 +63,20 @@ INSERT INTO Parameter_Info VALUES ('1', 3, 0, '', '', 0, 65535, 0, 0, 1, 1, 1, 0
             string cx = Arg("--cx", "DRIVESIM_CX_ADDR", "127.0.0.1:29536");
             if (cx != "none")
             {
-                new CxServer(bus, cx);
-                Console.WriteLine("CX {0}", cx);
+                var server = new CxServer(bus, cx);
+                Console.WriteLine("CX {0}", server.Endpoint);
             }
 
             Console.WriteLine("CATALOG {0} ({1} parameters)", catalog ?? "built-in", table.Count);
             Console.WriteLine("READY node {0} model {1} bit rate {2}/{3}", drive.AppNode, Arg("--model", "DRIVESIM_MODEL", "CDA042"), drive.NomBps, drive.DatBps);
             Console.Out.Flush();
             Console.CancelKeyPress += (s, e) => pty?.RemoveLink();
+            if (Array.IndexOf(args, "--exit-on-eof") >= 0)   // a parent that dies closes our stdin: stop with it
+            {
+                while (Console.In.ReadLine() != null) { }
+                pty?.RemoveLink();
+                return 0;
+            }
             Thread.Sleep(Timeout.Infinite);
             return 0;
         }

@@ -242,6 +242,9 @@ namespace Bravevia.IMotion.CAN.Common
             SelectSlot(slot);
             FitTabButtonWidths();
             ApplyWorkspaceColumnWidths();
+            // Shown once its pane column has its width: under Mono a borderless embedded form that is
+            // visible while its column grows from zero width recurses until the stack overflows.
+            embedded.Show();
             ApplyHostedActiveStates();
             return true;
         }
@@ -328,7 +331,6 @@ namespace Bravevia.IMotion.CAN.Common
             embedded.Dock = DockStyle.Fill;
             embedded.Text = string.Empty;
             panel.Controls.Add(embedded);
-            embedded.Show();
 
             // Register the panel and tab item before the tab button; the button selects its tab through Click only.
             stc.Controls.Add(panel);

@@ -1,0 +1,50 @@
+using System.IO;
+using System.Linq;
+using Bravevia.IMotion.CAN.Firmware;
+using Bravevia.IMotion.CAN.Localization;
+using Xunit;
+
+namespace Bravevia.IMotion.Tests.Drive
+{
+    /// <summary>Job 7: firmware upgrade through the CX adapter.</summary>
+    [Collection(SimulatedDrive.Collection)]
+    public class FirmwareUpgradeTests
+    {
+        [Fact]
+        public void UpgradeWithProgressIntoBootAndCancel()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "fw-" + System.Guid.NewGuid().ToString("N") + ".bin");
+            var image = Enumerable.Range(0, 40000).Select(i => (byte)(i * 7)).ToArray();
+            File.WriteAllBytes(file, image);
+            using (var sim = new SimulatedDrive())
+            using (var boxes = new Ui.MessageBoxes())
+            using (var form = new FirmwareUpgradeForm(sim.Host, 0))
+            {
+                form.Show();
+                Ui.Set(form, "txtFirmwarePath", "Text", file);
+                Ui.Set(form, "chkSoftRebootBoot", "Checked", true);
+                long maxSent = 0;
+                Ui.Click(form, "btnStart_Click");
+                Assert.True(Ui.WaitUntil(() =>
+                {
+                    maxSent = System.Math.Max(maxSent, Ui.Field<long>(form, "_progressSent"));
+                    return !Ui.Field<bool>(form, "_upgradeRunning");
+                }, 60000));
+                Assert.Equal(Ican.T("ICAN.Firmware.Upgrade.Caption") + ": " + Ican.T("ICAN.Firmware.Upgrade.Success"), boxes.Seen.Last());
+                Assert.True(maxSent > 0);
+
+                Assert.True(sim.Host.SoftReboot(0, 0, out _));   // back to the application: it reports the installed image size
+                Assert.True(Ui.WaitUntil(() => sim.Host.ReadVersion(0, out _), 3000));
+                Assert.True(sim.Host.ReadVersion(0, out var v));
+                Assert.Equal(image.Length, System.BitConverter.ToInt32(v, 3));
+
+                Ui.Click(form, "btnStart_Click");
+                Assert.True(Ui.WaitUntil(() => Ui.Field<long>(form, "_progressSent") > 0, 20000));
+                Ui.Click(form, "btnCancel_Click");
+                Assert.True(Ui.WaitUntil(() => !Ui.Field<bool>(form, "_upgradeRunning"), 20000));
+                Assert.NotEqual(Ican.T("ICAN.Firmware.Upgrade.Caption") + ": " + Ican.T("ICAN.Firmware.Upgrade.Success"), boxes.Seen.Last());
+            }
+            File.Delete(file);
+        }
+    }
+}

@@ -1,0 +1,72 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Bravevia.IMotion.CAN.Common;
+using Bravevia.IMotion.CAN.Localization;
+using Bravevia.IMotion.CAN.Parameter;
+using DevComponents.DotNetBar;
+using Xunit;
+
+namespace Bravevia.IMotion.Tests.Program
+{
+    /// <summary>
+    /// The program's first screen, started as Program.Main starts it (string catalog, then MainForm), under Xvfb.
+    /// </summary>
+    public class MainFormTests
+    {
+        internal static IEnumerable<Control> All(Control root) => root.Controls.Cast<Control>().SelectMany(p => new[] { p }.Concat(All(p)));
+
+        [Fact]
+        public void ProgramStartsWithCatalogTextAndTheToolbar()
+        {
+            IcanLocalization.Initialize();
+            using (var form = new MainForm())
+            {
+                form.Show();
+                Application.DoEvents();
+
+                Assert.StartsWith(Ican.T("ICAN.Main.Title.Customer"), form.Text);
+                Assert.DoesNotContain("ICAN.", form.Text);
+                var visible = All(form).OfType<ButtonX>().Where(p => p.Visible).Select(p => p.Text).ToList();
+                Assert.Contains("搜索设备", visible);
+                Assert.Contains("连接设备", visible);
+                Assert.Contains("参数", visible);
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void CatalogResolvesKeysPerLocaleAndFallsBackToTheKey()
+        {
+            IcanLocalization.Initialize();
+            try
+            {
+                IcanLocalization.SetLocale("zh-CN", persist: false);
+                Assert.Equal("关于", Ican.T("ICAN.Main.Caption.About"));
+                IcanLocalization.SetLocale("en-US", persist: false);
+                Assert.Equal("About", Ican.T("ICAN.Main.Caption.About"));
+                Assert.Equal("ICAN.No.Such.Key", Ican.T("ICAN.No.Such.Key"));
+            }
+            finally
+            {
+                IcanLocalization.SetLocale("zh-CN", persist: false);
+            }
+        }
+
+        [Fact]
+        public void ParameterPageOfflineListsTheModelCatalog()
+        {
+            IcanLocalization.Initialize();
+            using (var form = new ConfigParameterForm("CDA072", null, -1))
+            {
+                Assert.True(form.TryValidateBeforeWorkspaceShow(out _));
+                form.Show();
+
+                var grid = All(form).OfType<DataGridView>().Single();
+                Assert.Equal(10, grid.Rows.Count);
+                Assert.Equal("控制模式", grid.Rows[0].Cells[1].Value);
+                form.Close();
+            }
+        }
+    }
+}
