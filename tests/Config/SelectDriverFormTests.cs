@@ -10,6 +10,7 @@ namespace Bravevia.IMotion.Tests.Config
     /// <summary>
     /// The series and model dialogs, shown for real (under Xvfb) over the parameter database.
     /// </summary>
+    [Collection(Bravevia.IMotion.Tests.Drive.SimulatedDrive.Collection)]
     public class SelectDriverFormTests
     {
         private static IEnumerable<Control> All(Control root) => root.Controls.Cast<Control>().SelectMany(p => new[] { p }.Concat(All(p)));

@@ -9,7 +9,11 @@ using Xunit;
 
 namespace Bravevia.IMotion.Tests.Drive
 {
-    /// <summary>Tests that talk to a <see cref="SimulatedDrive"/> run one after another (the CX stand-in reads its address from the environment).</summary>
+    /// <summary>
+    /// Tests that talk to a <see cref="SimulatedDrive"/> run one after another (the CX stand-in reads its address from
+    /// the environment). Every test that shows forms joins this collection too: Mono's WinForms serves its shared
+    /// windows from the first thread that made controls, and forms made on other threads later stop getting messages.
+    /// </summary>
     [CollectionDefinition(SimulatedDrive.Collection, DisableParallelization = true)]
     public sealed class SimulatedDriveCollection { }
 

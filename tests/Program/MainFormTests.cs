@@ -12,6 +12,7 @@ namespace Bravevia.IMotion.Tests.Program
     /// <summary>
     /// The program's first screen, started as Program.Main starts it (string catalog, then MainForm), under Xvfb.
     /// </summary>
+    [Collection(Bravevia.IMotion.Tests.Drive.SimulatedDrive.Collection)]
     public class MainFormTests
     {
         internal static IEnumerable<Control> All(Control root) => root.Controls.Cast<Control>().SelectMany(p => new[] { p }.Concat(All(p)));
