@@ -16,6 +16,17 @@ namespace DevComponents.DotNetBar.Controls
     public class ComboBoxEx : ComboBox
     {
         public eDotNetBarStyle Style { get; set; }
+
+        /// <summary>Owner-draw modes: paints each item's text, as the real control does, before any DrawItem handler.</summary>
+        protected override void OnDrawItem(DrawItemEventArgs e)
+        {
+            if (e.Index >= 0 && e.Index < Items.Count)
+            {
+                e.DrawBackground();
+                TextRenderer.DrawText(e.Graphics, GetItemText(Items[e.Index]), e.Font, e.Bounds, e.ForeColor, TextFormatFlags.VerticalCenter | TextFormatFlags.Left);
+            }
+            base.OnDrawItem(e);
+        }
     }
 
     public class TextBoxX : TextBox

@@ -20,6 +20,7 @@ namespace Bravevia.IMotion.Tests.Drive
             var original = IcanLocalization.CurrentLocale;
             try
             {
+                IcanLocalization.SetLocale("zh-CN", false);   // a known start, whatever locale was saved
                 using (var boxes = new Ui.MessageBoxes())
                 using (var recorder = new CanTrafficRecorder())
                 using (var main = new MainForm())

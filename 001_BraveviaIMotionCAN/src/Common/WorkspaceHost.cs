@@ -383,7 +383,10 @@ namespace Bravevia.IMotion.CAN.Common
             var button = sender as ButtonX;
             WorkspaceDocumentSlot slot;
             if (button != null && (slot = button.Tag as WorkspaceDocumentSlot) != null)
+            {
                 SelectSlot(slot);
+                ApplyHostedActiveStates();
+            }
         }
 
         private void TabButton_MouseDown(object sender, MouseEventArgs e)
