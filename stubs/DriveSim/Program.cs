@@ -13,21 +13,6 @@ namespace DriveSim
     {
         const string CatalogRelative = "003_BraveviaIMotionConfig/data/iMotion(zh-CN).sql";
 
-        // Used only when the catalog file is not found; same rows as the catalog had when this was written.
-        const string FallbackCatalog = @"CREATE TABLE Parameter_Info (Axis_Id TEXT, PrIndex INTEGER, PrSubIndex INTEGER, Name TEXT, Unit TEXT, MinValue INTEGER, MaxValue INTEGER,
-  ""Default"" INTEGER, Sign INTEGER, Enabled INTEGER, Bit0 INTEGER, Bit8 INTEGER, Bit9 INTEGER, PRIMARY KEY (Axis_Id, PrIndex, PrSubIndex));
-INSERT INTO Parameter_Info VALUES ('1', 0, 0, '', '', 0, 2, 0, 0, 1, 1, 0, 1);
-INSERT INTO Parameter_Info VALUES ('1', 0, 1, '', '', 0, 1, 0, 0, 1, 1, 0, 1);
-INSERT INTO Parameter_Info VALUES ('1', 0, 2, '', '', 1, 127, 1, 0, 1, 1, 0, 1);
-INSERT INTO Parameter_Info VALUES ('1', 1, 0, '', '', 0, 30000, 480, 0, 1, 1, 0, 1);
-INSERT INTO Parameter_Info VALUES ('1', 1, 1, '', '', 1, 32767, 270, 0, 1, 1, 0, 1);
-INSERT INTO Parameter_Info VALUES ('1', 1, 2, '', '', 1, 10000, 210, 0, 1, 1, 0, 1);
-INSERT INTO Parameter_Info VALUES ('1', 2, 0, '', '', 0, 10000, 10000, 0, 1, 1, 0, 1);
-INSERT INTO Parameter_Info VALUES ('1', 2, 1, '', '', 0, 500, 300, 0, 1, 1, 0, 1);
-INSERT INTO Parameter_Info VALUES ('1', 2, 2, '', '', -1000, 1000, 0, 1, 1, 1, 0, 1);
-INSERT INTO Parameter_Info VALUES ('1', 3, 0, '', '', 0, 65535, 0, 0, 1, 1, 1, 0);
-";
-
         static int Main(string[] args)
         {
             string Arg(string name, string env, string dflt)
@@ -41,7 +26,12 @@ INSERT INTO Parameter_Info VALUES ('1', 3, 0, '', '', 0, 65535, 0, 0, 1, 1, 1, 0
             if (catalog == null)
                 for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null && catalog == null; dir = dir.Parent)
                     if (File.Exists(Path.Combine(dir.FullName, CatalogRelative))) catalog = Path.Combine(dir.FullName, CatalogRelative);
-            var table = Drive.LoadCatalog(catalog != null && File.Exists(catalog) ? File.ReadAllText(catalog) : FallbackCatalog);
+            if (catalog == null || !File.Exists(catalog))
+            {
+                Console.Error.WriteLine("parameter catalog not found: " + (catalog ?? CatalogRelative) + " (give --catalog FILE.sql)");
+                return 2;
+            }
+            var table = Drive.LoadCatalog(File.ReadAllText(catalog));
 
             var drive = new Drive(table, Arg("--model", "DRIVESIM_MODEL", "CDA042"))
             {
@@ -67,7 +57,7 @@ INSERT INTO Parameter_Info VALUES ('1', 3, 0, '', '', 0, 65535, 0, 0, 1, 1, 1, 0
                 Console.WriteLine("CX {0}", server.Endpoint);
             }
 
-            Console.WriteLine("CATALOG {0} ({1} parameters)", catalog ?? "built-in", table.Count);
+            Console.WriteLine("CATALOG {0} ({1} parameters)", catalog, table.Count);
             Console.WriteLine("READY node {0} model {1} bit rate {2}/{3}", drive.AppNode, Arg("--model", "DRIVESIM_MODEL", "CDA042"), drive.NomBps, drive.DatBps);
             Console.Out.Flush();
             Console.CancelKeyPress += (s, e) => pty?.RemoveLink();
