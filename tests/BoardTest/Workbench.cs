@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -158,6 +159,8 @@ namespace Bravevia.IMotion.Tests.BoardTest
         public static bool AnswerFileDialog(Form f, string path)
         {
             if (!f.GetType().FullName.Contains("CommonDialog")) return false;
+            // Mono's dialog falls back to the desktop folder, which a bare machine lacks: it then refuses any name.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop, Environment.SpecialFolderOption.DoNotVerify));
             All(f).Where(c => c.GetType() == typeof(ComboBox)).ElementAt(1).Text = path;     // file type box, then file name box
             All(f).OfType<Button>().First(b => b.Text != "Cancel" && b.Text != "Help").PerformClick();
             return true;

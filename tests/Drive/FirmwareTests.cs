@@ -39,7 +39,7 @@ namespace Bravevia.IMotion.Tests.Drive
                 Assert.Equal(image.Length, System.BitConverter.ToInt32(v, 3));
 
                 Ui.Click(form, "btnStart_Click");
-                Assert.True(Ui.WaitUntil(() => Ui.Field<long>(form, "_progressSent") > 0, 20000));
+                Assert.True(Ui.WaitUntil(() => Ui.Field<long>(form, "_progressSent") > 0, 20000), "no progress: " + string.Join("; ", boxes.Seen));
                 Ui.Click(form, "btnCancel_Click");
                 Assert.True(Ui.WaitUntil(() => !Ui.Field<bool>(form, "_upgradeRunning"), 20000));
                 Assert.NotEqual(Ican.T("ICAN.Firmware.Upgrade.Caption") + ": " + Ican.T("ICAN.Firmware.Upgrade.Success"), boxes.Seen.Last());
