@@ -41,11 +41,10 @@ namespace Bravevia.IMotion.Component.WaveControl
 
         public Direction Direction { get; set; }
 
-        private IEnumerable<BaseChartXy> Charts => ChartPanel.ChartContainers.OfType<BaseChartXy>();
 
         private void ApplyToCharts()
         {
-            foreach (var chart in Charts)
+            foreach (var chart in this.GetCharts<BaseChartXy>())
             {
                 chart.AllowEnlarge = enableEnlarge;
                 chart.AllowMeasure = enableMeasure;
@@ -79,7 +78,7 @@ namespace Bravevia.IMotion.Component.WaveControl
             {
                 return;
             }
-            foreach (var chart in Charts.Where(p => p.Visible))
+            foreach (var chart in this.GetCharts<BaseChartXy>().Where(p => p.Visible))
             {
                 if (handler(chart))
                 {

@@ -18,7 +18,7 @@ namespace Bravevia.IMotion.Data
         /// </summary>
         public static Channel GetChannel(this ITransmitter transmitter)
         {
-#if ETHERCAT
+#if ETHERCAT_MASTER // EtherCATChannel belongs to the EtherCAT master layer, out of the build
             if (transmitter is EtherCATTransmitter)
                 return new EtherCATChannel((EtherCATTransmitter)transmitter);
 #endif

@@ -73,10 +73,10 @@ namespace Bravevia.IMotion.Lib
             // when its value fails to convert.
             for (int i = 0; row != null && columnNames != null && i < columnNames.Length; i++)
             {
-                foreach (DataColumn t in row.Table.Columns.Cast<DataColumn>().Where(t =>
-                    string.Equals(t.ColumnName, columnNames[i], StringComparison.OrdinalIgnoreCase)))
+                var column = GetDataColumn(row.Table, columnNames[i]);
+                if (column != null)
                 {
-                    return row[t].ToString().Trim().Convert(@default);
+                    return row[column].ToString().Trim().Convert(@default);
                 }
             }
 

@@ -24,23 +24,6 @@ namespace Bravevia.IMotion.Lib
             }
         }
 
-        /// <summary>
-        /// Throws EndOfStreamException when fewer than four bytes are left.
-        /// </summary>
-        public static int ReadInt32(this Stream stream, bool bigEndian)
-        {
-            var bytes = new byte[4];
-            if (stream.Read(bytes, 0, 4) < 4)
-            {
-                throw new EndOfStreamException();
-            }
-            if (bigEndian == BitConverter.IsLittleEndian)
-            {
-                Array.Reverse(bytes);
-            }
-            return BitConverter.ToInt32(bytes, 0);
-        }
-
         private static void Write(Stream stream, bool bigEndian, byte[] bytes)
         {
             if (bigEndian == BitConverter.IsLittleEndian)

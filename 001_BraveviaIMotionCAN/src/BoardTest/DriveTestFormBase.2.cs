@@ -292,7 +292,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
         /// 年两位、月两位、工序四位、流水五位，不足前补 0。
         /// 例如：年 18、月 1、工序 508、流水 496 → <c>1801</c>+<c>0508</c>+<c>00496</c> = <c>1801050800496</c>。
         /// </summary>
-        private static string FormatDriveProductionNumber(byte year, byte month, ushort productionOrder, ushort serialNumber)
+        internal static string FormatDriveProductionNumber(byte year, byte month, ushort productionOrder, ushort serialNumber)
         {
             return string.Format(
                 CultureInfo.InvariantCulture,
@@ -306,7 +306,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
         /// <summary>
         /// 解析产品条码中的年、月、工序编号、流水号；条码须为 13 位数字（见 <see cref="FormatDriveProductionNumber"/>）。
         /// </summary>
-        private static bool TryParseProductionInput(string text, out byte year, out byte month, out ushort order, out ushort serial)
+        internal static bool TryParseProductionInput(string text, out byte year, out byte month, out ushort order, out ushort serial)
         {
             year = 0;
             month = 0;

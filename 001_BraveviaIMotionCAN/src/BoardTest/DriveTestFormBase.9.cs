@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Windows.Forms;
 using DevComponents.DotNetBar.Controls;
 using Bravevia.IMotion.CAN.Common;
@@ -122,7 +121,6 @@ namespace Bravevia.IMotion.CAN.BoardTest
             if (xy == null)
                 return;
 
-            var series = xy._ChartSeries;
             foreach (var mon in new[] { _driveWaveMonSpeed, _driveWaveMonTorque, _driveWaveMonCurrent })
             {
                 if (mon == null)
@@ -130,11 +128,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
                 var values = mon.TakePendingDataValues();
                 if (values.Count == 0)
                     continue;
-                var ord = mon.SeriesOrdinal;
-                var target = ord >= 0 && ord < series.Count && ReferenceEquals(series[ord].MonitorItem, mon)
-                    ? series[ord]
-                    : series.FirstOrDefault(s => ReferenceEquals(s.MonitorItem, mon));
-                target?.AddRawDatas(values);
+                xy.AddPoints(mon, values);
             }
 
             chartDriveTest.Refresh();

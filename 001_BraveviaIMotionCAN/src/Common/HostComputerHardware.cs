@@ -1,5 +1,3 @@
-using System.Globalization;
-
 namespace Bravevia.IMotion.CAN.Common
 {
     /// <summary>读取方式（CAN 节点协议下统一经 0x01AC 读取，取值仅作调用方标识）。</summary>
@@ -51,8 +49,7 @@ namespace Bravevia.IMotion.CAN.Common
                 return new HardwareReadResult(false, null);
             }
 
-            var text = string.Format(CultureInfo.InvariantCulture, "{0:D2}{1:D2}{2:D4}{3:D5}", year, month, order, serial);
-            return new HardwareReadResult(true, text);
+            return new HardwareReadResult(true, BoardTest.DriveTestFormBase.FormatDriveProductionNumber(year, month, order, serial));
         }
     }
 }

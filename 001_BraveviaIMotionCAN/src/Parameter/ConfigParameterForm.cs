@@ -192,13 +192,7 @@ namespace Bravevia.IMotion.CAN.Parameter
         /// <summary>回读全部参数的默认/最小/最大/属性与当前值。</summary>
         private async Task ReadAllAsync()
         {
-            var canRows = rows.Where(r => r.SupportsCanBusAccess).ToList();
-            var target = new Dictionary<(byte index, byte subIndex), DataInfo>();
-            foreach (var r in canRows)
-            {
-                target[(r.Index, r.SubIndex)] = r;
-            }
-
+            var target = ByAddress(rows.Where(r => r.SupportsCanBusAccess));
             var items = target.Values.ToList();
             var diag = new ParameterIoDiagnostics();
             ParameterCatalogRow.PrepareRowsForFullDriverRead(rows);
@@ -242,6 +236,18 @@ namespace Bravevia.IMotion.CAN.Parameter
             }
         }
 
+        /// <summary>按 (索引, 子索引) 索引的参数行，供回读结果写回。</summary>
+        private static Dictionary<(byte index, byte subIndex), DataInfo> ByAddress(IEnumerable<ParameterCatalogRow> catalogRows)
+        {
+            var target = new Dictionary<(byte index, byte subIndex), DataInfo>();
+            foreach (var r in catalogRows)
+            {
+                target[(r.Index, r.SubIndex)] = r;
+            }
+
+            return target;
+        }
+
         private async void btnWrite_Click(object sender, EventArgs e)
         {
             dgvParameters.EndEdit();
@@ -260,14 +266,7 @@ namespace Bravevia.IMotion.CAN.Parameter
                 bool ok = await Task.Run(() =>
                 {
                     var written = host.TryTransferCatalogParameterValues(driveIndex, changed, out eligible, diag);
-                    var items = changed.Cast<DataInfo>().ToList();
-                    var target = new Dictionary<(byte index, byte subIndex), DataInfo>();
-                    foreach (var r in changed)
-                    {
-                        target[(r.Index, r.SubIndex)] = r;
-                    }
-
-                    host.ReadValueInto(driveIndex, items, target, diag);
+                    host.ReadValueInto(driveIndex, changed.Cast<DataInfo>().ToList(), ByAddress(changed), diag);
                     return written;
                 });
                 if (IsDisposed)

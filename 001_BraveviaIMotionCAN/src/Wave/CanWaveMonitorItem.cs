@@ -54,9 +54,6 @@ namespace Bravevia.IMotion.CAN.Wave
             }
         }
 
-        /// <summary>最近一次 <see cref="AppendDataValues"/> 给出的曲线序号（在图表系列中的位置）；未给出为 -1。</summary>
-        public int SeriesOrdinal { get; private set; } = -1;
-
         /// <summary>
         /// 把一批采样直接追加到 <paramref name="chartXy"/> 上本项对应的曲线（从 <paramref name="startIndex"/> 起）。
         /// X 由曲线采样间隔推算，<paramref name="xValues"/> 不参与绘制。
@@ -70,10 +67,9 @@ namespace Bravevia.IMotion.CAN.Wave
             chartXy.AddPoints(this, values.Skip(startIndex < 0 ? 0 : startIndex).ToList());
         }
 
-        /// <summary>暂存一批采样，等界面刷新时（<see cref="TakePendingDataValues"/>）一次写入曲线。</summary>
+        /// <summary>暂存一批采样，等界面刷新时（<see cref="TakePendingDataValues"/>）一次写入本项对应的曲线（按监控项查找，不用序号）。</summary>
         public void AppendDataValues(int seriesOrdinal, IList<double> values)
         {
-            SeriesOrdinal = seriesOrdinal;
             if (values != null)
             {
                 pendingDataValues.AddRange(values);
