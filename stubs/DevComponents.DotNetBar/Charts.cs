@@ -731,13 +731,13 @@ namespace DevComponents.DotNetBar.Charts
             }
         }
 
-        /// <summary>The range of the shown points on this axis, as a boxed double.</summary>
+        /// <summary>The range of the shown points on this axis, as a boxed double (as found at the last layout, or now before the first).</summary>
         public object ActualMinValue
         {
             get
             {
-                ComputeAutoRange(Parent as ChartXy, out double min, out double max);
-                return min;
+                EnsureAutoRange();
+                return autoMin;
             }
         }
 
@@ -745,8 +745,16 @@ namespace DevComponents.DotNetBar.Charts
         {
             get
             {
-                ComputeAutoRange(Parent as ChartXy, out double min, out double max);
-                return max;
+                EnsureAutoRange();
+                return autoMax;
+            }
+        }
+
+        private void EnsureAutoRange()
+        {
+            if (!autoRangeKnown)
+            {
+                ComputeAutoRange(Parent as ChartXy, out autoMin, out autoMax);
             }
         }
 

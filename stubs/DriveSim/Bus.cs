@@ -7,9 +7,9 @@ using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
+using ServoSim;
 
 namespace DriveSim
 {
@@ -59,67 +59,23 @@ namespace DriveSim
     /// <summary>SLCAN adapter: a pty whose slave is linked as a serial port; speaks V/C/S/Y/O and D-frames.</summary>
     sealed class SlcanPty : Port
     {
-        [DllImport("libc", SetLastError = true)] static extern int posix_openpt(int flags);
-        [DllImport("libc", SetLastError = true)] static extern int grantpt(int fd);
-        [DllImport("libc", SetLastError = true)] static extern int unlockpt(int fd);
-        [DllImport("libc")] static extern IntPtr ptsname(int fd);
-        [DllImport("libc", SetLastError = true)] static extern int open(string path, int flags);
-        [DllImport("libc", SetLastError = true)] static extern IntPtr read(int fd, byte[] buf, IntPtr n);
-        [DllImport("libc", SetLastError = true)] static extern IntPtr write(int fd, byte[] buf, IntPtr n);
-        [DllImport("libc", SetLastError = true)] static extern int poll(int[] fds, uint n, int timeoutMs);   // struct pollfd {int fd; short events, revents;}
-        [DllImport("libc", SetLastError = true)] static extern int fcntl(int fd, int cmd, int arg);
-        [DllImport("libc", SetLastError = true)] static extern int tcgetattr(int fd, byte[] t);
-        [DllImport("libc", SetLastError = true)] static extern int tcsetattr(int fd, int act, byte[] t);
-        [DllImport("libc")] static extern void cfmakeraw(byte[] t);
-        [DllImport("libc", SetLastError = true)] static extern int symlink(string target, string link);
-        [DllImport("libc", SetLastError = true)] static extern int unlink(string path);
-        [DllImport("libc", SetLastError = true)] static extern IntPtr readlink(string path, byte[] buf, IntPtr size);
-
-        const int O_RDWR = 2, O_NOCTTY = 0x100, O_NONBLOCK = 0x800, F_GETFL = 3, F_SETFL = 4;
         static readonly uint[] NominalTable = { 10000, 20000, 50000, 100000, 125000, 250000, 500000, 750000, 1000000, 83333 };
 
         readonly Bus bus;
-        readonly int master, slave;
-        public readonly string SlavePath, LinkPath;
+        readonly Pty pty;
+        readonly StringBuilder line = new StringBuilder();
+        public string SlavePath => pty.SlavePath;
 
         public SlcanPty(Bus bus, string linkPath)
         {
             this.bus = bus;
             Name = "slcan";
-            master = posix_openpt(O_RDWR | O_NOCTTY);
-            if (master < 0 || grantpt(master) != 0 || unlockpt(master) != 0) throw new IOException("posix_openpt failed: " + Marshal.GetLastWin32Error());
-            SlavePath = Marshal.PtrToStringAnsi(ptsname(master));
-            slave = open(SlavePath, O_RDWR | O_NOCTTY);   // kept open so closing the port never hangs up the master
-            var tio = new byte[256];
-            if (tcgetattr(slave, tio) == 0) { cfmakeraw(tio); tcsetattr(slave, 0, tio); }
-            fcntl(master, F_SETFL, fcntl(master, F_GETFL, 0) | O_NONBLOCK);
-            LinkPath = linkPath;
-            if (!string.IsNullOrEmpty(linkPath))
-            {
-                if (LinkTarget(linkPath) != null) unlink(linkPath);   // replace an old link, never a real device
-                if (symlink(SlavePath, linkPath) != 0)
-                    Console.Error.WriteLine("warning: cannot link {0} -> {1} (errno {2}); link it as root", linkPath, SlavePath, Marshal.GetLastWin32Error());
-            }
-            new Thread(ReadLoop) { IsBackground = true, Name = "slcan" }.Start();
+            pty = new Pty(linkPath, Input, nonBlocking: true);
         }
 
-        static string LinkTarget(string path)
-        {
-            var b = new byte[4096];
-            long n = (long)readlink(path, b, (IntPtr)b.Length);
-            return n < 0 ? null : Encoding.ASCII.GetString(b, 0, (int)n);
-        }
+        public void RemoveLink() => pty.RemoveLink();
 
-        public void RemoveLink()
-        {
-            if (!string.IsNullOrEmpty(LinkPath) && LinkTarget(LinkPath) == SlavePath) unlink(LinkPath);
-        }
-
-        void Reply(string s)
-        {
-            var b = Encoding.ASCII.GetBytes(s);
-            lock (this) write(master, b, (IntPtr)b.Length);   // non-blocking: dropped when nobody reads
-        }
+        void Reply(string s) => pty.Output(Encoding.ASCII.GetBytes(s));   // non-blocking: dropped when nobody reads
 
         public override void Send(uint id, byte[] d)
         {
@@ -128,23 +84,13 @@ namespace DriveSim
             Reply(sb.Append('\r').ToString());
         }
 
-        void ReadLoop()
+        void Input(byte[] buf, int n)
         {
-            var buf = new byte[4096];
-            var line = new StringBuilder();
-            var pfd = new int[2];
-            while (true)
+            for (int i = 0; i < n; i++)
             {
-                pfd[0] = master; pfd[1] = 1;   // events = POLLIN
-                if (poll(pfd, 1, 500) <= 0) continue;
-                long n = (long)read(master, buf, (IntPtr)buf.Length);
-                if (n <= 0) { Thread.Sleep(20); continue; }
-                for (int i = 0; i < n; i++)
-                {
-                    char c = (char)buf[i];
-                    if (c == '\r' || c == '\n') { if (line.Length > 0) Command(line.ToString()); line.Clear(); }
-                    else if (line.Length < 1024) line.Append(c);
-                }
+                char c = (char)buf[i];
+                if (c == '\r' || c == '\n') { if (line.Length > 0) Command(line.ToString()); line.Clear(); }
+                else if (line.Length < 1024) line.Append(c);
             }
         }
 

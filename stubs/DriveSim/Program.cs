@@ -11,8 +11,6 @@ namespace DriveSim
 {
     static class Program
     {
-        const string CatalogRelative = "003_BraveviaIMotionConfig/data/iMotion(zh-CN).sql";
-
         static int Main(string[] args)
         {
             string Arg(string name, string env, string dflt)
@@ -22,16 +20,13 @@ namespace DriveSim
                 return Environment.GetEnvironmentVariable(env ?? "") is string e && e.Length > 0 ? e : dflt;
             }
 
-            string catalog = Arg("--catalog", "DRIVESIM_CATALOG", null);
-            if (catalog == null)
-                for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null && catalog == null; dir = dir.Parent)
-                    if (File.Exists(Path.Combine(dir.FullName, CatalogRelative))) catalog = Path.Combine(dir.FullName, CatalogRelative);
+            string catalog = Catalog.Find(Arg("--catalog", "DRIVESIM_CATALOG", null));
             if (catalog == null || !File.Exists(catalog))
             {
-                Console.Error.WriteLine("parameter catalog not found: " + (catalog ?? CatalogRelative) + " (give --catalog FILE.sql)");
+                Console.Error.WriteLine("parameter catalog not found: " + (catalog ?? Catalog.Relative) + " (give --catalog FILE.sql)");
                 return 2;
             }
-            var table = Drive.LoadCatalog(File.ReadAllText(catalog));
+            var table = Catalog.Load(File.ReadAllText(catalog));
 
             var drive = new Drive(table, Arg("--model", "DRIVESIM_MODEL", "CDA042"))
             {

@@ -11,8 +11,6 @@ namespace ServoSim
 {
     static class Program
     {
-        const string CatalogRelative = "003_BraveviaIMotionConfig/data/iMotion(zh-CN).sql";
-
         static int Main(string[] args)
         {
             string Arg(string name, string env, string dflt)
@@ -21,9 +19,7 @@ namespace ServoSim
                 if (i >= 0 && i + 1 < args.Length) return args[i + 1];
                 return Environment.GetEnvironmentVariable(env) is string e && e.Length > 0 ? e : dflt;
             }
-            string catalog = Arg("--catalog", "SERVOSIM_CATALOG", null);
-            for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); catalog == null && dir != null; dir = dir.Parent)
-                if (File.Exists(Path.Combine(dir.FullName, CatalogRelative))) catalog = Path.Combine(dir.FullName, CatalogRelative);
+            string catalog = DriveSim.Catalog.Find(Arg("--catalog", "SERVOSIM_CATALOG", null));
 
             var drive = new ServoDrive(catalog != null ? File.ReadAllText(catalog) : null) { Verbose = Array.IndexOf(args, "--verbose") >= 0 };
             Pty drivePty = null, psuPty = null;

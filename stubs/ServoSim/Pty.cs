@@ -1,5 +1,6 @@
 // Pseudo-terminal for the stand-ins: the slave is linked under /dev as a serial port name Mono lists
 // (/dev/ttyS*, /dev/ttyUSB*, /dev/ttyACM*); bytes written by the port arrive at Input, Output writes back.
+// Shared with DriveSim (its SLCAN adapter), which links this file.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -18,6 +19,7 @@ namespace ServoSim
         [DllImport("libc", SetLastError = true)] static extern IntPtr read(int fd, byte[] buf, IntPtr n);
         [DllImport("libc", SetLastError = true)] static extern IntPtr write(int fd, byte[] buf, IntPtr n);
         [DllImport("libc", SetLastError = true)] static extern int poll(int[] fds, uint n, int timeoutMs);
+        [DllImport("libc", SetLastError = true)] static extern int fcntl(int fd, int cmd, int arg);
         [DllImport("libc", SetLastError = true)] static extern int tcgetattr(int fd, byte[] t);
         [DllImport("libc", SetLastError = true)] static extern int tcsetattr(int fd, int act, byte[] t);
         [DllImport("libc")] static extern void cfmakeraw(byte[] t);
@@ -25,11 +27,12 @@ namespace ServoSim
         [DllImport("libc", SetLastError = true)] static extern int unlink(string path);
         [DllImport("libc", SetLastError = true)] static extern IntPtr readlink(string path, byte[] buf, IntPtr size);
 
-        const int O_RDWR = 2, O_NOCTTY = 0x100;
+        const int O_RDWR = 2, O_NOCTTY = 0x100, O_NONBLOCK = 0x800, F_GETFL = 3, F_SETFL = 4;
         readonly int master, slave;
         public readonly string SlavePath, LinkPath;
 
-        public Pty(string linkPath, Action<byte[], int> input)
+        /// <param name="nonBlocking">Output is dropped, not waited on, when nobody reads the port.</param>
+        public Pty(string linkPath, Action<byte[], int> input, bool nonBlocking = false)
         {
             master = posix_openpt(O_RDWR | O_NOCTTY);
             if (master < 0 || grantpt(master) != 0 || unlockpt(master) != 0) throw new IOException("posix_openpt failed: " + Marshal.GetLastWin32Error());
@@ -37,6 +40,7 @@ namespace ServoSim
             slave = open(SlavePath, O_RDWR | O_NOCTTY);   // kept open so the port closing never hangs up the master
             var tio = new byte[256];
             if (tcgetattr(slave, tio) == 0) { cfmakeraw(tio); tcsetattr(slave, 0, tio); }
+            if (nonBlocking) fcntl(master, F_SETFL, fcntl(master, F_GETFL, 0) | O_NONBLOCK);
             LinkPath = linkPath;
             if (!string.IsNullOrEmpty(linkPath))
             {

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Text.RegularExpressions;
 
 namespace ServoSim
 {
@@ -53,16 +52,11 @@ namespace ServoSim
 
         public ServoDrive(string catalogSql = null)
         {
-            var rows = Regex.Matches(catalogSql ?? "", @"INSERT INTO Parameter_Info VALUES \((.*)\);")
-                .Cast<Match>().Select(m => Regex.Matches(m.Groups[1].Value, @"'[^']*'|[^,\s]+").Cast<Match>().Select(p => p.Value).ToArray()).ToList();
+            var rows = DriveSim.Catalog.Load(catalogSql ?? "");
             if (rows.Count == 0)
-                rows.Add(new[] { "'1'", "1", "0", "''", "''", "0", "30000", "480", "0", "1", "1", "0", "1" });
+                rows.Add(new DriveSim.Param { Idx = 1, Sub = 0, Min = 0, Max = 30000, Def = 480, Attr = 1u << 9 });
             foreach (var r in rows)
-            {
-                int v(int i) => int.Parse(r[i]);
-                var def = v(7);
-                Parameters[(v(1), v(2))] = new Param { Min = v(5), Max = v(6), Def = def, Eep = def, Ram = def, Attribute = (ushort)((v(11) << 8) | (v(12) << 9)) };
-            }
+                Parameters[(r.Idx, r.Sub)] = new Param { Min = (int)r.Min, Max = (int)r.Max, Def = (int)r.Def, Eep = (int)r.Def, Ram = (int)r.Def, Attribute = (ushort)(r.Attr & 0x300) };
         }
 
         public void Input(byte[] data, int count)
