@@ -78,7 +78,7 @@ namespace Bravevia.IMotion.Tests.BoardTest
                 Assert.True(Workbench.Pump(() => Workbench.Get<bool>(form, "_testRunning"), 5));
                 Assert.True(Workbench.Pump(() => !Workbench.Get<bool>(form, "_testRunning") && wb.MessageCount > before, 60), wb.Sim.Log);
                 Assert.Equal("_", Workbench.Get<Label>(form, "lblFluctuationValue").Text);
-                var log = string.Join("\n", Workbench.Get<ListBox>(form, "listTestResults").Items.Cast<object>().Select(o => Workbench.Get(o, "Text") as string ?? o.ToString()));
+                var log = BoardTestJobTests.Results(form);
                 Assert.Contains(Workbench.Txt("ICAN.SpeedFluct.Log.TargetNotReachedEndFmt"), log);
                 var dir = Workbench.Get<string>(form, "s_lastSpeedFluctRecordsBrowseDirectory");
                 if (dir != null && Directory.Exists(dir)) Directory.Delete(dir, true);

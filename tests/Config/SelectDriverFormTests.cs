@@ -1,7 +1,7 @@
-using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Bravevia.IMotion.Config;
+using Bravevia.IMotion.Tests.BoardTest;
 using DevComponents.DotNetBar;
 using Xunit;
 
@@ -13,7 +13,6 @@ namespace Bravevia.IMotion.Tests.Config
     [Collection(Bravevia.IMotion.Tests.Drive.SimulatedDrive.Collection)]
     public class SelectDriverFormTests
     {
-        private static IEnumerable<Control> All(Control root) => root.Controls.Cast<Control>().SelectMany(p => new[] { p }.Concat(All(p)));
 
         [Fact]
         public void SeriesDialogListsTheDatabaseSeries()
@@ -22,7 +21,7 @@ namespace Bravevia.IMotion.Tests.Config
             {
                 form.Show();
 
-                Assert.Equal(new[] { "CDA", "CDB" }, All(form).OfType<SeriesControl>().Select(p => p.Tag as string).Select(id => DriveConfig.SeriesConfigs.Single(s => s.Id == id).Code).OrderBy(p => p));
+                Assert.Equal(new[] { "CDA", "CDB" }, Workbench.All(form).OfType<SeriesControl>().Select(p => p.Tag as string).Select(id => DriveConfig.SeriesConfigs.Single(s => s.Id == id).Code).OrderBy(p => p));
                 form.Close();
             }
         }
@@ -35,7 +34,7 @@ namespace Bravevia.IMotion.Tests.Config
                 form.Show();
                 Assert.Equal("CDA-042", form.SelectedModel.DisplayedModel);
 
-                All(form).OfType<ButtonX>().Single(p => p.Text == "07").PerformClick();
+                Workbench.All(form).OfType<ButtonX>().Single(p => p.Text == "07").PerformClick();
 
                 Assert.Equal("CDA-072", form.SelectedModel.DisplayedModel);
                 Assert.Equal("750W", form.SelectedModel.Powers.Single().Description);

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Bravevia.IMotion.CAN.Common;
 using Bravevia.IMotion.CAN.Common.Discovery;
+using Bravevia.IMotion.Tests.BoardTest;
 using Xunit;
 
 namespace Bravevia.IMotion.Tests.Drive
@@ -44,16 +45,16 @@ namespace Bravevia.IMotion.Tests.Drive
             using (var dlg = new AddNodeDialogForm())
             {
                 dlg.Show();
-                var id = Ui.Field<TextBox>(dlg, "txtNodeId");
+                var id = Workbench.Get<TextBox>(dlg, "txtNodeId");
                 foreach (var wrong in new[] { "0", "255", "" })
                 {
                     id.Text = wrong;
-                    Ui.Click(dlg, "btnOk_Click");
+                    Workbench.Click(dlg, "btnOk_Click");
                     Assert.NotEqual(DialogResult.OK, dlg.DialogResult);
                 }
                 Assert.Equal(3, boxes.Seen.Count);
                 id.Text = "7";
-                Ui.Click(dlg, "btnOk_Click");
+                Workbench.Click(dlg, "btnOk_Click");
                 Assert.Equal(DialogResult.OK, dlg.DialogResult);
                 Assert.Equal(7, dlg.NodeId);
 

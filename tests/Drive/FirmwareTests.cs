@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using Bravevia.IMotion.CAN.Firmware;
 using Bravevia.IMotion.CAN.Localization;
+using Bravevia.IMotion.Tests.BoardTest;
 using Xunit;
 
 namespace Bravevia.IMotion.Tests.Drive
@@ -21,27 +22,27 @@ namespace Bravevia.IMotion.Tests.Drive
             using (var form = new FirmwareUpgradeForm(sim.Host, 0))
             {
                 form.Show();
-                Ui.Set(form, "txtFirmwarePath", "Text", file);
-                Ui.Set(form, "chkSoftRebootBoot", "Checked", true);
+                Workbench.Set(Workbench.Get(form, "txtFirmwarePath"), "Text", file);
+                Workbench.Set(Workbench.Get(form, "chkSoftRebootBoot"), "Checked", true);
                 long maxSent = 0;
-                Ui.Click(form, "btnStart_Click");
-                Assert.True(Ui.WaitUntil(() =>
+                Workbench.Click(form, "btnStart_Click");
+                Assert.True(Workbench.Pump(() =>
                 {
-                    maxSent = System.Math.Max(maxSent, Ui.Field<long>(form, "_progressSent"));
-                    return !Ui.Field<bool>(form, "_upgradeRunning");
-                }, 60000));
+                    maxSent = System.Math.Max(maxSent, Workbench.Get<long>(form, "_progressSent"));
+                    return !Workbench.Get<bool>(form, "_upgradeRunning");
+                }, 60));
                 Assert.Equal(Ican.T("ICAN.Firmware.Upgrade.Caption") + ": " + Ican.T("ICAN.Firmware.Upgrade.Success"), boxes.Seen.Last());
                 Assert.True(maxSent > 0);
 
                 Assert.True(sim.Host.SoftReboot(0, 0, out _));   // back to the application: it reports the installed image size
-                Assert.True(Ui.WaitUntil(() => sim.Host.ReadVersion(0, out _), 3000));
+                Assert.True(Workbench.Pump(() => sim.Host.ReadVersion(0, out _), 3));
                 Assert.True(sim.Host.ReadVersion(0, out var v));
                 Assert.Equal(image.Length, System.BitConverter.ToInt32(v, 3));
 
-                Ui.Click(form, "btnStart_Click");
-                Assert.True(Ui.WaitUntil(() => Ui.Field<long>(form, "_progressSent") > 0, 20000), "no progress: " + string.Join("; ", boxes.Seen));
-                Ui.Click(form, "btnCancel_Click");
-                Assert.True(Ui.WaitUntil(() => !Ui.Field<bool>(form, "_upgradeRunning"), 20000));
+                Workbench.Click(form, "btnStart_Click");
+                Assert.True(Workbench.Pump(() => Workbench.Get<long>(form, "_progressSent") > 0, 20), "no progress: " + string.Join("; ", boxes.Seen));
+                Workbench.Click(form, "btnCancel_Click");
+                Assert.True(Workbench.Pump(() => !Workbench.Get<bool>(form, "_upgradeRunning"), 20));
                 Assert.NotEqual(Ican.T("ICAN.Firmware.Upgrade.Caption") + ": " + Ican.T("ICAN.Firmware.Upgrade.Success"), boxes.Seen.Last());
             }
             File.Delete(file);

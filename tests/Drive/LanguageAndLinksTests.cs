@@ -5,6 +5,7 @@ using Bravevia.IMotion.CAN.CanTraffic;
 using Bravevia.IMotion.CAN.Common;
 using Bravevia.IMotion.CAN.Common.Device;
 using Bravevia.IMotion.CAN.Localization;
+using Bravevia.IMotion.Tests.BoardTest;
 using Xunit;
 
 namespace Bravevia.IMotion.Tests.Drive
@@ -28,12 +29,12 @@ namespace Bravevia.IMotion.Tests.Drive
                 {
                     main.Show();
                     log.Show();
-                    var search = Program.MainFormTests.All(main).Single(c => c.Name == "btnSearch");
-                    var filter = Ui.Field<ComboBox>(log, "cboFilterDirection");
+                    var search = Workbench.All(main).Single(c => c.Name == "btnSearch");
+                    var filter = Workbench.Get<ComboBox>(log, "cboFilterDirection");
                     var seen = new System.Collections.Generic.List<string>();
                     foreach (var locale in new[] { "en-US", "ja-JP", "zh-CN" })
                     {
-                        Ui.Call(main, "TrySetCaptionLanguage", locale);
+                        Workbench.Call(main, "TrySetCaptionLanguage", locale);
                         Application.DoEvents();
                         Assert.Equal(locale, IcanLocalization.CurrentLocale);
                         Assert.Equal(Ican.T("ICAN.CanLog.Filter.All"), filter.Items[0]);
@@ -62,10 +63,10 @@ namespace Bravevia.IMotion.Tests.Drive
                 foreach (var handler in new[] { "CaptionWebsite_Click", "btnUpdate_Click" })
                 {
                     var watch = Stopwatch.StartNew();
-                    Ui.Click(main, handler);                            // opens a browser, or says it cannot
+                    Workbench.Click(main, handler);                            // opens a browser, or says it cannot
                     Assert.True(watch.ElapsedMilliseconds < 10000, handler);
                 }
-                Ui.Call(main, "ShowSoftwareHelpDialog");
+                Workbench.Call(main, "ShowSoftwareHelpDialog");
                 Assert.Contains(typeof(MainForm).Assembly.GetName().Version.ToString(), boxes.Seen.Last());
             }
         }

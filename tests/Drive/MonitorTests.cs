@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using Bravevia.IMotion.CAN.CanTraffic;
 using Bravevia.IMotion.CAN.Common.Device;
 using Bravevia.IMotion.CAN.StatusMonitor;
+using Bravevia.IMotion.Tests.BoardTest;
 using Xunit;
 
 namespace Bravevia.IMotion.Tests.Drive
@@ -18,15 +19,15 @@ namespace Bravevia.IMotion.Tests.Drive
             using (var form = new StatusRequest1MonitorForm(sim.Host, 0))
             {
                 form.Show();
-                var display = Ui.Field<RichTextBox>(form, "txtDisplay");
-                Assert.True(Ui.WaitUntil(() => display.Text.Length > 0), sim.Log);
-                Ui.Set(form, "numSampleMs", "Value", 150m);
-                Assert.Equal(150, Ui.Field<Timer>(form, "pollTimer").Interval);
+                var display = Workbench.Get<RichTextBox>(form, "txtDisplay");
+                Assert.True(Workbench.Pump(() => display.Text.Length > 0, 10), sim.Log);
+                Workbench.Set(Workbench.Get(form, "numSampleMs"), "Value", 150m);
+                Assert.Equal(150, Workbench.Get<Timer>(form, "pollTimer").Interval);
 
                 var before = display.Text;
                 Assert.True(sim.Host.SpeedControl(0, 1, new[] { 300, 50, 50 }));
-                Assert.True(Ui.WaitUntil(() => display.Text != before && display.Text.Contains("300")), display.Text);
-                Ui.Click(form, "btnStop_Click");
+                Assert.True(Workbench.Pump(() => display.Text != before && display.Text.Contains("300"), 10), display.Text);
+                Workbench.Click(form, "btnStop_Click");
                 form.Close();
             }
         }
@@ -43,20 +44,20 @@ namespace Bravevia.IMotion.Tests.Drive
                 form.Show();
                 form.EnsureCaptureRunning();
                 Assert.True(sim.Host.ReadVersion(0, out _));
-                Assert.True(Ui.WaitUntil(() => Ui.Field<CanTrafficLogRow[]>(form, "_displayRows").Length >= 2));
-                var rows = Ui.Field<CanTrafficLogRow[]>(form, "_displayRows");
+                Assert.True(Workbench.Pump(() => Workbench.Get<CanTrafficLogRow[]>(form, "_displayRows").Length >= 2, 10));
+                var rows = Workbench.Get<CanTrafficLogRow[]>(form, "_displayRows");
                 Assert.Contains(rows, r => r.IsTransmit && r.IdHex.Contains("1B301"));
                 Assert.Contains(rows, r => !r.IsTransmit && r.IdHex.Contains("2B301"));
 
-                Ui.Field<ComboBox>(form, "cboFilterDirection").SelectedIndex = 2;   // transmit only
-                Assert.True(Ui.WaitUntil(() => Ui.Field<CanTrafficLogRow[]>(form, "_displayRows").All(r => r.IsTransmit)));
+                Workbench.Get<ComboBox>(form, "cboFilterDirection").SelectedIndex = 2;   // transmit only
+                Assert.True(Workbench.Pump(() => Workbench.Get<CanTrafficLogRow[]>(form, "_displayRows").All(r => r.IsTransmit), 10));
 
-                var grid = Ui.Field<DataGridView>(form, "grid");
-                Ui.Call(form, "Grid_CellDoubleClick", grid, new DataGridViewCellEventArgs(grid.Columns["colData"].Index, 0));
-                Assert.True(Ui.WaitUntil(() => boxes.Seen.Count == 1));
+                var grid = Workbench.Get<DataGridView>(form, "grid");
+                Workbench.Call(form, "Grid_CellDoubleClick", grid, new DataGridViewCellEventArgs(grid.Columns["colData"].Index, 0));
+                Assert.True(Workbench.Pump(() => boxes.Seen.Count == 1, 10));
 
-                Ui.Click(form, "BtnClear_Click");
-                Assert.Empty(Ui.Field<CanTrafficLogRow[]>(form, "_displayRows"));
+                Workbench.Click(form, "BtnClear_Click");
+                Assert.Empty(Workbench.Get<CanTrafficLogRow[]>(form, "_displayRows"));
                 Assert.Empty(recorder.GetSnapshot());
                 form.Close();
             }

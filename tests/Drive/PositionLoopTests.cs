@@ -1,8 +1,8 @@
 using System;
-using System.Reflection;
 using System.Windows.Forms;
 using Bravevia.IMotion.CAN.Common;
 using Bravevia.IMotion.CAN.MotionControl;
+using Bravevia.IMotion.Tests.BoardTest;
 using Xunit;
 
 namespace Bravevia.IMotion.Tests.Drive
@@ -20,36 +20,36 @@ namespace Bravevia.IMotion.Tests.Drive
             using (var main = new MainForm())
             {
                 main.Show();
-                typeof(MainForm).GetField("HostComputer", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(main, sim.Host);
-                Ui.Call(main, "EnsureDriveTab", 0, sim.Node);            // the drive's node radio, selected
+                Workbench.Set(main, "HostComputer", sim.Host);
+                Workbench.Call(main, "EnsureDriveTab", 0, sim.Node);            // the drive's node radio, selected
                 Assert.True(main.TryGetCurrentDriveIndex(out var driveIndex));
                 Assert.Equal(0, driveIndex);
 
                 using (var form = new PositionLoopForm(main))
                 {
                     form.Show();
-                    Ui.Set(form, "numTargetA", "Value", (decimal)a);
-                    Ui.Set(form, "numTargetB", "Value", (decimal)b);
-                    var feedback = Ui.Field<TextBox>(form, "txtCurrentPosFb");
+                    Workbench.Set(Workbench.Get(form, "numTargetA"), "Value", (decimal)a);
+                    Workbench.Set(Workbench.Get(form, "numTargetB"), "Value", (decimal)b);
+                    var feedback = Workbench.Get<TextBox>(form, "txtCurrentPosFb");
                     bool atA = false, atB = false;
                     int Visits() => (atA ? 1 : 0) + (atB ? 1 : 0);
-                    Ui.Click(form, "btnStart_Click");
-                    Assert.True(Ui.WaitUntil(() =>
+                    Workbench.Click(form, "btnStart_Click");
+                    Assert.True(Workbench.Pump(() =>
                     {
                         if (int.TryParse(feedback.Text, out var p))
                         {
                             atA |= Math.Abs(p - a) <= 2000;
                             atB |= atA && Math.Abs(p - b) <= 2000;   // A first, then back to B
                         }
-                        return atB || !Ui.Field<bool>(form, "_loopRunning");
-                    }, 90000), "feedback " + feedback.Text);
+                        return atB || !Workbench.Get<bool>(form, "_loopRunning");
+                    }, 90), "feedback " + feedback.Text);
                     Assert.Equal(2, Visits());
-                    Assert.True(Ui.Field<bool>(form, "_loopRunning"));   // still cycling: nothing ended it
+                    Assert.True(Workbench.Get<bool>(form, "_loopRunning"));   // still cycling: nothing ended it
                     Assert.Empty(boxes.Seen);
 
-                    Ui.Click(form, "btnStop_Click");
-                    Assert.True(Ui.WaitUntil(() => !Ui.Field<bool>(form, "_loopRunning"), 10000));
-                    Assert.True(Ui.Field<Control>(form, "btnStart").Enabled);
+                    Workbench.Click(form, "btnStop_Click");
+                    Assert.True(Workbench.Pump(() => !Workbench.Get<bool>(form, "_loopRunning"), 10));
+                    Assert.True(Workbench.Get<Control>(form, "btnStart").Enabled);
                     Assert.True(sim.Host.ReadStatus1(0, out var s));
                     Assert.Equal(0, s[0]);                                 // the loop disabled the drive on its way out
                 }

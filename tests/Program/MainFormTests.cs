@@ -1,9 +1,9 @@
-using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Bravevia.IMotion.CAN.Common;
 using Bravevia.IMotion.CAN.Localization;
 using Bravevia.IMotion.CAN.Parameter;
+using Bravevia.IMotion.Tests.BoardTest;
 using DevComponents.DotNetBar;
 using Xunit;
 
@@ -15,8 +15,6 @@ namespace Bravevia.IMotion.Tests.Program
     [Collection(Bravevia.IMotion.Tests.Drive.SimulatedDrive.Collection)]
     public class MainFormTests
     {
-        internal static IEnumerable<Control> All(Control root) => root.Controls.Cast<Control>().SelectMany(p => new[] { p }.Concat(All(p)));
-
         [Fact]
         public void ProgramStartsWithCatalogTextAndTheToolbar()
         {
@@ -28,7 +26,7 @@ namespace Bravevia.IMotion.Tests.Program
 
                 Assert.StartsWith(Ican.T("ICAN.Main.Title.Customer"), form.Text);
                 Assert.DoesNotContain("ICAN.", form.Text);
-                var visible = All(form).OfType<ButtonX>().Where(p => p.Visible).Select(p => p.Text).ToList();
+                var visible = Workbench.All(form).OfType<ButtonX>().Where(p => p.Visible).Select(p => p.Text).ToList();
                 Assert.Contains("搜索设备", visible);
                 Assert.Contains("连接设备", visible);
                 Assert.Contains("参数", visible);
@@ -63,7 +61,7 @@ namespace Bravevia.IMotion.Tests.Program
                 Assert.True(form.TryValidateBeforeWorkspaceShow(out _));
                 form.Show();
 
-                var grid = All(form).OfType<DataGridView>().Single();
+                var grid = Workbench.All(form).OfType<DataGridView>().Single();
                 Assert.Equal(10, grid.Rows.Count);
                 Assert.Equal("控制模式", grid.Rows[0].Cells[1].Value);
                 form.Close();
