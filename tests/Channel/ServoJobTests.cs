@@ -26,6 +26,8 @@ namespace Bravevia.IMotion.Tests.Channel
             info = link.GetChannel().GetDeviceInfo();
             AppService.Initialize(info);
             Assert.True(AppService.Driver.Connect());
+            // Connecting queues a read of every parameter; let it land so it cannot overwrite what a test reads later.
+            Assert.True(SpinWait.SpinUntil(() => AppService.ParameterTarget.EffectiveParameters.All(p => p.ReadedState == ParameterReadedStatus.AllReaded), 10000));
         }
 
         public void Dispose() => AppService.Clear();

@@ -39,11 +39,11 @@ namespace Bravevia.IMotion.Tests.Drive
                 Assert.True(sim.Host.ReadVersion(0, out var v));
                 Assert.Equal(image.Length, System.BitConverter.ToInt32(v, 3));
 
+                // Cancel right after Start: the 40 KB image goes over the simulated bus faster than a progress report reaches the form.
                 Workbench.Click(form, "btnStart_Click");
-                Assert.True(Workbench.Pump(() => Workbench.Get<long>(form, "_progressSent") > 0, 20), "no progress: " + string.Join("; ", boxes.Seen));
                 Workbench.Click(form, "btnCancel_Click");
                 Assert.True(Workbench.Pump(() => !Workbench.Get<bool>(form, "_upgradeRunning"), 20));
-                Assert.NotEqual(Ican.T("ICAN.Firmware.Upgrade.Caption") + ": " + Ican.T("ICAN.Firmware.Upgrade.Success"), boxes.Seen.Last());
+                Assert.Equal(Ican.T("ICAN.Firmware.Upgrade.Caption") + ": " + Ican.T("ICAN.Firmware.Upgrade.Cancelled"), boxes.Seen.Last());
             }
             File.Delete(file);
         }
