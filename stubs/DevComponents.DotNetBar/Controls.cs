@@ -17,6 +17,29 @@ namespace DevComponents.DotNetBar.Controls
     {
         public eDotNetBarStyle Style { get; set; }
 
+        /// <summary>
+        /// Mono's ComboBox opens its list on any mouse button (its own MouseDown handler, subscribed
+        /// first); the control this stands for opens it on the left button only.
+        /// </summary>
+        public ComboBoxEx()
+        {
+            var opener = typeof(ComboBox).GetMethod("OnMouseDownCB", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            if (opener == null)
+            {
+                return;
+            }
+
+            var handler = (MouseEventHandler)System.Delegate.CreateDelegate(typeof(MouseEventHandler), this, opener);
+            MouseDown -= handler;
+            MouseDown += (s, e) =>
+            {
+                if (e.Button == MouseButtons.Left)
+                {
+                    handler(s, e);
+                }
+            };
+        }
+
         /// <summary>Owner-draw modes: paints each item's text, as the real control does, before any DrawItem handler.</summary>
         protected override void OnDrawItem(DrawItemEventArgs e)
         {

@@ -39,9 +39,15 @@ namespace Bravevia.IMotion.Tests.Drive
                         Assert.Equal(locale, IcanLocalization.CurrentLocale);
                         Assert.Equal(Ican.T("ICAN.CanLog.Filter.All"), filter.Items[0]);
                         Assert.StartsWith(Ican.T("ICAN.Main.Title.Customer"), main.Text);
-                        seen.Add(search.Text + "|" + filter.Items[0]);
+                        using (var motion = new Bravevia.IMotion.CAN.MotionControl.MotionControlForm(main))   // a page opened after the switch
+                        {
+                            motion.Show();
+                            seen.Add(search.Text + "|" + Workbench.All(log).Single(c => c.Name == "btnClear").Text + "|" + filter.Items[0]
+                                + "|" + Workbench.All(motion).Single(c => c.Name == "btnSvcMotionControl").Text);
+                        }
                     }
-                    Assert.Equal(3, seen.Distinct().Count());
+                    for (var i = 0; i < 4; i++)                              // toolbar, open page, catalog and new page: one text per locale
+                        Assert.Equal(3, seen.Select(s => s.Split('|')[i]).Distinct().Count());
                     Assert.Equal(3, boxes.Seen.Count);                   // "language changed" each time
                     Assert.Equal("搜索设备", search.Text);
                 }

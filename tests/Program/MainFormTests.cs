@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Windows.Forms;
+using Bravevia.IMotion.CAN.Analyzer;
 using Bravevia.IMotion.CAN.Common;
 using Bravevia.IMotion.CAN.Localization;
 using Bravevia.IMotion.CAN.Parameter;
@@ -19,6 +20,7 @@ namespace Bravevia.IMotion.Tests.Program
         public void ProgramStartsWithCatalogTextAndTheToolbar()
         {
             IcanLocalization.Initialize();
+            IcanLocalization.SetLocale("zh-CN", false);   // a known start, whatever locale was saved
             using (var form = new MainForm())
             {
                 form.Show();
@@ -30,6 +32,39 @@ namespace Bravevia.IMotion.Tests.Program
                 Assert.Contains("搜索设备", visible);
                 Assert.Contains("连接设备", visible);
                 Assert.Contains("参数", visible);
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void AdapterListRightClickShowsTheVendorsSupportedDevices()
+        {
+            IcanLocalization.Initialize();
+            using (var sim = new Bravevia.IMotion.Tests.Drive.SimulatedDrive(open: false))
+            using (var form = new MainForm())
+            {
+                form.Show();
+                var combo = Workbench.Get<ComboBox>(form, "comboAnalyzerVendor");
+                Assert.True(Workbench.Pump(() => combo.Items.Count > 0, 20), "no adapter found");
+                string shown = null;
+                var closer = new Timer { Interval = 100 };
+                closer.Tick += (s, e) =>
+                {
+                    foreach (var f in Application.OpenForms.OfType<AnalyzerVendorSupportedDevicesForm>().ToList())
+                    {
+                        shown = f.Text;
+                        f.Close();
+                    }
+                };
+                closer.Start();
+
+                Workbench.Call(combo, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, 10, 5, 0));   // as a right press on the list
+                var menu = Workbench.Get<ContextMenuStrip>(form, "_analyzerVendorRowContextMenu");
+                Assert.False(combo.DroppedDown);
+                Assert.True(menu.Visible);
+                menu.Items[0].PerformClick();
+                closer.Stop();
+                Assert.StartsWith("支持设备 — ", shown);
                 form.Close();
             }
         }
