@@ -22,6 +22,8 @@ namespace Bravevia.IMotion.Tests.BoardTest
             File.WriteAllText(path,
                 "<?xml version=\"1.0\" encoding=\"utf-8\"?><Drive><Parameters>" +
                 "<Parameter Type=\"Parameter\"><PrIndex>1</PrIndex><PrSubIndex>1</PrSubIndex><EEPValue>300</EEPValue><Attribute>0</Attribute><DataLength>4</DataLength></Parameter>" +
+                // Read-only P3.00 (attribute bits 0 and 8), as the Parameter page exports it: the drive refuses it, the import skips it.
+                "<Parameter Type=\"Parameter\"><PrIndex>3</PrIndex><PrSubIndex>0</PrSubIndex><EEPValue>1</EEPValue><Attribute>257</Attribute><DataLength>4</DataLength></Parameter>" +
                 "</Parameters></Drive>");
             return path;
         }

@@ -6,6 +6,7 @@ using Bravevia.IMotion.CAN.Wave;
 using Bravevia.IMotion.Component.WaveControl;
 using Bravevia.IMotion.Tests.BoardTest;
 using Bravevia.IMotion.Tests.Drive;
+using DevComponents.DotNetBar;
 using DevComponents.DotNetBar.Controls;
 using Xunit;
 
@@ -82,6 +83,19 @@ namespace Bravevia.IMotion.Tests.Wave
                 Assert.True(WaveFormUiPersistence.TryLoad(out var ui));
                 Assert.Equal(0, ui.DriveIndex);
                 Assert.Equal("0xFF000007", ui.CapAddress[1]);
+
+                // A third channel and trigger B chosen after the capture come back when the tab is closed and opened again.
+                chk[2].Checked = true; addr[2].Text = "0xFF00000A";
+                Workbench.Get<ComboBoxEx>(form, "cmbTrigMode").SelectedIndex = 2;
+                var host = Workbench.Get<Control>(wb.Main, "workspaceHost");
+                var tab = Workbench.All(host).OfType<ButtonX>().Single(b => (b.Tag as Bravevia.IMotion.CAN.Common.WorkspaceDocumentSlot)?.EmbeddedForm == form);
+                Workbench.Call(host, "TabButton_MouseDown", tab, new MouseEventArgs(MouseButtons.Middle, 1, 0, 0, 0));   // middle click closes
+                Assert.True(form.IsDisposed);
+                Workbench.Click(wb.Main, "btnWaveform_Click");
+                form = wb.Hosted<WaveForm>();
+                Assert.True(Workbench.Get<CheckBoxX[]>(form, "chkCap")[2].Checked);
+                Assert.Equal("0xFF00000A", Workbench.Get<TextBoxX[]>(form, "txtCapAddr")[2].Text);
+                Assert.Equal(2, Workbench.Get<ComboBoxEx>(form, "cmbTrigMode").SelectedIndex);
             }
             File.Delete(csv);
         });

@@ -563,10 +563,16 @@ namespace Bravevia.IMotion.CAN.Parameter
 
         public override byte[] BufAttribute { get { return bufAttribute; } set { SetBuffer(ref bufAttribute, value, ref attrValue, nameof(AttributeValue)); } }
 
-        /// <summary>从属性小端缓冲区读出 bit0–bit16 组合；不足 4 字节时返回 false。</summary>
+        /// <summary>从属性小端缓冲区读出 bit0–bit16 组合（参数文件读入的行没有缓冲区，取文件给出的属性值）；不足 4 字节时返回 false。</summary>
         public bool TryGetPackedAttributeBits(out uint attr)
         {
             attr = 0u;
+            if (bufAttribute == null && attrValue.HasValue)
+            {
+                attr = (uint)attrValue.Value;
+                return true;
+            }
+
             if (bufAttribute == null || bufAttribute.Length < 4)
                 return false;
 

@@ -133,11 +133,16 @@ namespace Bravevia.IMotion.CAN.Wave
             combo.SelectedIndex = Math.Min(index, items.Length - 1);
         }
 
-        protected override void OnFormClosed(FormClosedEventArgs e)
+        /// <summary>A workspace tab disposes its page without closing it, so the settings are kept here.</summary>
+        protected override void Dispose(bool disposing)
         {
-            captureCts?.Cancel();
-            WaveFormUiPersistence.Save(BuildUiState());
-            base.OnFormClosed(e);
+            if (disposing && !IsDisposed)
+            {
+                captureCts?.Cancel();
+                WaveFormUiPersistence.Save(BuildUiState());
+            }
+
+            base.Dispose(disposing);
         }
 
         #region 采集
