@@ -15,7 +15,7 @@ namespace Bravevia.IMotion.Tests.Drive
         public void UpgradeWithProgressIntoBootAndCancel()
         {
             var file = Path.Combine(Path.GetTempPath(), "fw-" + System.Guid.NewGuid().ToString("N") + ".bin");
-            var image = Enumerable.Range(0, 40000).Select(i => (byte)(i * 7)).ToArray();
+            var image = Enumerable.Range(0, 200000).Select(i => (byte)(i * 7)).ToArray();   // long enough for the form to show progress
             File.WriteAllBytes(file, image);
             using (var sim = new SimulatedDrive())
             using (var boxes = new Ui.MessageBoxes())
@@ -39,7 +39,7 @@ namespace Bravevia.IMotion.Tests.Drive
                 Assert.True(sim.Host.ReadVersion(0, out var v));
                 Assert.Equal(image.Length, System.BitConverter.ToInt32(v, 3));
 
-                // Cancel right after Start: the 40 KB image goes over the simulated bus faster than a progress report reaches the form.
+                // Cancel right after Start: the image may go over the simulated bus faster than a progress report reaches the form.
                 Workbench.Click(form, "btnStart_Click");
                 Workbench.Click(form, "btnCancel_Click");
                 Assert.True(Workbench.Pump(() => !Workbench.Get<bool>(form, "_upgradeRunning"), 20));
