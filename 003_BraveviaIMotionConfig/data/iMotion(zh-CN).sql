@@ -39,6 +39,22 @@ INSERT INTO Driver_Model VALUES ('2', '', '2', 'CDB', 'CDB', 'CDB 低压驱动�
 CREATE TABLE Driver_Module (module TEXT, supportNormal INTEGER, supportBoot INTEGER, model_id TEXT);
 INSERT INTO Driver_Module VALUES ('parameter', 1, 0, '1,2');
 INSERT INTO Driver_Module VALUES ('firmware', 1, 1, '1,2');
+INSERT INTO Driver_Module VALUES ('base', 1, 0, '1');
+INSERT INTO Driver_Module VALUES ('analogadjust', 1, 0, '1');
+INSERT INTO Driver_Module VALUES ('monitor', 1, 0, '1');
+INSERT INTO Driver_Module VALUES ('trialrun', 1, 0, '1');
+INSERT INTO Driver_Module VALUES ('wave', 1, 0, '1');
+INSERT INTO Driver_Module VALUES ('register', 1, 0, '1');
+INSERT INTO Driver_Module VALUES ('alarm', 1, 0, '1');
+INSERT INTO Driver_Module VALUES ('pin', 1, 0, '1');
+INSERT INTO Driver_Module VALUES ('gain', 1, 0, '1');
+INSERT INTO Driver_Module VALUES ('fftanalysis', 1, 0, '1');
+INSERT INTO Driver_Module VALUES ('motorsetupwizard', 1, 0, '1');
+INSERT INTO Driver_Module VALUES ('motoranalyze', 1, 0, '1');
+INSERT INTO Driver_Module VALUES ('motorstudy', 1, 0, '1');
+INSERT INTO Driver_Module VALUES ('instsincalib', 1, 0, '1');
+INSERT INTO Driver_Module VALUES ('instclear', 1, 0, '1');
+INSERT INTO Driver_Module VALUES ('instreset', 1, 0, '1');
 
 CREATE TABLE Driver_Register (Name TEXT, Axis TEXT, Assortment TEXT, No TEXT, model_id TEXT);
 
@@ -68,6 +84,17 @@ INSERT INTO Parameter_Info VALUES ('1', 2, 0, '最大转速', 'rpm', 0, 10000, 1
 INSERT INTO Parameter_Info VALUES ('1', 2, 1, '转矩限制', '%', 0, 500, 300, 0, 1, 1, 0, 1);
 INSERT INTO Parameter_Info VALUES ('1', 2, 2, '速度偏置', 'rpm', -1000, 1000, 0, 1, 1, 1, 0, 1);
 INSERT INTO Parameter_Info VALUES ('1', 3, 0, '软件版本', '', 0, 65535, 0, 0, 1, 1, 1, 0);
+INSERT INTO Parameter_Info VALUES ('1', 0, 3, '刚性设定', '', 0, 31, 11, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 0, 4, '惯量比', '%', 0, 10000, 250, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 4, 0, 'SI1 输入选择', '', 0, 16777215, 8487297, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 4, 1, 'SI2 输入选择', '', 0, 16777215, 8553090, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 4, 10, 'SO1 输出选择', '', 0, 16777215, 8487297, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 6, 7, '转矩指令附加值', '%', -100, 100, 0, 1, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 6, 8, '正方向转矩补偿值', '%', -100, 100, 0, 1, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 6, 9, '负方向转矩补偿值', '%', -100, 100, 0, 1, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 6, 10, '粘性摩擦补偿增益', '0.1%/(1000r/min)', 0, 10000, 0, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 6, 31, '实时自动调整推定速度', '', 0, 3, 1, 0, 1, 1, 0, 1);
+INSERT INTO Parameter_Info VALUES ('1', 6, 32, '实时自动调整自定义设定', '', -32768, 32767, 0, 1, 1, 1, 0, 1);
 
 CREATE TABLE Parameter_Description (Axis_Id TEXT, PrIndex INTEGER, PrSubIndex INTEGER, Description TEXT, Inputs TEXT, PRIMARY KEY (Axis_Id, PrIndex, PrSubIndex));
 INSERT INTO Parameter_Description VALUES ('1', 0, 0, '选择驱动器的控制方式。', '0:位置控制
@@ -81,6 +108,8 @@ INSERT INTO Parameter_Category VALUES ('1', 0, '基本设定', '0');
 INSERT INTO Parameter_Category VALUES ('1', 1, '增益调整', '1');
 INSERT INTO Parameter_Category VALUES ('1', 2, '限制与速度', '2');
 INSERT INTO Parameter_Category VALUES ('1', 3, '状态', '3');
+INSERT INTO Parameter_Category VALUES ('1', 4, '接口设定', '4');
+INSERT INTO Parameter_Category VALUES ('1', 6, '特殊设定', '6');
 
 -- Read by the servo library's configs (006) for the parameter, trial-run and base targets.
 ALTER TABLE Parameter_Info ADD COLUMN Axis TEXT DEFAULT '0';
@@ -96,3 +125,83 @@ INSERT INTO TestRunParameter_Motion VALUES ('PositionMax', '位置上限', 3, 0,
 
 CREATE TABLE Base_AxisAddress (Name TEXT, Axis TEXT, MinAddress INTEGER, MaxAddress INTEGER, Repeative INTEGER);
 INSERT INTO Base_AxisAddress VALUES ('轴地址', '0', 1, 127, 0);
+
+-- IO pins (PinConfig): function codes, the ones the drives support, their pins and the parameter of each pin.
+-- A pin parameter holds (logic << 6 | function code) once per control mode.
+CREATE TABLE IOProtocol_FuncCode ("Index" INTEGER, DIR TEXT, CODE INTEGER, TOKEN TEXT, NAME TEXT, LOWACTIVE INTEGER, ALLINACTIVE INTEGER, HIGHACTIVE INTEGER, ALLACTIVE INTEGER);
+INSERT INTO IOProtocol_FuncCode VALUES (0, 'In', 0, 'NONE', '无效', 1, 1, 1, 1);
+INSERT INTO IOProtocol_FuncCode VALUES (1, 'In', 1, 'SON', '伺服使能', 1, 1, 1, 1);
+INSERT INTO IOProtocol_FuncCode VALUES (2, 'In', 2, 'ARST', '报警清除', 1, 1, 1, 1);
+INSERT INTO IOProtocol_FuncCode VALUES (0, 'Out', 0, 'NONE', '无效', 1, 1, 1, 1);
+INSERT INTO IOProtocol_FuncCode VALUES (1, 'Out', 1, 'ALM', '报警输出', 1, 0, 1, 0);
+INSERT INTO IOProtocol_FuncCode VALUES (2, 'Out', 2, 'RDY', '伺服准备好', 1, 0, 1, 0);
+CREATE TABLE IOProtocol_IOFuncs (DIR TEXT, Token TEXT);
+INSERT INTO IOProtocol_IOFuncs VALUES ('In', 'NONE');
+INSERT INTO IOProtocol_IOFuncs VALUES ('In', 'SON');
+INSERT INTO IOProtocol_IOFuncs VALUES ('In', 'ARST');
+INSERT INTO IOProtocol_IOFuncs VALUES ('Out', 'NONE');
+INSERT INTO IOProtocol_IOFuncs VALUES ('Out', 'ALM');
+INSERT INTO IOProtocol_IOFuncs VALUES ('Out', 'RDY');
+CREATE TABLE IOProtocol_PinSign (DIR TEXT, "INDEX" INTEGER, NAME TEXT, SIGN TEXT);
+INSERT INTO IOProtocol_PinSign VALUES ('In', 0, 'SI1', '+');
+INSERT INTO IOProtocol_PinSign VALUES ('In', 1, 'SI2', '+');
+INSERT INTO IOProtocol_PinSign VALUES ('Out', 0, 'SO1', '+');
+CREATE TABLE IOProtocol_PinParam (TOKEN TEXT, Param TEXT);
+INSERT INTO IOProtocol_PinParam VALUES ('SI1', 'Pr4.00');
+INSERT INTO IOProtocol_PinParam VALUES ('SI2', 'Pr4.01');
+INSERT INTO IOProtocol_PinParam VALUES ('SO1', 'Pr4.10');
+
+-- Alarm and warning texts (AlarmConfig); History: where the drive keeps its alarm history among its parameters.
+CREATE TABLE AlarmMessage_Alarm (Code INTEGER, Mark TEXT, MaskCode INTEGER, Name TEXT, Reason TEXT, Solution TEXT);
+INSERT INTO AlarmMessage_Alarm VALUES (16, 'Er10', 0, '过载', '电机负载超过额定值的时间过长。', '检查负载与增益设定，或换用容量更大的驱动器与电机。');
+INSERT INTO AlarmMessage_Alarm VALUES (33, 'Er21', 1, '编码器通信异常', '编码器与驱动器之间的通信中断。', '检查编码器电缆的连接与屏蔽。');
+CREATE TABLE AlarmMessage_Warning (Code INTEGER, Mark TEXT, Name TEXT, Reason TEXT, Solution TEXT);
+INSERT INTO AlarmMessage_Warning VALUES (160, 'A0', '过载预警', '负载率超过预警值。', '降低负载或延长加减速时间。');
+CREATE TABLE AlarmMessage_History (Position TEXT, Capacity INTEGER, "Group" INTEGER);
+INSERT INTO AlarmMessage_History VALUES ('Pr3.01', 14, 1);
+
+-- Gain tuning (GainConfig): the estimated parameters, and the friction compensation parameters in the order
+-- inertia ratio, torque addition, positive and negative Coulomb friction, viscous friction gain.
+CREATE TABLE Gain_GainEstimate (Assortment INTEGER, No INTEGER, Name TEXT, LoadCharacter TEXT);
+INSERT INTO Gain_GainEstimate VALUES (0, 4, '惯量比', 'inertia');
+CREATE TABLE Gain_RubCompensate (Assortment INTEGER, No INTEGER);
+INSERT INTO Gain_RubCompensate VALUES (0, 4);
+INSERT INTO Gain_RubCompensate VALUES (6, 7);
+INSERT INTO Gain_RubCompensate VALUES (6, 8);
+INSERT INTO Gain_RubCompensate VALUES (6, 9);
+INSERT INTO Gain_RubCompensate VALUES (6, 10);
+
+-- Wave items (WaveConfig) that the friction compensation captures: Func 1 = actual speed (rpm), 3 = q-axis current (0.1 %).
+CREATE TABLE Wave_WaveItem (Name TEXT, Classification TEXT, PickRate REAL, Func INTEGER, Address INTEGER, AxisOffset INTEGER, DataBits INTEGER, Position INTEGER, Length INTEGER, Signed INTEGER);
+INSERT INTO Wave_WaveItem VALUES ('实际速度', '速度', 1, 1, 4278190085, 0, 32, 0, 32, 1);
+INSERT INTO Wave_WaveItem VALUES ('q轴电流反馈', '电流', 0.1, 3, 4278190090, 0, 32, 0, 32, 1);
+
+-- Motor wizards (MotorFuncConfig): parameter checks per step (0 prepare, 1 start, 2 monitor, 3 stop).
+-- The automatic setting needs position control (Pr0.00 = 0).
+CREATE TABLE MotorFunc_SetupWizard (Step INTEGER, "Index" INTEGER, Assortment INTEGER, No INTEGER, Expect TEXT, Display INTEGER, VisibleConditions TEXT, EnabledConditions TEXT);
+CREATE TABLE MotorFunc_MotorAutoSetting (Step INTEGER, "Index" INTEGER, Assortment INTEGER, No INTEGER, Expect TEXT, Display INTEGER, VisibleConditions TEXT, EnabledConditions TEXT);
+INSERT INTO MotorFunc_MotorAutoSetting VALUES (0, 0, 0, 0, '0', 1, '', '');
+CREATE TABLE MotorFunc_MotorPolarPos (Step INTEGER, "Index" INTEGER, Assortment INTEGER, No INTEGER, Expect TEXT, Display INTEGER, VisibleConditions TEXT, EnabledConditions TEXT);
+CREATE TABLE MotorFunc_SpeedCompensation (Step INTEGER, "Index" INTEGER, Assortment INTEGER, No INTEGER, Expect TEXT, Display INTEGER, VisibleConditions TEXT, EnabledConditions TEXT);
+CREATE TABLE MotorFunc_MotorAnalyze (Step INTEGER, "Index" INTEGER, Assortment INTEGER, No INTEGER, Expect TEXT, Display INTEGER, VisibleConditions TEXT, EnabledConditions TEXT);
+CREATE TABLE MotorFunc_MotorStudy (Step INTEGER, "Index" INTEGER, Assortment INTEGER, No INTEGER, Expect TEXT, Display INTEGER, VisibleConditions TEXT, EnabledConditions TEXT);
+CREATE TABLE MotorFunc_InstSincalib (Step INTEGER, "Index" INTEGER, Assortment INTEGER, No INTEGER, Expect TEXT, Display INTEGER, VisibleConditions TEXT, EnabledConditions TEXT);
+
+-- Motor models (MotorConfig): a model is inertia (4) + power (2) + voltage + encoder + winding + structure codes.
+CREATE TABLE Motor_Supplier (Code TEXT, Description TEXT);
+INSERT INTO Motor_Supplier VALUES ('B', '自产');
+CREATE TABLE Motor_Inertia (Code TEXT, Description TEXT, Supplier_Code TEXT);
+INSERT INTO Motor_Inertia VALUES ('BMLA', '低惯量', 'B');
+CREATE TABLE Motor_Power (Code TEXT, Description TEXT);
+INSERT INTO Motor_Power VALUES ('04', '400W');
+CREATE TABLE Motor_Voltage (Code TEXT, Description TEXT);
+INSERT INTO Motor_Voltage VALUES ('2', '220V');
+CREATE TABLE Motor_Encoder (Code TEXT, Description TEXT, Encoder INTEGER);
+INSERT INTO Motor_Encoder VALUES ('A', '23 位绝对值编码器', 23);
+CREATE TABLE Motor_Sequence (Code TEXT, Description TEXT, Supplier_Code TEXT);
+INSERT INTO Motor_Sequence VALUES ('1', '标准相序', 'B');
+CREATE TABLE Motor_Structure (Code TEXT, Description TEXT);
+INSERT INTO Motor_Structure VALUES ('K', '带键槽');
+CREATE TABLE Motor_Info (id TEXT, wise_sn TEXT, supply_sn TEXT, material_code TEXT, maxSpeedx1_2 TEXT, current TEXT, torque TEXT, maxTorque TEXT, inertia TEXT, bemf TEXT,
+  resistance TEXT, inductance TEXT, polsePairs TEXT, angle TEXT, setSpeed TEXT, hotTimeConstant TEXT, SpeedSchemes TEXT, TorqueSchemes TEXT, RigiditySchemes TEXT, Remark TEXT);
+INSERT INTO Motor_Info VALUES ('1', 'BMLA042A1K', 'BMLA042A1K', '', '6000', '280', '127', '382', '42', '28', '170', '550', '5', '0', '3000', '600', '', '', '', '');

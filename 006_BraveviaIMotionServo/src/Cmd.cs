@@ -86,12 +86,15 @@ namespace Bravevia.IMotion.Servo
         public DateTime TimeStamp { get; }
 
         /// <summary>
-        /// Numbers the command from the shared MaxID counter and stamps its creation time.
+        /// Numbers the command from the shared MaxID counter and stamps its creation time. A waiting
+        /// loop command gains its Score on every pass of the queue, so each one takes its turn;
+        /// heavier reads set a larger Score.
         /// </summary>
         public Command()
         {
             Id = ++MaxID;
             TimeStamp = DateTime.Now;
+            Score = 10;
         }
 
         public Command(CmdCode cmdCode, ExecuteMode mode) : this()

@@ -270,9 +270,13 @@ namespace Bravevia.IMotion.Servo
         }
 
         #region Convert
+        /// <summary>
+        /// Reads each older-layout file and writes all their drives together in the newer layout.
+        /// </summary>
         public static void ConvertIMotion1FilesToIMotion2Files(string[] inputFilePaths, string outputFilePath)
         {
-
+            var managers = inputFilePaths.SelectMany(p => Deserialize<ParameterManagement>(p) ?? new ParameterManagement[0]).ToArray();
+            Serialize2(outputFilePath, managers);
         }
         #endregion
     }

@@ -117,11 +117,51 @@ namespace Bravevia.IMotion.Tests.Channel
             Assert.True(at.ReadAlarms(Axis));
             Assert.True(at.ReadHistoryAlarms(Axis));
             Assert.Equal(new[] { 0x21 }, at.Alarms[Axis]);
+            Assert.Equal("编码器通信异常", at.Config.GetAlarmInfo(AlarmType.Alarm, at.Alarms[Axis][0]).Name);
             Assert.Equal(new[] { 0x10, 0x21 }, at.HistoryAlarms[Axis]);
             Assert.True(at.ClearAlarms(Axis));
             Assert.True(at.ClearHistoryAlarms(Axis));
             Assert.Empty(drive.Alarms);
             Assert.Empty(drive.History);
+        }
+
+        [Fact]
+        public void LoopMonitoredValuesAllTakeTheirTurn()
+        {
+            var seen = new System.Collections.Concurrent.ConcurrentDictionary<MonitorConfig.Type2, int>();
+            AppService.MonitorTarget.Management.ValueChanged += (axis, type, value) => seen.AddOrUpdate(type, 1, (t, n) => n + 1);
+            var bt = AppService.BaseTarget;
+            Assert.True(bt.ReadSpeed(Axis, ExecuteMode.Loop, out _) && bt.ReadCmdPulse(Axis, ExecuteMode.Loop, out _));
+            Assert.True(bt.ReadDriverLVT(Axis, ExecuteMode.Loop, out _) && bt.ReadTorque(Axis, ExecuteMode.Loop, out _));
+            var monitored = new[] { MonitorConfig.Type2.Speed, MonitorConfig.Type2.InstructionPulse, MonitorConfig.Type2.SupplyVoltage, MonitorConfig.Type2.Torque };
+            Assert.True(SpinWait.SpinUntil(() => monitored.All(t => seen.TryGetValue(t, out var n) && n >= 3), 10000), string.Join(", ", seen));
+        }
+
+        [Fact]
+        public void PinsAreReadAndWritten()
+        {
+            var pins = AppService.PinTarget;   // starting it queues a read of the pins
+            var physical = pins.PhysicalInfos[Axis];
+            Assert.True(SpinWait.SpinUntil(() => physical.All(p => p.LogicalInfo?.Code > 0), 5000));
+            Assert.Equal(new[] { "SI1 SON", "SI2 ARST", "SO1 ALM" }, physical.Select(p => $"{p.Name} {p.LogicalInfo?.Token}"));
+            Assert.Single(AppService.MonitorTarget.PinsIn);
+
+            var so1 = physical.Single(p => p.Name == "SO1");
+            so1.LogicalInfo = pins.LogicalInfos[Axis].Single(p => p.Direction == Direction.Out && p.Token == "RDY");
+            so1.EffectiveLevel = ConnectLogic.LOW_ACTIVE;
+            Assert.True(pins.ValidatePinInfos(out _));
+            pins.SubmitPinInfos(ExecuteMode.Sync);
+            Assert.Equal(0x020202, drive.Parameters[(4, 10)].Eep);
+            so1.LogicalInfo = null;
+            pins.RefreshPinInfos(ExecuteMode.Sync);
+            Assert.Equal("RDY", so1.LogicalInfo.Token);
+        }
+
+        [Fact]
+        public void MotorModelIsWritten()
+        {
+            Assert.True(AppService.RegisterTarget.WriteMotorModel(Axis, "BMLA042A1K", 25, 12, 7, ExecuteMode.Sync));
+            Assert.Equal("BMLA042A1K", drive.MotorModel);
         }
 
         [Fact]

@@ -57,8 +57,8 @@ namespace Bravevia.IMotion.Tests.Config
 
             var dataSet = SqliteDataProvider.Instance.LoadData(new[] { "Parameter" }, group).Single();
 
-            Assert.Equal(10, dataSet.Tables["Info"].Rows.Count);
-            Assert.Equal(4, dataSet.Tables["Category"].Rows.Count);
+            Assert.Equal(21, dataSet.Tables["Info"].Rows.Count);
+            Assert.Equal(6, dataSet.Tables["Category"].Rows.Count);
         }
     }
 }

@@ -97,7 +97,7 @@ namespace Bravevia.IMotion.Tests.Program
                 form.Show();
 
                 var grid = Workbench.All(form).OfType<DataGridView>().Single();
-                Assert.Equal(10, grid.Rows.Count);
+                Assert.Equal(21, grid.Rows.Count);
                 Assert.Equal("控制模式", grid.Rows[0].Cells[1].Value);
                 form.Close();
             }

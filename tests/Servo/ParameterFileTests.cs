@@ -49,17 +49,17 @@ namespace Bravevia.IMotion.Tests.Servo
         }
 
         [Fact]
-        public void OldFileConvertsToTheNewLayout()
+        public void OldFilesConvertIntoOneFileOfTheNewLayout()
         {
-            string oldPath = TempFile(".opm"), newPath = TempFile(".pm");
-            ParameterHelper.Export(oldPath, NewManager(NewParameter(0, 1, 2, 30, 0), NewParameter(1, 4, 0, 7, 7)));
+            string oldPath1 = TempFile(".opm"), oldPath2 = TempFile(".opm"), newPath = TempFile(".pm");
+            ParameterHelper.Export(oldPath1, NewManager(NewParameter(0, 1, 2, 30, 0), NewParameter(1, 4, 0, 7, 7)));
+            ParameterHelper.Export(oldPath2, NewManager(NewParameter(0, 2, 1, -5, 0)));
 
-            var old = ParameterHelper.Deserialize<ParameterManagement>(oldPath);
-            Assert.True(ParameterHelper.Export(newPath, old));
+            ParameterHelper.ConvertIMotion1FilesToIMotion2Files(new[] { oldPath1, oldPath2 }, newPath);
 
             Assert.Contains("<Drive>", File.ReadAllText(newPath));
-            var read = ParameterHelper.Deserialize<ParameterManagement>(newPath).Single();
-            Assert.Equal(new[] { "0:1.2=30", "1:4.0=7" }, read.GetParameters().Select(p => $"{p.Axis}:{p.Index}.{p.SubIndex}={p.EEPValue}"));
+            var read = ParameterHelper.Deserialize<ParameterManagement>(newPath);
+            Assert.Equal(new[] { "0:1.2=30 1:4.0=7", "0:2.1=-5" }, read.Select(m => string.Join(" ", m.GetParameters().Select(p => $"{p.Axis}:{p.Index}.{p.SubIndex}={p.EEPValue}"))));
         }
 
         [Fact]
