@@ -31,6 +31,7 @@ namespace ServoSim
         public string AxisName = "X";
         public uint AxisAddress = 1;
         public int RegisterCount = 3, RegisterRemain = 0xFFFF;
+        public bool RegisterPending;
         public readonly Dictionary<(int, int), Param> Parameters = new Dictionary<(int, int), Param>();
         public bool EepFlushPending;
         public readonly Dictionary<int, int> TrialParams = new Dictionary<int, int>();
@@ -43,6 +44,14 @@ namespace ServoSim
         public int WaveSample;
         public int FirmwareFrames, FirmwareBytes;
         public byte FirmwareType;
+        public readonly Dictionary<(byte, uint), int> Memory = new Dictionary<(byte, uint), int>();
+        public int ForcedOutputs = -1;   // -1: outputs not forced
+        public short[] AnalogIn = { 250, -120 }, AnalogOffset = new short[2];
+        // Motor data as written with the motor model: max speed, current, torque, max torque, inertia, bemf, resistance, inductance.
+        public ushort[] MotorData = { 6000, 270, 130, 390, 25, 90, 120, 45 };
+        public int Rub = -1;   // friction learning: strokes left, -1 idle
+        public bool EncoderResetArmed, Zeroing;
+        public readonly Dictionary<byte, int> MotorFuncs = new Dictionary<byte, int>();   // code -> polls left, -1 failed
 
         enum State { Idle, Length, Frame, WaitEot, WaitAck }
         State state;
@@ -140,6 +149,18 @@ namespace ServoSim
         {
             if (ServoOn && JogDirection != 0)
                 Position = Math.Max(MinPulse, Math.Min(MaxPulse, Position + JogDirection * (TrialParams.TryGetValue(4, out var s) ? s : 100)));
+            if (Rub > 0) Position += (Rub-- % 2 == 0 ? 100 : -100);   // friction learning runs the motor to and fro
+        }
+
+        /// <summary>The oscillation the drive simulates, 64 samples a period (125 Hz at 8 kHz): wave samples and the FFT.</summary>
+        static int Wave(int n, int c) => (int)Math.Round(1000 * Math.Sin(n * 2 * Math.PI / 64 + c * Math.PI / 2));
+
+        /// <summary>Amplitude of bin k (7.8125 Hz apart) of a 1024-point DFT of the oscillation.</summary>
+        static int Fft(int k)
+        {
+            double re = 0, im = 0;
+            for (int n = 0; n < 1024; n++) { re += Wave(n, 0) * Math.Cos(2 * Math.PI * k * n / 1024); im -= Wave(n, 0) * Math.Sin(2 * Math.PI * k * n / 1024); }
+            return (int)Math.Round(2 * Math.Sqrt(re * re + im * im) / 1024);
         }
 
         int Speed => ServoOn ? JogDirection * (TrialParams.TryGetValue(4, out var s) ? s : 100) : 0;
@@ -165,7 +186,14 @@ namespace ServoSim
                     Model = Encoding.ASCII.GetString(sn).Trim('\0'); SeriesNo = $"{month:D4}{make:D4}{number:D5}";
                     return OK;
                 case 0x07: w.Write((ushort)RegisterCount); w.Write((ushort)RegisterRemain); Ascii(w, Company, 32); return OK;
-                case 0x08: r.ReadBytes(16); if (r.ReadByte() == 2) RegisterCount++; return OK;
+                case 0x08:   // register code, 16 nibbles: step 0 checks and takes it (busy), step 1 completes it and counts the register
+                    {
+                        var valid = r.ReadBytes(16).All(p => p < 16);
+                        if (r.ReadByte() == 0) { RegisterPending = valid; return valid ? BUSY : (byte)0x02; }
+                        if (!RegisterPending) return 0x02;
+                        RegisterPending = false; RegisterCount++;
+                        return OK;
+                    }
                 case 0x09: Ascii(w, $"alarm history: {string.Join(",", History.Select(p => p.ToString("X2")))}", 48); return OK;
                 case 0x10: w.Write(AxisAddress); return OK;
                 case 0x11: AxisAddress = (ushort)r.ReadInt16(); return OK;
@@ -173,7 +201,7 @@ namespace ServoSim
                 case 0x13: if (r.ReadByte() == 1) return PROTECTED; AxisName = Ascii(r, 16); return OK;
                 case 0x16: return OK;
                 case 0x17: Ascii(w, MotorModel, 32); return OK;
-                case 0x18: MotorModel = Ascii(r, 32); return OK;
+                case 0x18: MotorModel = Ascii(r, 32); r.ReadBytes(4); MotorData = Enumerable.Range(0, 8).Select(i => r.ReadUInt16()).ToArray(); return OK;
                 case 0x20:
                     w.Write(ServoOn ? 0x83 : 0); w.Write((byte)((Boot ? 1 : 0) | 0));
                     return OK;
@@ -183,9 +211,10 @@ namespace ServoSim
                 case 0x24: w.Write((short)Speed); return OK;
                 case 0x25: w.Write((short)(ServoOn ? 12 * JogDirection : 0)); return OK;
                 case 0x26: w.Write(Speed / 10); w.Write(0); return OK;
-                case 0x27: case 0x28: w.Write(ServoOn ? 1u : 0u); w.Write(ServoOn ? 1u : 0u); return OK;
+                case 0x27: case 0x28: w.Write(code == 0x28 && ForcedOutputs >= 0 ? (uint)ForcedOutputs : ServoOn ? 1u : 0u); w.Write(ServoOn ? 1u : 0u); return OK;
+                case 0x29: ForcedOutputs = r.ReadBoolean() ? r.ReadUInt16() : -1; return OK;
                 case 0x2A: return OK;
-                case 0x2B: w.Write((short)250); w.Write((short)-120); return OK;
+                case 0x2B: w.Write((short)(AnalogIn[0] - AnalogOffset[0])); w.Write((short)(AnalogIn[1] - AnalogOffset[1])); return OK;
                 case 0x2D: w.Write(Position & 0x7FFFFF); w.Write(Position >> 23); w.Write((byte)0); return OK;
                 case 0x2E: w.Write((short)356); w.Write((short)1800); w.Write(Position & 0x7FFFFF); w.Write((byte)0); return OK;
                 case 0x30: TrialParams[r.ReadByte()] = r.ReadInt32(); MinPulse = TrialParams.TryGetValue(14, out var lo) ? lo : MinPulse; MaxPulse = TrialParams.TryGetValue(15, out var hi) ? hi : MaxPulse; return OK;
@@ -202,6 +231,51 @@ namespace ServoSim
                     }
                     return OK;
                 case 0x33: TrialWindow = r.ReadBoolean(); if (!TrialWindow) { ServoOn = false; JogDirection = 0; } return OK;
+                case 0x40:
+                    {
+                        if (!Parameters.TryGetValue((r.ReadByte(), r.ReadByte()), out var p)) return 0x02;
+                        w.Write(p.Ram);
+                        return OK;
+                    }
+                case 0x41: w.Write((int)(Enumerable.Range(1, 511).OrderBy(k => -Fft(k)).First() * 7.8125)); return OK;   // the strongest frequency
+                case 0x42:
+                    {
+                        r.ReadByte(); int from = r.ReadInt16(), to = Math.Min(512, from + r.ReadInt16());
+                        w.Write((byte)1); w.Write((short)from); w.Write((short)to);
+                        for (int k = from; k < to; k++) w.Write(Fft(k));
+                        return OK;
+                    }
+                case 0x43: Rub = r.ReadByte() >= 2 ? 12 : -1; return OK;   // 2, 3 start learning; 0, 1 stop
+                case 0x44: if (r.ReadByte() == 1) { Rub = -1; return OK; } return Rub < 0 ? (byte)0x02 : Rub > 0 ? BUSY : OK;   // 0 asks for the data, 1 releases it
+                case 0x45: foreach (var i in new[] { 6, 1, 2, 4 }) w.Write(MotorData[i]); return OK;   // resistance, rated current, rated torque, inertia
+                case 0x50:   // multi-turn clear: step 1 arms it, step 2 clears the turns
+                    if (r.ReadByte() == 1) { EncoderResetArmed = true; w.Write((byte)1); return OK; }
+                    w.Write(EncoderResetArmed); if (EncoderResetArmed) Position &= 0x7FFFFF; EncoderResetArmed = false;
+                    return OK;
+                case 0x51:   // zeroing: flag 1 starts it (0), the next poll finds the position zeroed (1); a poll without a start fails (2)
+                    if (r.ReadByte() == 1) { Zeroing = true; w.Write((byte)0); return OK; }
+                    w.Write((byte)(Zeroing ? 1 : 2)); if (Zeroing) Position = 0; Zeroing = false;
+                    return OK;
+                case 0x52: case 0x53: case 0x54: case 0x55:
+                    {
+                        // 1 starts (fails with the servo on), 2 polls, 0 stops; the status is 0 not run, 1 executing, 2 done, 3 failed.
+                        // Sin/cos calibration polls with 1 too, so 1 restarts it only when it isn't running.
+                        var op = r.ReadByte();
+                        MotorFuncs.TryGetValue(code, out var left);
+                        if (op == 0) MotorFuncs.Remove(code);
+                        else if (op == 1 && !(code == 0x55 && left > 0)) MotorFuncs[code] = left = ServoOn ? -1 : 2;
+                        else if (left > 0) MotorFuncs[code] = --left;
+                        w.Write((byte)(!MotorFuncs.ContainsKey(code) ? 0 : left < 0 ? 3 : left > 0 ? 1 : 2));
+                        if (code == 0x52) w.Write(Math.Max(0, left) * 20);   // seconds left
+                        return OK;
+                    }
+                case 0x56:   // zero-offset adjust of analog input 1 or 2: the present input becomes its zero
+                    {
+                        var c = r.ReadByte() - 1;
+                        if (c == 0 || c == 1) AnalogOffset[c] = AnalogIn[c];
+                        w.Write(c == 0 || c == 1);
+                        return OK;
+                    }
                 case 0x60: case 0x65: case 0x66:
                     {
                         int a = r.ReadByte(), n = r.ReadByte();
@@ -236,6 +310,8 @@ namespace ServoSim
                         items.ForEach(q => Parameters[(q.a, q.n)].Ram = q.v);
                         return OK;
                     }
+                case 0x63: { var t = r.ReadByte(); w.Write(Memory.TryGetValue((t, r.ReadUInt32()), out var v) ? v : 0); return OK; }
+                case 0x64: { var t = r.ReadByte(); Memory[(t, r.ReadUInt32())] = r.ReadInt32(); return OK; }
                 case 0x62: case 0x69:
                     // Long operations: the first request (operate 1) starts it and answers busy; a poll (operate 2) finds it done.
                     if (r.ReadByte() == 1) { EepFlushPending = true; return BUSY; }
@@ -260,7 +336,7 @@ namespace ServoSim
                         for (int c = 0; c < channels; c++) w.Write((ushort)perPoll);
                         for (int c = 0; c < channels; c++)
                             for (int i = 0; i < perPoll; i++)
-                                w.Write((int)Math.Round(1000 * Math.Sin((WaveSample + i) * 2 * Math.PI / 64 + c * Math.PI / 2)));
+                                w.Write(Wave(WaveSample + i, c));
                         WaveSample += perPoll;
                         return OK;
                     }

@@ -125,6 +125,35 @@ namespace Bravevia.IMotion.Tests.Channel
         }
 
         [Fact]
+        public void RegisterCodeIsAcceptedAndCounted()
+        {
+            Assert.True(AppService.RegisterTarget.WriteRegisterInfo("0123456789ABCDEF", out _));
+            Assert.Equal(4, drive.RegisterCount);
+            Assert.Equal(4, AppService.Driver.RegisterCount);
+        }
+
+        [Fact]
+        public void ValuesAreWrittenAndReadByAddress()
+        {
+            var pt = AppService.ParameterTarget;
+            Assert.True(pt.WriteToAddress(0, 0x100, 1234) && pt.WriteToAddress(1, 0x100, -5));
+            Assert.True(pt.ReadFromAddress(0, 0x100, out var first));
+            Assert.True(pt.ReadFromAddress(1, 0x100, out var second));
+            Assert.Equal((1234, -5), (first, second));
+        }
+
+        [Fact]
+        public void FftShowsTheSimulatedOscillation()
+        {
+            var ft = AppService.FFTTarget;
+            Assert.True(ft.BeginReadFFTData(Axis));
+            Assert.True(SpinWait.SpinUntil(() => ft.FFTDataStreams[Axis].Length == 4 * FFTAnalysisTarget.DATALENGTH, 10000));
+            var bins = Enumerable.Range(0, FFTAnalysisTarget.DATALENGTH).Select(k => BitConverter.ToInt32(ft.FFTDataStreams[Axis].ToArray(), 4 * k)).ToArray();
+            Assert.Equal(1000, ft.GetValueFromFreq(bins, 125), 0);   // 64 samples a period at 8 kHz
+            Assert.Equal(0, ft.GetValueFromFreq(bins, 250), 0);
+        }
+
+        [Fact]
         public void FirmwareIsUpgradedInBootMode()
         {
             var ft = AppService.FirmwareTarget;
