@@ -890,8 +890,8 @@ namespace Bravevia.IMotion.Servo
             return EnqueueCommandDown(command);
         }
         /// <summary>
-        /// The parameters reach GainTarget as a List of short, the type that RubCompensateParamUp
-        /// casts Result to.
+        /// RubCompensateParamUp keeps the four values in GainTarget.RubCompensateParams as a List of
+        /// short.
         /// </summary>
         public bool RubCompensateParam(byte axis, ExecuteMode mode, out GainRubCompensateInfo result)
         {
@@ -1692,8 +1692,9 @@ namespace Bravevia.IMotion.Servo
         [CommuUp(CmdCode.RubCompensateParam)]
         private void RubCompensateParamUp(Command command)
         {
-            // The cast requires Result to be exactly a List of short.
-            AppService.GainTarget.RubCompensateParams[command.Axis] =  (List<short>)command.Result;
+            // The channel reads the four axis values as a GainRubCompensateInfo.
+            var info = (GainRubCompensateInfo)command.Result;
+            AppService.GainTarget.RubCompensateParams[command.Axis] = new List<short> { info.Resistance, info.RatedCurrent, info.RatedTorque, info.Inertia };
         }
 
         //参数分析-机械分析

@@ -37,8 +37,8 @@ namespace Bravevia.IMotion.Servo
             GainEstimateParams = Rows(dataSet, "GainEstimate").SelectMany(row => Enumerable.Range(0, axisNum).Select(axis => new GainEstimateParameter
             {
                 Axis = (byte)axis,
-                Index = row.GetFieldContent<int>("Assortment"),
-                SubIndex = row.GetFieldContent<int>("No"),
+                PrIndex = row.GetFieldContent<int>("Assortment"),
+                PrSubIndex = row.GetFieldContent<int>("No"),
                 Name = row.GetFieldContent<string>("Name"),
                 LoadCharacter = row.GetFieldContent<string>("LoadCharacter"),
             })).ToList();

@@ -59,6 +59,19 @@ namespace ServoExample
             bt.ReadAxisAddress(axis, ExecuteMode.Sync, out var address);
             Console.WriteLine($"status: 0x{status?.Status:X} boot={status?.IsBoot}; axis '{name}' address {address?.Address}; bus {lvt?.SupplyVoltage} V, {lvt?.DriverTemperature} °C");
 
+            // Monitor: four values read in a loop take their turns; pins and their functions
+            var latest = new System.Collections.Concurrent.ConcurrentDictionary<MonitorConfig.Type2, object>();
+            AppService.MonitorTarget.Management.ValueChanged += (a, type, value) => latest[type] = value;
+            foreach (var mode in new[] { ExecuteMode.Loop, ExecuteMode.Revoke })
+            {
+                bt.ReadSpeed(axis, mode, out _); bt.ReadCmdPulse(axis, mode, out _); bt.ReadDriverLVT(axis, mode, out _); bt.ReadTorque(axis, mode, out _);
+                Thread.Sleep(mode == ExecuteMode.Loop ? 1000 : 0);
+            }
+            Console.WriteLine($"monitor: {string.Join(", ", latest.Select(p => $"{p.Key} {p.Value}"))}");
+            var pins = AppService.PinTarget;
+            pins.RefreshPinInfos(ExecuteMode.Sync);
+            Console.WriteLine($"pins: {string.Join(", ", pins.PhysicalInfos[axis].Select(p => $"{p.Name} {p}"))}; force SO1 on {pins.PortOutputForced(axis, new[] { 0 }, true)}, off {pins.PortOutputForced(axis, new[] { 0 }, false)}");
+
             // Trial run: jog forward for a while
             Console.WriteLine($"trial run: window {tt.EnableTrialRun(true)}, speed {tt.SetParameter(axis, TrialRunUse.Motion, TrialParam.SpeedJog, 300)}, servo on {tt.TurnOnServo(axis)}, jog + {tt.JogTrialRun(axis, true)}");
             for (int i = 0; i < 5; i++)

@@ -155,6 +155,9 @@ namespace Bravevia.IMotion.Tests.Channel
             so1.LogicalInfo = null;
             pins.RefreshPinInfos(ExecuteMode.Sync);
             Assert.Equal("RDY", so1.LogicalInfo.Token);
+            Assert.True(pins.PortOutputForced(Axis, new[] { 0 }, true));
+            pins.RefreshPinInfos(ExecuteMode.Sync);
+            Assert.True(so1.Enabled);
         }
 
         [Fact]
@@ -191,6 +194,43 @@ namespace Bravevia.IMotion.Tests.Channel
             var bins = Enumerable.Range(0, FFTAnalysisTarget.DATALENGTH).Select(k => BitConverter.ToInt32(ft.FFTDataStreams[Axis].ToArray(), 4 * k)).ToArray();
             Assert.Equal(1000, ft.GetValueFromFreq(bins, 125), 0);   // 64 samples a period at 8 kHz
             Assert.Equal(0, ft.GetValueFromFreq(bins, 250), 0);
+        }
+
+        [Fact]
+        public void GainValuesAreReadAndFrictionIsCompensated()
+        {
+            var gt = AppService.GainTarget;
+            gt.RefreshBuildInParams(Axis, ExecuteMode.Sync);
+            Assert.Equal("11", gt.GainInnerParams[Axis].PrRigidity.EEPValue.ToString());
+            drive.Parameters[(0, 4)].Ram = 321;
+            Assert.True(gt.RefreshEstimationParameters(Axis, ExecuteMode.Sync));
+            Assert.Equal("321", gt.EstimateParameters.Single().EstimateValue);
+            Assert.True(gt.ReadVibFrequency(Axis, ExecuteMode.Sync, out var hz));
+            Assert.Equal(125, hz);
+
+            var (learned, message) = gt.StartRubCompensate(Axis, 0).Result;
+            Assert.True(learned, message);
+            Assert.True(gt.SendRubParameters(Axis, out message), message);
+            Assert.Equal(gt.RubCompensateParameters.Select(p => p.EEPValue.ToString()), new[] { (0, 4), (6, 7), (6, 8), (6, 9), (6, 10) }.Select(k => drive.Parameters[k].Ram.ToString()));
+            Assert.NotEqual(0, drive.Parameters[(6, 10)].Ram);   // the learned viscous friction gain reached the drive
+            Assert.Equal(new short[] { 120, 270, 130, 25 }, gt.RubCompensateParams[Axis]);   // the motor data it learned with
+        }
+
+        [Fact]
+        public void MotorFunctionsRun()
+        {
+            var mt = AppService.MotorTarget;
+            drive.Position = 3 << 23 | 1000;
+            Assert.True(mt.ResetEncoder(Axis));
+            Assert.Equal(1000, drive.Position);
+            Assert.True(mt.ZeroingEncoder(Axis));
+            Assert.Equal(0, drive.Position);
+            foreach (var func in new MotorFunc[] { new MotorAutoSettingFunc(), new MotorPolarPosFunc(), new MotorStudyFunc(), new InstSincalibFunc() })
+            {
+                Assert.Contains(func.Start(Axis), new[] { MotorFuncPrepareStatus.Success, MotorFuncPrepareStatus.Reboot });
+                Assert.True(SpinWait.SpinUntil(() => func.Monitor(Axis) == MotorFuncExecuteStatus.Success, 10000), func.Name);
+                Assert.True(func.Stop(Axis));
+            }
         }
 
         [Fact]
