@@ -32,6 +32,7 @@ namespace ServoSim
         public uint AxisAddress = 1;
         public int RegisterCount = 3, RegisterRemain = 0xFFFF;
         public readonly Dictionary<(int, int), Param> Parameters = new Dictionary<(int, int), Param>();
+        public readonly Dictionary<(short, byte), int> Objects = new Dictionary<(short, byte), int>();
         public bool EepFlushPending;
         public readonly Dictionary<int, int> TrialParams = new Dictionary<int, int>();
         public bool TrialWindow, ServoOn;
@@ -63,6 +64,17 @@ namespace ServoSim
         {
             lock (this)
                 for (int i = 0; i < count; i++) Feed(data[i]);
+        }
+
+        /// <summary>One request frame without the handshake (a field-bus mailbox): its reply frame, or null on a bad sum.</summary>
+        public byte[] Exchange(byte[] request)
+        {
+            lock (this)
+            {
+                if ((byte)request.Sum(p => p) != 0) { BadFrames++; return null; }
+                Requests++;
+                return Handle(request[1], request[2], request.Skip(3).Take(request[0]).ToArray());
+            }
         }
 
         void Send(params byte[] data)
@@ -265,6 +277,14 @@ namespace ServoSim
                         return OK;
                     }
                 case 0x72: return OK;
+                case 0x91: case 0x95:   // object dictionary: write / read [count]([index i16][sub][value i32])...; one write may come without the count
+                    for (int i = 0, count = code == 0x91 && r.BaseStream.Length == 7 ? 1 : r.ReadByte(); i < count; i++)
+                    {
+                        var key = (r.ReadInt16(), r.ReadByte());
+                        if (code == 0x91) Objects[key] = r.ReadInt32();
+                        else { w.Write(key.Item1); w.Write(key.Item2); w.Write(Objects.TryGetValue(key, out var v) ? v : 0); }
+                    }
+                    return OK;
                 case 0x80: Alarms.ForEach(p => w.Write((ushort)p)); return OK;
                 case 0x81: History.ForEach(p => w.Write((ushort)p)); return OK;
                 case 0x82: History.Clear(); return OK;
