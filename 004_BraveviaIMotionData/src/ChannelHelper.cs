@@ -18,10 +18,8 @@ namespace Bravevia.IMotion.Data
         /// </summary>
         public static Channel GetChannel(this ITransmitter transmitter)
         {
-#if ETHERCAT_MASTER // EtherCATChannel belongs to the EtherCAT master layer, out of the build
             if (transmitter is EtherCATTransmitter)
                 return new EtherCATChannel((EtherCATTransmitter)transmitter);
-#endif
             return new Channel(transmitter);
         }
 

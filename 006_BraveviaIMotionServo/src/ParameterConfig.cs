@@ -514,7 +514,7 @@ namespace Bravevia.IMotion.Servo
         /// <param name="infoTable"></param>
         /// <param name="descriptionTable"></param>
         /// <returns></returns>
-        private EtherCATParameterConfigItem[] InitObjectInfos(DataTable infoTable, DataTable descriptionTable)
+        internal EtherCATParameterConfigItem[] InitObjectInfos(DataTable infoTable, DataTable descriptionTable)
         {
             var dic_params = new Dictionary<(int, int), EtherCATParameterConfigItem[]>();
             for (int i = 0; infoTable != null && i < infoTable.Rows.Count; i++)

@@ -178,9 +178,7 @@ namespace Bravevia.IMotion.Servo
                     {
                         { nameof(Parameter), typeof(Parameter) },
                         { nameof(EtherCATParameter), typeof(EtherCATParameter) },
-#if ETHERCAT_MASTER // SdoInfo belongs to the EtherCAT master layer, out of the build
                         { nameof(SdoInfo), typeof(SdoInfo) }
-#endif
                     };
                     var parameters = new List<IParameter>();
                     // Accepts either a Parameters or a Parameter container; if neither exists this
