@@ -96,3 +96,19 @@ INSERT INTO TestRunParameter_Motion VALUES ('PositionMax', '位置上限', 3, 0,
 
 CREATE TABLE Base_AxisAddress (Name TEXT, Axis TEXT, MinAddress INTEGER, MaxAddress INTEGER, Repeative INTEGER);
 INSERT INTO Base_AxisAddress VALUES ('轴地址', '0', 1, 127, 0);
+
+-- EtherCAT: the drive model that SlaveNode names for the slave name WSDA_EC (no series, so the program's
+-- model dialogs leave it out), the axis column of the categories that SlaveNode's axis groups read, and
+-- its object dictionary (ObjectDictionary_*, read by ParameterConfig and EtherCATConfig).
+INSERT INTO Driver_Power VALUES ('3', '2R8', '2.8A', '2.8');
+INSERT INTO Driver_Comm VALUES ('2', 'EC', 'EtherCAT', 'EtherCAT');
+INSERT INTO Driver_Model VALUES ('3', '', '', 'WSDA', 'WSDA', 'EtherCAT 单轴驱动器', '1', '', 1, '3', '1', '2', '1', '1', 'WSDA{P:3}{V:1}{C:2}SB', 'WSDA-{P:3}{V:1}{C:2}SB', '1');
+ALTER TABLE Parameter_Category ADD COLUMN Axis TEXT DEFAULT '0';
+CREATE TABLE ObjectDictionary_Info_EC (model_id TEXT, ECIndex INTEGER, ECSubIndex INTEGER, Name TEXT, Unit TEXT, MinValue INTEGER, MaxValue INTEGER,
+  "Default" INTEGER, Type TEXT, Size INTEGER, Axis TEXT);
+INSERT INTO ObjectDictionary_Info_EC VALUES ('3', 0x6060, 0, '操作模式', '', 0, 10, 8, 'INTEGER8', 1, '0');
+INSERT INTO ObjectDictionary_Info_EC VALUES ('3', 0x6081, 0, '轮廓速度', 'pulse/s', 0, 2147483647, 100000, 'UNSIGNED32', 4, '0');
+CREATE TABLE ObjectDictionary_Description_EC (ECIndex INTEGER, ECSubIndex INTEGER, Description TEXT, Inputs TEXT);
+INSERT INTO ObjectDictionary_Description_EC VALUES (0x6060, 0, '驱动器的运行模式。', '1:轮廓位置
+3:轮廓速度
+8:循环同步位置');
