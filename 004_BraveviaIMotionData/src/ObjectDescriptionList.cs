@@ -3,10 +3,10 @@ using System.Runtime.InteropServices;
 namespace Bravevia.IMotion.Data
 {
     /// <summary>
-    /// The fixed Size of 48132 must equal the packed total of all the fields. Resizing any array
-    /// without updating Size breaks marshalling.
+    /// The packed total of all the fields, 48132 bytes, comes from the arrays' SizeConst; resizing any
+    /// array changes it. No fixed Size: Mono cannot pass a struct of that managed size as an argument.
     /// </summary>
-    [StructLayout(LayoutKind.Sequential, Size = 48132, Pack = 1)]
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct ObjectDescriptionList
     {
         /// <summary>

@@ -32,6 +32,11 @@ namespace Bravevia.IMotion.Servo
         }
 
         /// <summary>
+        /// 从驱动器读取参数（模拟的参数取默认值），遇到读取失败即停止
+        /// </summary>
+        public override bool Pull() { return SdoInfos.All(p => p.ReadValue()); }
+
+        /// <summary>
         /// 参数写入驱动器
         /// </summary>
         public override bool Push() { return Simu || SdoInfos.Count(p => p.WriteValue()) > 0; }
