@@ -1,13 +1,16 @@
-// Example caller of the servo library: opens the drive's serial port, identifies the drive, sets up
-// AppService and runs the targets' jobs; then drives the bench power supply through HSPYChannel.
+// Example caller of the servo library: first the EtherCAT layer over the master stand-in (in this process,
+// no port needed); then opens the drive's serial port, identifies the drive, sets up AppService and runs the
+// targets' jobs; then drives the bench power supply through HSPYChannel.
 // Usage: mono ServoExample.exe [DRIVE_PORT] [PSU_PORT]   (defaults /dev/ttyS40, /dev/ttyS41)
 using System;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using Bravevia.IMotion.Config;
 using Bravevia.IMotion.Data;
 using Bravevia.IMotion.Servo;
+using ServoSim;
 
 namespace ServoExample
 {
@@ -23,6 +26,7 @@ namespace ServoExample
         {
             string port = args.Length > 0 ? args[0] : "/dev/ttyS40", psuPort = args.Length > 1 ? args[1] : "/dev/ttyS41";
             const byte axis = 0;
+            EtherCAT();
 
             // Identify the drive
             var transmitter = new SerialPortTransmitter(port);
@@ -115,6 +119,47 @@ namespace ServoExample
 
             AppService.Clear();
             return 0;
+        }
+
+        /// <summary>The EtherCAT layer: drive trees over the master stand-in, and the Channel and the object-dictionary target over a slave's mailbox to ServoSim's drive.</summary>
+        static void EtherCAT()
+        {
+            // A simulated drive tree from the model: its axes and groups list their SDOs; Push needs no bus
+            var sim = new AdapterNode();
+            sim.Nodes.Add(new SlaveNode(DriveConfig.GetDriveModel("WSDA2R82ECSB")));
+            foreach (var axisNode in sim.Nodes[0].Nodes)
+                Console.WriteLine($"simulated tree: {sim.Nodes[0]} {axisNode}: {string.Join("; ", axisNode.Nodes.Select(g => $"{g} [{string.Join(", ", g.SdoInfos.Select(p => $"{p.Address}={p.EEPValue}"))}]"))}; push {axisNode.Nodes[0]}: {axisNode.Nodes[0].Push()}");
+
+            // A live tree: two slaves on an adapter, their dictionaries holding the model's objects at their defaults
+            var slaves = new[] { new EC_Slave { Name = "WSDA_EC" }, new EC_Slave { Name = "WSDA_EC" } };
+            var live = new AdapterNode(new EC_Adapter("eth0", slaves));
+            foreach (var p in live.SdoInfos) p.Slave.Objects[(p.ECIndex, p.ECSubIndex)] = BitConverter.GetBytes(Convert.ToInt32(p.DEFValue));
+            slaves[1].Objects[(0x3001, 1)] = BitConverter.GetBytes(600);
+            var gains = live.SdoInfos.Where(p => p.ECIndex == 0x3001 && p.ECSubIndex == 1).ToArray();
+            Console.WriteLine($"live tree: init {live.Init()} ({string.Join(", ", live.Nodes)}), pull {live.Pull()}: {gains[0].Address} = {gains[0].EEPValue}, {gains[1].EEPValue}");
+            gains[0].EEPValue = 500;
+            gains[1].EEPValue = 650;
+            Console.WriteLine($"  push 500, 650: {live.Push()}, slaves hold {string.Join(", ", slaves.Select(s => BitConverter.ToInt32(s.Objects[(0x3001, 1)], 0)))}");
+            slaves[1].ReadOnly.Add((0x1010, 1));
+            Console.WriteLine($"  push with slave 2 refusing to store its parameters (0x1010): {live.Push()}");
+
+            // The Channel's frames through a slave's mailbox to a simulated drive
+            var drive = new ServoDrive { Model = "WSDA2R82ECSB" };
+            var channel = new EtherCATTransmitter(new EC_Slave { Name = "WSDA_EC", Drive = drive.Exchange }).GetChannel();
+            var info = channel.GetDeviceInfo();
+            Console.WriteLine($"EtherCAT channel: {channel.GetType().Name}, drive {info.OriginalModel} DSP {info.DSPVersion}, read Pr1.00 {channel.ReadParameterEEPValue(0, 1, 0, out var gain)} = {gain}");
+
+            // The object-dictionary target through the Communicator on that drive
+            drive.Objects[(0x6060, 0)] = 8;
+            drive.Objects[(0x6081, 0)] = 100000;
+            AppService.Initialize(info);
+            var ot = AppService.Target<ObjectParamTarget>();
+            var objects = ot.EffectiveParameters;
+            Console.WriteLine($"object dictionary: read {ot.ReadEEPValues(objects, ExecuteMode.Sync, true)}: {string.Join(", ", objects.Select(p => $"{p.Index:X4}h {p.Names?.FirstOrDefault()} = {AppService.ParameterTarget.GetParameter(0, p.Index, p.SubIndex).EEPValue}"))}");
+            objects[0].EEPValue = 3;
+            objects[1].EEPValue = 5000;
+            Console.WriteLine($"  write 3, 5000: {ot.WriteMultipleParams(objects, ExecuteMode.Sync)}, drive holds {drive.Objects[(0x6060, 0)]}, {drive.Objects[(0x6081, 0)]}");
+            AppService.Clear();
         }
     }
 }
