@@ -103,10 +103,9 @@ namespace ServoSim
                     frame.Add(b);
                     if (frame.Count < length + 3) return;
                     state = State.Idle;
-                    if ((byte)(length + frame.Sum(p => p)) != 0) { BadFrames++; Send(NAK); return; }
-                    Requests++;
+                    reply = Exchange(new[] { (byte)length }.Concat(frame).ToArray());
+                    if (reply == null) { Send(NAK); return; }
                     if (Verbose) Console.WriteLine("< {0:X2}-{1}", length, BitConverter.ToString(frame.ToArray()));
-                    reply = Handle(frame[0], frame[1], frame.Skip(2).Take(length).ToArray());
                     Send(ACK, ENQ);
                     state = State.WaitEot;
                     return;
@@ -167,13 +166,13 @@ namespace ServoSim
         /// <summary>The oscillation the drive simulates, 64 samples a period (125 Hz at 8 kHz): wave samples and the FFT.</summary>
         static int Wave(int n, int c) => (int)Math.Round(1000 * Math.Sin(n * 2 * Math.PI / 64 + c * Math.PI / 2));
 
-        /// <summary>Amplitude of bin k (7.8125 Hz apart) of a 1024-point DFT of the oscillation.</summary>
-        static int Fft(int k)
+        /// <summary>Amplitudes of the 512 bins (7.8125 Hz apart) of a 1024-point DFT of the oscillation, computed once.</summary>
+        static readonly int[] Spectrum = Enumerable.Range(0, 512).Select(k =>
         {
             double re = 0, im = 0;
             for (int n = 0; n < 1024; n++) { re += Wave(n, 0) * Math.Cos(2 * Math.PI * k * n / 1024); im -= Wave(n, 0) * Math.Sin(2 * Math.PI * k * n / 1024); }
             return (int)Math.Round(2 * Math.Sqrt(re * re + im * im) / 1024);
-        }
+        }).ToArray();
 
         int Speed => ServoOn ? JogDirection * (TrialParams.TryGetValue(4, out var s) ? s : 100) : 0;
 
@@ -249,12 +248,12 @@ namespace ServoSim
                         w.Write(p.Ram);
                         return OK;
                     }
-                case 0x41: w.Write((int)(Enumerable.Range(1, 511).OrderBy(k => -Fft(k)).First() * 7.8125)); return OK;   // the strongest frequency
+                case 0x41: w.Write((int)(Enumerable.Range(1, 511).OrderBy(k => -Spectrum[k]).First() * 7.8125)); return OK;   // the strongest frequency
                 case 0x42:
                     {
                         r.ReadByte(); int from = r.ReadInt16(), to = Math.Min(512, from + r.ReadInt16());
                         w.Write((byte)1); w.Write((short)from); w.Write((short)to);
-                        for (int k = from; k < to; k++) w.Write(Fft(k));
+                        for (int k = from; k < to; k++) w.Write(Spectrum[k]);
                         return OK;
                     }
                 case 0x43: Rub = r.ReadByte() >= 2 ? 12 : -1; return OK;   // 2, 3 start learning; 0, 1 stop
