@@ -483,7 +483,7 @@ namespace Bravevia.IMotion.Data
     }
 
     /// <summary>
-    /// 通道数，各通道点数（ushort），然后各通道的点（int）
+    /// 通道数，各通道的字数（ushort，16 位字，每点两字），然后各通道的点（int）
     /// </summary>
     public class ReadWaveDataRx : PayloadRx
     {
@@ -492,7 +492,7 @@ namespace Bravevia.IMotion.Data
         {
             var channels = r.ReadByte();
             var counts = Enumerable.Range(0, channels).Select(n => (int)r.ReadUInt16()).ToArray();
-            Data = new WaveData { Counts = counts, Values = counts.Select(c => Enumerable.Range(0, c).Select(n => r.ReadInt32()).ToArray()).ToArray() };
+            Data = new WaveData { Counts = counts, Values = counts.Select(c => Enumerable.Range(0, c / 2).Select(n => r.ReadInt32()).ToArray()).ToArray() };
         }
     }
 

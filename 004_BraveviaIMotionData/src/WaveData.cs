@@ -5,7 +5,7 @@ using System.Linq;
 namespace Bravevia.IMotion.Data
 {
     /// <summary>
-    /// 一次读取的波形数据：每个采集通道的样本数与原始值
+    /// 一次读取的波形数据：每个采集通道的字数（16 位字，每个样本两字）与原始值
     /// </summary>
     public class WaveData
     {
@@ -22,7 +22,7 @@ namespace Bravevia.IMotion.Data
             var result = new Dictionary<WaveItem, long[]>();
             for (int n = 0; n < items.Length && n < Values.Length; n++)
             {
-                var raw = Values[n].Take(n < Counts.Length ? Counts[n] : Values[n].Length).ToArray();
+                var raw = Values[n].Take(n < Counts.Length ? Counts[n] / 2 : Values[n].Length).ToArray();
                 foreach (var item in items[n].items)
                 {
                     int length = item.Length > 0 ? Math.Min(item.Length, 32) : 32;

@@ -35,6 +35,8 @@ namespace Bravevia.IMotion.Servo
         public override void SecondaryInit()
         {
             var target = AppService.ParameterTarget;
+            // The communicator reports every object reply to the parameter target, so this target works on its object parameters.
+            Parameters = target.Parameters.OfType<EtherCATParameter>().ToArray();
         }
 
 

@@ -70,9 +70,10 @@ namespace Bravevia.IMotion.Servo
                     //默认为禁用
                     LogicalInfo = logicalInfos.FirstOrDefault((q) => q.Code == 0 && q.Direction == p.Dir)
                 }).ToArray());
-                this.Pins.Add(new List<Pin>());
-                this.FunctionIn.Add(new List<Function>());
-                this.FunctionOut.Add(new List<Function>());
+                var axis = (byte)i;
+                this.Pins.Add(PhysicalInfos[i].Select(p => new Pin { Axis = axis, Name = p.Name, Direction = p.Direction, Sign = p.Sign, Index = p.Index, Driver = Driver, AssociatedParameter = AppService.ParameterTarget.GetParameter(axis, p.Assortment, p.No) }).ToList());
+                this.FunctionIn.Add(logicalInfos.Where(p => p.Direction == Direction.In).Select(p => new Function { Axis = axis, Dir = p.Direction, FuncCode = GetFuncCode(p.Direction, p.Code), Index = p.Index }).ToList());
+                this.FunctionOut.Add(logicalInfos.Where(p => p.Direction == Direction.Out).Select(p => new Function { Axis = axis, Dir = p.Direction, FuncCode = GetFuncCode(p.Direction, p.Code), Index = p.Index }).ToList());
             }
         }
         /// <summary>

@@ -74,7 +74,11 @@ namespace ServoExample
             Console.WriteLine($"monitor: {string.Join(", ", latest.Select(p => $"{p.Key} {p.Value}"))}");
             var pins = AppService.PinTarget;
             pins.RefreshPinInfos(ExecuteMode.Sync);
-            Console.WriteLine($"pins: {string.Join(", ", pins.PhysicalInfos[axis].Select(p => $"{p.Name} {p}"))}; force SO1 on {pins.PortOutputForced(axis, new[] { 0 }, true)}, off {pins.PortOutputForced(axis, new[] { 0 }, false)}");
+            Console.WriteLine($"pins: {string.Join(", ", pins.PhysicalInfos[axis].Select(p => $"{p.Name} {p}"))}; force SO1 on {pins.PortOutputForced(axis, new[] { 0 }, true)}");
+            pins.RefreshPinInfos(ExecuteMode.Sync);
+            AppService.MonitorTarget.UpdateMonitorItems();
+            var so1 = AppService.MonitorTarget.PinsOut[axis].Single(p => p.OriginalPin.Name == "SO1");
+            Console.WriteLine($"  monitor: {so1.OriginalPin.Name} {(so1.Value ? "on" : "off")}, functions on: {string.Join(", ", AppService.MonitorTarget.FunctionOut[axis].Where(p => p.Value).Select(p => p.Token))}; force off {pins.PortOutputForced(axis, new[] { 0 }, false)}");
 
             // Trial run: jog forward for a while
             Console.WriteLine($"trial run: window {tt.EnableTrialRun(true)}, speed {tt.SetParameter(axis, TrialRunUse.Motion, TrialParam.SpeedJog, 300)}, servo on {tt.TurnOnServo(axis)}, jog + {tt.JogTrialRun(axis, true)}");
@@ -163,12 +167,12 @@ namespace ServoExample
             Console.WriteLine($"EtherCAT channel: {channel.GetType().Name}, drive {info.OriginalModel} DSP {info.DSPVersion}, read Pr1.00 {channel.ReadParameterEEPValue(0, 1, 0, out var gain)} = {gain}");
 
             // The object-dictionary target through the Communicator on that drive
-            drive.Objects[(0x6060, 0)] = 8;
-            drive.Objects[(0x6081, 0)] = 100000;
+            drive.Objects[(0x6060, 0)] = 7;
+            drive.Objects[(0x6081, 0)] = 120000;
             AppService.Initialize(info);
             var ot = AppService.Target<ObjectParamTarget>();
             var objects = ot.EffectiveParameters;
-            Console.WriteLine($"object dictionary: read {ot.ReadEEPValues(objects, ExecuteMode.Sync, true)}: {string.Join(", ", objects.Select(p => $"{p.Index:X4}h {p.Names?.FirstOrDefault()} = {AppService.ParameterTarget.GetParameter(0, p.Index, p.SubIndex).EEPValue}"))}");
+            Console.WriteLine($"object dictionary: read {ot.ReadEEPValues(objects, ExecuteMode.Sync, true)}: {string.Join(", ", objects.Select(p => $"{p.Index:X4}h {p.Names?.FirstOrDefault()} = {p.EEPValue}"))}");
             objects[0].EEPValue = 3;
             objects[1].EEPValue = 5000;
             Console.WriteLine($"  write 3, 5000: {ot.WriteMultipleParams(objects, ExecuteMode.Sync)}, drive holds {drive.Objects[(0x6060, 0)]}, {drive.Objects[(0x6081, 0)]}");

@@ -34,6 +34,9 @@ namespace ServoSim
         public bool RegisterPending;
         public readonly Dictionary<(int, int), Param> Parameters = new Dictionary<(int, int), Param>();
         public readonly Dictionary<(short, byte), int> Objects = new Dictionary<(short, byte), int>();
+        // The object dictionary's rows (default, limits, size) and the values stored in EEPROM.
+        public readonly Dictionary<(short, byte), (int Def, int Min, int Max, int Size)> ObjectInfo = new Dictionary<(short, byte), (int, int, int, int)>();
+        public readonly Dictionary<(short, byte), int> StoredObjects = new Dictionary<(short, byte), int>();
         public bool EepFlushPending;
         public readonly Dictionary<int, int> TrialParams = new Dictionary<int, int>();
         public bool TrialWindow, ServoOn;
@@ -42,7 +45,7 @@ namespace ServoSim
         public byte[] AlarmMasks = new byte[32];
         public bool WaveRunning;
         public uint[] WaveAddresses = new uint[0];
-        public int WaveSample;
+        public int WaveSample, WaveMode;
         public int FirmwareFrames, FirmwareBytes;
         public byte FirmwareType;
         public readonly Dictionary<(byte, uint), int> Memory = new Dictionary<(byte, uint), int>();
@@ -51,6 +54,7 @@ namespace ServoSim
         // Motor data as written with the motor model: max speed, current, torque, max torque, inertia, bemf, resistance, inductance.
         public ushort[] MotorData = { 6000, 270, 130, 390, 25, 90, 120, 45 };
         public int Rub = -1;   // friction learning: strokes left, -1 idle
+        public int RubFrom = -1, RubSegment;   // friction learning's run: its first wave sample, and the length of its twelve speed segments
         public bool EncoderResetArmed, Zeroing;
         public readonly Dictionary<byte, int> MotorFuncs = new Dictionary<byte, int>();   // code -> polls left, -1 failed
 
@@ -67,6 +71,11 @@ namespace ServoSim
                 rows.Add(new DriveSim.Param { Idx = 1, Sub = 0, Min = 0, Max = 30000, Def = 480, Attr = 1u << 9 });
             foreach (var r in rows)
                 Parameters[(r.Idx, r.Sub)] = new Param { Min = (int)r.Min, Max = (int)r.Max, Def = (int)r.Def, Eep = (int)r.Def, Ram = (int)r.Def, Attribute = (ushort)(r.Attr & 0x300) };
+            foreach (var o in DriveSim.Catalog.LoadObjects(catalogSql ?? ""))
+            {
+                ObjectInfo[(o.Index, o.Sub)] = (o.Def, o.Min, o.Max, o.Size);
+                Objects[(o.Index, o.Sub)] = StoredObjects[(o.Index, o.Sub)] = o.Def;
+            }
         }
 
         public void Input(byte[] data, int count)
@@ -174,6 +183,16 @@ namespace ServoSim
             return (int)Math.Round(2 * Math.Sqrt(re * re + im * im) / 1024);
         }).ToArray();
 
+        /// <summary>A wave sample; in data release mode (16), from friction learning's start, the speed (0xFF000005) makes triangles of alternating sign
+        /// and the q current (0xFF00000A) is what a friction of 20 + 0.05 x speed takes.</summary>
+        int Sample(int n, int c)
+        {
+            if (WaveMode != 16 || WaveAddresses[c] != 0xFF000005 && WaveAddresses[c] != 0xFF00000A) return Wave(n, c);
+            int m = n - RubFrom, j = m % (2 * RubSegment);
+            var speed = m < 0 || m >= 12 * RubSegment ? 0 : (m / (2 * RubSegment) % 2 == 0 ? 10 : -10) * (Math.Min(j, 2 * RubSegment - 1 - j) + 1);
+            return WaveAddresses[c] == 0xFF000005 ? speed : Math.Sign(speed) * 20 + speed / 20;
+        }
+
         int Speed => ServoOn ? JogDirection * (TrialParams.TryGetValue(4, out var s) ? s : 100) : 0;
 
         byte Run(byte code, BinaryReader r, BinaryWriter w)
@@ -222,7 +241,17 @@ namespace ServoSim
                 case 0x24: w.Write((short)Speed); return OK;
                 case 0x25: w.Write((short)(ServoOn ? 12 * JogDirection : 0)); return OK;
                 case 0x26: w.Write(Speed / 10); w.Write(0); return OK;
-                case 0x27: case 0x28: w.Write(code == 0x28 && ForcedOutputs >= 0 ? (uint)ForcedOutputs : ServoOn ? 1u : 0u); w.Write(ServoOn ? 1u : 0u); return OK;
+                case 0x27: case 0x28:
+                    {
+                        // Physical: SI1 / SO1 follow the servo-on state, forced outputs override. Logical: the function that a set pin's parameter assigns (code in its low 6 bits).
+                        var physical = code == 0x28 && ForcedOutputs >= 0 ? (uint)ForcedOutputs : ServoOn ? 1u : 0u;
+                        var pins = code == 0x27 ? new[] { (4, 0), (4, 1) } : new[] { (4, 10) };
+                        var logical = 0u;
+                        for (int i = 0; i < pins.Length; i++)
+                            if ((physical >> i & 1) != 0 && Parameters.TryGetValue(pins[i], out var p)) logical |= 1u << (p.Eep & 0x3F);
+                        w.Write(physical); w.Write(logical);
+                        return OK;
+                    }
                 case 0x29: ForcedOutputs = r.ReadBoolean() ? r.ReadUInt16() : -1; return OK;
                 case 0x2A: return OK;
                 case 0x2B: w.Write((short)(AnalogIn[0] - AnalogOffset[0])); w.Write((short)(AnalogIn[1] - AnalogOffset[1])); return OK;
@@ -256,8 +285,9 @@ namespace ServoSim
                         for (int k = from; k < to; k++) w.Write(Spectrum[k]);
                         return OK;
                     }
-                case 0x43: Rub = r.ReadByte() >= 2 ? 12 : -1; return OK;   // 2, 3 start learning; 0, 1 stop
-                case 0x44: if (r.ReadByte() == 1) { Rub = -1; return OK; } return Rub < 0 ? (byte)0x02 : Rub > 0 ? BUSY : OK;   // 0 asks for the data, 1 releases it
+                case 0x43:   // 2, 3 start learning (segments of 140 / 200 samples); 0, 1 stop
+                    { var op = r.ReadByte(); Rub = op >= 2 ? 12 : -1; RubFrom = op >= 2 ? WaveSample : -1; RubSegment = op == 2 ? 140 : 200; return OK; }
+                case 0x44: if (r.ReadByte() == 1) { Rub = RubFrom = -1; return OK; } return Rub < 0 ? (byte)0x02 : Rub > 0 ? BUSY : OK;   // 0 asks for the data, 1 releases it
                 case 0x45: foreach (var i in new[] { 6, 1, 2, 4 }) w.Write(MotorData[i]); return OK;   // resistance, rated current, rated torque, inertia
                 case 0x50:   // multi-turn clear: step 1 arms it, step 2 clears the turns
                     if (r.ReadByte() == 1) { EncoderResetArmed = true; w.Write((byte)1); return OK; }
@@ -323,17 +353,20 @@ namespace ServoSim
                     }
                 case 0x63: { var t = r.ReadByte(); w.Write(Memory.TryGetValue((t, r.ReadUInt32()), out var v) ? v : 0); return OK; }
                 case 0x64: { var t = r.ReadByte(); Memory[(t, r.ReadUInt32())] = r.ReadInt32(); return OK; }
-                case 0x62: case 0x69:
+                case 0x62: case 0x69: case 0x92: case 0x93:
                     // Long operations: the first request (operate 1) starts it and answers busy; a poll (operate 2) finds it done.
+                    // 0x62 / 0x92 store the parameters / objects, 0x69 / 0x93 reset them to their defaults.
                     if (r.ReadByte() == 1) { EepFlushPending = true; return BUSY; }
                     if (!EepFlushPending) return OK;
                     EepFlushPending = false;
-                    foreach (var p in Parameters.Values)
+                    if (code == 0x92) foreach (var k in Objects.Keys) StoredObjects[k] = Objects[k];
+                    else if (code == 0x93) foreach (var k in ObjectInfo.Keys) Objects[k] = StoredObjects[k] = ObjectInfo[k].Def;
+                    else foreach (var p in Parameters.Values)
                         if (code == 0x62) p.Eep = p.Ram; else p.Eep = p.Ram = p.Def;
                     return OK;
                 case 0x70:
                     {
-                        var action = r.ReadByte(); r.ReadByte();
+                        var action = r.ReadByte(); WaveMode = r.ReadByte();
                         var addresses = Enumerable.Range(0, 4).Select(i => { var a = r.ReadUInt32(); r.ReadByte(); return a; }).Where(a => a != 0).ToArray();
                         if (action == 1) { WaveAddresses = addresses; WaveSample = 0; WaveRunning = true; }
                         else WaveRunning = false;
@@ -342,12 +375,12 @@ namespace ServoSim
                 case 0x71:
                     {
                         var channels = WaveRunning ? WaveAddresses.Length : 0;
-                        var perPoll = channels == 0 ? 0 : Math.Min(40, (250 - 1 - 2 * channels) / (4 * channels));   // a reply holds at most 255 bytes
+                        var perPoll = channels == 0 || WaveMode == 16 && RubFrom < 0 ? 0 : Math.Min(40, (250 - 1 - 2 * channels) / (4 * channels));   // a reply holds at most 255 bytes; mode 16 (data release) starts with friction learning
                         w.Write((byte)channels);
-                        for (int c = 0; c < channels; c++) w.Write((ushort)perPoll);
+                        for (int c = 0; c < channels; c++) w.Write((ushort)(2 * perPoll));   // 16-bit words: two a sample
                         for (int c = 0; c < channels; c++)
                             for (int i = 0; i < perPoll; i++)
-                                w.Write(Wave(WaveSample + i, c));
+                                w.Write(Sample(WaveSample + i, c));
                         WaveSample += perPoll;
                         return OK;
                     }
@@ -358,6 +391,21 @@ namespace ServoSim
                         var key = (r.ReadInt16(), r.ReadByte());
                         if (code == 0x91) Objects[key] = r.ReadInt32();
                         else { w.Write(key.Item1); w.Write(key.Item2); w.Write(Objects.TryGetValue(key, out var v) ? v : 0); }
+                    }
+                    return OK;
+                case 0x90:   // one object: its value in the object's size
+                    {
+                        var key = (r.ReadInt16(), r.ReadByte());
+                        if (!Objects.TryGetValue(key, out var v)) return 0x02;
+                        w.Write(BitConverter.GetBytes(v).Take(ObjectInfo.TryGetValue(key, out var o) ? o.Size : 4).ToArray());
+                        return OK;
+                    }
+                case 0x94:   // object properties: [count]([index i16][sub])... -> ([index][sub][default][min][max][attribute u32])...
+                    for (int i = 0, count = r.ReadByte(); i < count; i++)
+                    {
+                        var key = (r.ReadInt16(), r.ReadByte());
+                        if (!ObjectInfo.TryGetValue(key, out var o)) return 0x02;
+                        w.Write(key.Item1); w.Write(key.Item2); w.Write(o.Def); w.Write(o.Min); w.Write(o.Max); w.Write(0u);
                     }
                     return OK;
                 case 0x80: Alarms.ForEach(p => w.Write((ushort)p)); return OK;

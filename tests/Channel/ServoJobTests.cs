@@ -102,10 +102,12 @@ namespace Bravevia.IMotion.Tests.Channel
             wt.OnWaveDataReadingComplete += () => done.Set();
             Assert.True(wt.BeginMonitor(1, new[] { new WaveAddress(0xFF000005, 32), new WaveAddress(0xFF000007, 32) }, null, 100, out _));
             Assert.True(done.WaitOne(10000));
-            var speed = wt.WaveData.Single(p => p.Key.Address == 0xFF000005).Value;
-            Assert.True(speed.ReadAll(out var values));
-            Assert.Equal(100, values.Count);
-            Assert.Equal(Math.Round(1000 * Math.Sin(5 * 2 * Math.PI / 64)), values[5]);
+            // Each reply holds 30 samples a channel: every sample of both channels arrives, in order.
+            foreach (var (address, channel) in new[] { (0xFF000005u, 0), (0xFF000007u, 1) })
+            {
+                Assert.True(wt.WaveData.Single(p => p.Key.Address == address).Value.ReadAll(out var values));
+                Assert.Equal(Enumerable.Range(0, 100).Select(n => Math.Round(1000 * Math.Sin(n * 2 * Math.PI / 64 + channel * Math.PI / 2))), values);
+            }
             Assert.True(wt.EndMonitor());
             Assert.False(drive.WaveRunning);
         }
@@ -158,6 +160,10 @@ namespace Bravevia.IMotion.Tests.Channel
             Assert.True(pins.PortOutputForced(Axis, new[] { 0 }, true));
             pins.RefreshPinInfos(ExecuteMode.Sync);
             Assert.True(so1.Enabled);
+            var monitor = AppService.MonitorTarget;   // the forced output and its function (RDY) in the monitor
+            monitor.UpdateMonitorItems();
+            Assert.True(monitor.PinsOut[Axis].Single(p => p.OriginalPin.Name == "SO1").Value);
+            Assert.Equal(new[] { "RDY" }, monitor.FunctionOut[Axis].Where(p => p.Value).Select(p => p.Token));
         }
 
         [Fact]
@@ -212,7 +218,7 @@ namespace Bravevia.IMotion.Tests.Channel
             Assert.True(learned, message);
             Assert.True(gt.SendRubParameters(Axis, out message), message);
             Assert.Equal(gt.RubCompensateParameters.Select(p => p.EEPValue.ToString()), new[] { (0, 4), (6, 7), (6, 8), (6, 9), (6, 10) }.Select(k => drive.Parameters[k].Ram.ToString()));
-            Assert.NotEqual(0, drive.Parameters[(6, 10)].Ram);   // the learned viscous friction gain reached the drive
+            Assert.Equal(new[] { 4, 1065 }, new[] { drive.Parameters[(6, 8)].Ram, drive.Parameters[(6, 10)].Ram });   // the friction the drive simulates (20 + 0.05 x speed), learned and sent
             Assert.Equal(new short[] { 120, 270, 130, 25 }, gt.RubCompensateParams[Axis]);   // the motor data it learned with
         }
 

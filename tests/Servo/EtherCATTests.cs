@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Bravevia.IMotion.Config;
 using Bravevia.IMotion.Data;
@@ -55,8 +56,8 @@ namespace Bravevia.IMotion.Tests.Servo
         public void ObjectTargetReadsAndWritesTheDrivesObjects()
         {
             var drive = new ServoDrive { Model = Model };
-            drive.Objects[(0x6060, 0)] = 8;
-            drive.Objects[(0x6081, 0)] = 100000;
+            drive.Objects[(0x6060, 0)] = 7;
+            drive.Objects[(0x6081, 0)] = 120000;
             try
             {
                 AppService.Initialize(new EtherCATTransmitter(new EC_Slave { Name = SlaveName, Drive = drive.Exchange }).GetChannel().GetDeviceInfo());
@@ -64,12 +65,41 @@ namespace Bravevia.IMotion.Tests.Servo
                 var objects = target.EffectiveParameters;
 
                 Assert.True(target.ReadEEPValues(objects, ExecuteMode.Sync, true));
-                Assert.Equal(new[] { "8", "100000" }, objects.Select(p => AppService.ParameterTarget.GetParameter(0, p.Index, p.SubIndex).EEPValue.ToString()));
+                Assert.Equal(new[] { "7", "120000" }, objects.Select(p => p.EEPValue.ToString()));   // the target's own objects
                 objects[0].EEPValue = 3;
                 objects[1].EEPValue = 5000;
                 Assert.True(target.WriteMultipleParams(objects, ExecuteMode.Sync));
                 Assert.Equal(3, drive.Objects[(0x6060, 0)]);
                 Assert.Equal(5000, drive.Objects[(0x6081, 0)]);
+            }
+            finally
+            {
+                AppService.Clear();
+            }
+        }
+
+        [Fact]
+        public void ObjectTargetReadsPropertiesStoresAndResetsTheDrivesObjects()
+        {
+            var drive = new ServoDrive(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../003_BraveviaIMotionConfig/data/iMotion(zh-CN).sql"))) { Model = Model };
+            drive.ObjectInfo[(0x6060, 0)] = (8, 0, 9, 1);
+            try
+            {
+                AppService.Initialize(new EtherCATTransmitter(new EC_Slave { Name = SlaveName, Drive = drive.Exchange }).GetChannel().GetDeviceInfo());
+                var target = AppService.Target<ObjectParamTarget>();
+                var objects = target.EffectiveParameters;
+
+                Assert.True(target.ReadEEPValues(objects, ExecuteMode.Sync, true) && target.ReadInfoValues(objects, ExecuteMode.Sync));
+                Assert.All(objects, p => Assert.Equal(ParameterReadedStatus.AllReaded, p.ReadedState));
+                Assert.Equal(9, objects[0].Max);   // the drive's limit, not the database's 10
+                drive.Objects[(0x6081, 0)] = 7000;
+                Assert.Equal("7000", objects[1].ReadEEPValueSync().ToString());   // one object read
+
+                objects[1].EEPValue = 5000;
+                Assert.True(target.Save(0, ExecuteMode.Sync));
+                Assert.Equal(5000, drive.StoredObjects[(0x6081, 0)]);
+                Assert.True(target.RollBackParam(0, ExecuteMode.Sync, out _));
+                Assert.Equal(new[] { 8, 100000 }, new[] { drive.Objects[(0x6060, 0)], drive.Objects[(0x6081, 0)] });
             }
             finally
             {
