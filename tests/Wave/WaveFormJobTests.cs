@@ -89,7 +89,7 @@ namespace Bravevia.IMotion.Tests.Wave
                 Workbench.Get<ComboBoxEx>(form, "cmbTrigMode").SelectedIndex = 2;
                 var host = Workbench.Get<Control>(wb.Main, "workspaceHost");
                 var tab = Workbench.All(host).OfType<ButtonX>().Single(b => (b.Tag as Bravevia.IMotion.CAN.Common.WorkspaceDocumentSlot)?.EmbeddedForm == form);
-                Workbench.Call(host, "TabButton_MouseDown", tab, new MouseEventArgs(MouseButtons.Middle, 1, 0, 0, 0));   // middle click closes
+                Workbench.Call(host, "TabButton_MouseUp", tab, new MouseEventArgs(MouseButtons.Middle, 1, 0, 0, 0));   // middle click closes
                 Assert.True(form.IsDisposed);
                 Workbench.Click(wb.Main, "btnWaveform_Click");
                 form = wb.Hosted<WaveForm>();

@@ -355,6 +355,7 @@ namespace Bravevia.IMotion.CAN.Common
             button.Tag = slot;
             button.Click += TabButton_Click;
             button.MouseDown += TabButton_MouseDown;
+            button.MouseUp += TabButton_MouseUp;
             button.MouseMove += TabButton_MouseMove;
 
             return slot;
@@ -395,12 +396,6 @@ namespace Bravevia.IMotion.CAN.Common
             WorkspaceDocumentSlot slot;
             if (button == null || (slot = button.Tag as WorkspaceDocumentSlot) == null) return;
 
-            if (e.Button == MouseButtons.Middle)
-            {
-                CloseSlot(slot);
-                return;
-            }
-
             if (e.Button == MouseButtons.Right)
             {
                 contextMenuSlot = slot;
@@ -413,6 +408,14 @@ namespace Bravevia.IMotion.CAN.Common
                 dragSlot = slot;
                 dragStartScreen = Control.MousePosition;
             }
+        }
+
+        // Closed on the release: under Mono a button disposed in its own MouseDown never sees the release,
+        // and every later press then reports that button as still held.
+        private void TabButton_MouseUp(object sender, MouseEventArgs e)
+        {
+            WorkspaceDocumentSlot slot;
+            if (e.Button == MouseButtons.Middle && (slot = (sender as ButtonX)?.Tag as WorkspaceDocumentSlot) != null) CloseSlot(slot);
         }
 
         private void TabButton_MouseMove(object sender, MouseEventArgs e)
