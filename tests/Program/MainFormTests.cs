@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Bravevia.IMotion.CAN.Analyzer;
+using Bravevia.IMotion.CAN.CanTraffic;
 using Bravevia.IMotion.CAN.Common;
 using Bravevia.IMotion.CAN.Localization;
 using Bravevia.IMotion.CAN.Parameter;
@@ -65,6 +67,35 @@ namespace Bravevia.IMotion.Tests.Program
                 menu.Items[0].PerformClick();
                 closer.Stop();
                 Assert.StartsWith("支持设备 — ", shown);
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void TabDraggedToTheGutterOpensInTheNextColumnAndComesBack()
+        {
+            IcanLocalization.Initialize();
+            using (var form = new MainForm())
+            {
+                form.Show();
+                Workbench.Click(form, "btnMotionControl_Click");
+                Workbench.Click(form, "btnCanTrafficLog_Click");
+                var host = Workbench.Get<Control>(form, "workspaceHost");
+                var slots = Workbench.Get<Dictionary<string, WorkspaceDocumentSlot>>(host, "slotsByKey").Values.ToList();
+                var log = slots.Single(s => s.EmbeddedForm is CanTrafficLogForm);
+                var motion = slots.Single(s => s != log);
+                DragEventArgs Drop() => new DragEventArgs(new DataObject(DataFormats.StringFormat, log.Key), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move);
+
+                Workbench.Call(host, "CompleteTabDragDrop", Drop(), WorkspacePane.Middle);   // the gutter's pane: the next empty column
+                Application.DoEvents();
+                Assert.Equal(WorkspacePane.Middle, log.Pane);
+                Assert.True(log.EmbeddedForm.Visible && log.Panel.Width > 0 && motion.Panel.Width > 0);
+
+                Workbench.Call(host, "CompleteTabDragDrop", Drop(), WorkspacePane.Primary);   // back into the first column
+                Assert.Equal(WorkspacePane.Primary, log.Pane);
+                Assert.True(log.EmbeddedForm.Visible && log.TabButton.Checked);
+                Workbench.Call(host, "TabButton_MouseUp", log.TabButton, new MouseEventArgs(MouseButtons.Middle, 1, 0, 0, 0));
+                Assert.True(motion.TabButton.Checked, "the page left shown has no marked tab");
                 form.Close();
             }
         }

@@ -597,6 +597,7 @@ namespace Bravevia.IMotion.CAN.Common
 
             var oldStc = slot.Owner;
             var item = slot.TabItem;
+            slot.EmbeddedForm?.Hide();
             var panel = slot.Panel;
             var oldFlow = GetTabFlow(slot.Pane);
 
@@ -621,6 +622,8 @@ namespace Bravevia.IMotion.CAN.Common
             SelectSlot(slot);
             FitTabButtonWidths();
             ApplyWorkspaceColumnWidths();
+            // Hidden while its panel changes column, as in TryOpenDocument (Mono overflow).
+            slot.EmbeddedForm?.Show();
             ApplyHostedActiveStates();
         }
 
@@ -684,6 +687,7 @@ namespace Bravevia.IMotion.CAN.Common
             slot.Owner.Controls.Remove(slot.Panel);
             slot.Panel.Dispose();
 
+            UpdateTabButtonCheckedStates();
             FitTabButtonWidths();
             ApplyWorkspaceColumnWidths();
             ApplyHostedActiveStates();
