@@ -72,8 +72,9 @@ namespace Bravevia.IMotion.Servo
                 }).ToArray());
                 var axis = (byte)i;
                 this.Pins.Add(PhysicalInfos[i].Select(p => new Pin { Axis = axis, Name = p.Name, Direction = p.Direction, Sign = p.Sign, Index = p.Index, Driver = Driver, AssociatedParameter = AppService.ParameterTarget.GetParameter(axis, p.Assortment, p.No) }).ToList());
-                this.FunctionIn.Add(logicalInfos.Where(p => p.Direction == Direction.In).Select(p => new Function { Axis = axis, Dir = p.Direction, FuncCode = GetFuncCode(p.Direction, p.Code), Index = p.Index }).ToList());
-                this.FunctionOut.Add(logicalInfos.Where(p => p.Direction == Direction.Out).Select(p => new Function { Axis = axis, Dir = p.Direction, FuncCode = GetFuncCode(p.Direction, p.Code), Index = p.Index }).ToList());
+                Func<Direction, List<Function>> functions = dir => logicalInfos.Where(p => p.Direction == dir).Select(p => new Function { Axis = axis, Dir = dir, FuncCode = GetFuncCode(dir, p.Code), Index = p.Index }).ToList();
+                this.FunctionIn.Add(functions(Direction.In));
+                this.FunctionOut.Add(functions(Direction.Out));
             }
         }
         /// <summary>

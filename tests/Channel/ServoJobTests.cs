@@ -17,7 +17,9 @@ namespace Bravevia.IMotion.Tests.Channel
     public class ServoJobTests : IDisposable
     {
         private const byte Axis = 0;
-        private readonly ServoDrive drive = new ServoDrive(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../003_BraveviaIMotionConfig/data/iMotion(zh-CN).sql")));
+        /// <summary>The parameter database's SQL, which the simulated drives read their parameters and objects from.</summary>
+        internal static readonly string CatalogSql = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../003_BraveviaIMotionConfig/data/iMotion(zh-CN).sql"));
+        private readonly ServoDrive drive = new ServoDrive(CatalogSql);
         private readonly DeviceInfo info;
 
         public ServoJobTests()

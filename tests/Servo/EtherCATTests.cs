@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Bravevia.IMotion.Config;
 using Bravevia.IMotion.Data;
@@ -81,7 +80,7 @@ namespace Bravevia.IMotion.Tests.Servo
         [Fact]
         public void ObjectTargetReadsPropertiesStoresAndResetsTheDrivesObjects()
         {
-            var drive = new ServoDrive(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../003_BraveviaIMotionConfig/data/iMotion(zh-CN).sql"))) { Model = Model };
+            var drive = new ServoDrive(Channel.ServoJobTests.CatalogSql) { Model = Model };
             drive.ObjectInfo[(0x6060, 0)] = (8, 0, 9, 1);
             try
             {
