@@ -6,6 +6,7 @@ using Bravevia.IMotion.CAN.CanTraffic;
 using Bravevia.IMotion.CAN.Common;
 using Bravevia.IMotion.CAN.Localization;
 using Bravevia.IMotion.CAN.Parameter;
+using Bravevia.IMotion.CAN.StatusMonitor;
 using Bravevia.IMotion.Tests.BoardTest;
 using DevComponents.DotNetBar;
 using Xunit;
@@ -75,16 +76,19 @@ namespace Bravevia.IMotion.Tests.Program
         public void TabDraggedToTheGutterOpensInTheNextColumnAndComesBack()
         {
             IcanLocalization.Initialize();
+            using (var sim = new Bravevia.IMotion.Tests.Drive.SimulatedDrive())
             using (var form = new MainForm())
             {
                 form.Show();
+                Workbench.Set(form, "HostComputer", sim.Host);
+                Workbench.Call(form, "EnsureDriveTab", 0, sim.Node);
                 Workbench.Click(form, "btnMotionControl_Click");
                 Workbench.Click(form, "btnCanTrafficLog_Click");
                 var host = Workbench.Get<Control>(form, "workspaceHost");
                 var slots = Workbench.Get<Dictionary<string, WorkspaceDocumentSlot>>(host, "slotsByKey").Values.ToList();
                 var log = slots.Single(s => s.EmbeddedForm is CanTrafficLogForm);
                 var motion = slots.Single(s => s != log);
-                DragEventArgs Drop() => new DragEventArgs(new DataObject(DataFormats.StringFormat, log.Key), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move);
+                DragEventArgs Drop(WorkspaceDocumentSlot slot = null, int x = 0) => new DragEventArgs(new DataObject(DataFormats.StringFormat, (slot ?? log).Key), 0, x, 0, DragDropEffects.Move, DragDropEffects.Move);
 
                 Workbench.Call(host, "CompleteTabDragDrop", Drop(), WorkspacePane.Middle);   // the gutter's pane: the next empty column
                 Application.DoEvents();
@@ -96,6 +100,16 @@ namespace Bravevia.IMotion.Tests.Program
                 Assert.True(log.EmbeddedForm.Visible && log.TabButton.Checked);
                 Workbench.Call(host, "TabButton_MouseUp", log.TabButton, new MouseEventArgs(MouseButtons.Middle, 1, 0, 0, 0));
                 Assert.True(motion.TabButton.Checked, "the page left shown has no marked tab");
+
+                Workbench.Click(form, "btnSvcStatus1_Click");   // the status monitor polls while in front
+                var status = Workbench.Get<Dictionary<string, WorkspaceDocumentSlot>>(host, "slotsByKey").Values.Single(s => s.EmbeddedForm is StatusRequest1MonitorForm);
+                bool Polling() => Workbench.Get<bool>(status.EmbeddedForm, "_monitoring");
+                Assert.True(Polling());
+                Workbench.Call(host, "CompleteTabDragDrop", Drop(motion, 5000), WorkspacePane.Primary);   // 运动控制 reordered behind it, and shown
+                Assert.False(Polling(), "the status page sent behind still polls");
+                Workbench.Call(host, "CompleteTabDragDrop", Drop(motion), WorkspacePane.Primary);   // 运动控制 to the front, still shown: a second pause
+                Workbench.Call(host, "CompleteTabDragDrop", Drop(status), WorkspacePane.Primary);   // and back to the front
+                Assert.True(Polling(), "the status page brought to the front does not poll");
                 form.Close();
             }
         }

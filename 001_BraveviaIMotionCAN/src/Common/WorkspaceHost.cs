@@ -647,6 +647,7 @@ namespace Bravevia.IMotion.CAN.Common
             flow.Controls.SetChildIndex(slot.TabButton, insertIndex);
             SelectSlot(slot);
             FitTabButtonWidths();
+            ApplyHostedActiveStates();
         }
 
         private void SelectSlot(WorkspaceDocumentSlot slot)

@@ -55,7 +55,7 @@ namespace Bravevia.IMotion.CAN.StatusMonitor
         {
             if (!active)
             {
-                _resumePollingAfterHostedActivate = _monitoring;
+                _resumePollingAfterHostedActivate |= _monitoring;   // a repeated pause keeps what the first one saw
                 StopMonitoring();
             }
             else if (_resumePollingAfterHostedActivate && _host != null)
