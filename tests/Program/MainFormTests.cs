@@ -85,7 +85,7 @@ namespace Bravevia.IMotion.Tests.Program
                 Workbench.Click(form, "btnMotionControl_Click");
                 Workbench.Click(form, "btnCanTrafficLog_Click");
                 var host = Workbench.Get<Control>(form, "workspaceHost");
-                var slots = Workbench.Get<Dictionary<string, WorkspaceDocumentSlot>>(host, "slotsByKey").Values.ToList();
+                var slots = Workbench.Get<Dictionary<string, WorkspaceDocumentSlot>>(host, "slotsByKey").Values;   // the host's open tabs, live
                 var log = slots.Single(s => s.EmbeddedForm is CanTrafficLogForm);
                 var motion = slots.Single(s => s != log);
                 DragEventArgs Drop(WorkspaceDocumentSlot slot = null, int x = 0) => new DragEventArgs(new DataObject(DataFormats.StringFormat, (slot ?? log).Key), 0, x, 0, DragDropEffects.Move, DragDropEffects.Move);
@@ -102,7 +102,7 @@ namespace Bravevia.IMotion.Tests.Program
                 Assert.True(motion.TabButton.Checked, "the page left shown has no marked tab");
 
                 Workbench.Click(form, "btnSvcStatus1_Click");   // the status monitor polls while in front
-                var status = Workbench.Get<Dictionary<string, WorkspaceDocumentSlot>>(host, "slotsByKey").Values.Single(s => s.EmbeddedForm is StatusRequest1MonitorForm);
+                var status = slots.Single(s => s.EmbeddedForm is StatusRequest1MonitorForm);
                 bool Polling() => Workbench.Get<bool>(status.EmbeddedForm, "_monitoring");
                 Assert.True(Polling());
                 Workbench.Call(host, "CompleteTabDragDrop", Drop(motion, 5000), WorkspacePane.Primary);   // 运动控制 reordered behind it, and shown
