@@ -74,21 +74,22 @@ namespace Bravevia.IMotion.Tests.Channel
         public void TrialRunJogMovesTheAxisAndMonitorValuesFollow()
         {
             var tt = AppService.TrialRunTarget;
-            var bt = AppService.BaseTarget;
             Assert.True(tt.EnableTrialRun(true));
             Assert.True(tt.SetParameter(Axis, TrialRunUse.Motion, TrialParam.SpeedJog, 300));
             Assert.True(tt.TurnOnServo(Axis));
             Assert.True(tt.JogTrialRun(Axis, true));
+            tt.ReadTrialRunState(Axis, ExecuteMode.Sync, out var state);
+            Assert.Equal(1, state.Moving);
+            Assert.Equal(drive.Position, state.CurPulse);
+            Assert.True(state.CurPulse > 0);
+            // Taken after the position check: its first use queues background reads, and each request advances the jogging axis.
+            var bt = AppService.BaseTarget;
             Assert.True(tt.ReadServoStatus(Axis, ExecuteMode.Sync, out var status));
             Assert.Equal(0x83, status.Status);
             Assert.True(bt.ReadSpeed(Axis, ExecuteMode.Sync, out var speed));
             Assert.Equal(300, speed);
             Assert.True(bt.ReadDriverLVT(Axis, ExecuteMode.Sync, out var lvt));
             Assert.Equal(310.5, lvt.SupplyVoltage);
-            tt.ReadTrialRunState(Axis, ExecuteMode.Sync, out var state);
-            Assert.Equal(1, state.Moving);
-            Assert.Equal(drive.Position, state.CurPulse);
-            Assert.True(state.CurPulse > 0);
 
             Assert.True(tt.StopTrialRun(Axis) && tt.TurnOffServo(Axis) && tt.EnableTrialRun(false));
             Assert.False(drive.ServoOn);
