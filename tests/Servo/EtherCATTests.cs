@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using Bravevia.IMotion.Config;
 using Bravevia.IMotion.Data;
 using Bravevia.IMotion.Servo;
@@ -62,6 +63,7 @@ namespace Bravevia.IMotion.Tests.Servo
                 AppService.Initialize(new EtherCATTransmitter(new EC_Slave { Name = SlaveName, Drive = drive.Exchange }).GetChannel().GetDeviceInfo());
                 var target = AppService.Target<ObjectParamTarget>();
                 var objects = target.EffectiveParameters;
+                AwaitBackgroundReads();
 
                 Assert.True(target.ReadEEPValues(objects, ExecuteMode.Sync, true));
                 Assert.Equal(new[] { "7", "120000" }, objects.Select(p => p.EEPValue.ToString()));   // the target's own objects
@@ -87,6 +89,7 @@ namespace Bravevia.IMotion.Tests.Servo
                 AppService.Initialize(new EtherCATTransmitter(new EC_Slave { Name = SlaveName, Drive = drive.Exchange }).GetChannel().GetDeviceInfo());
                 var target = AppService.Target<ObjectParamTarget>();
                 var objects = target.EffectiveParameters;
+                AwaitBackgroundReads();
 
                 Assert.True(target.ReadEEPValues(objects, ExecuteMode.Sync, true) && target.ReadInfoValues(objects, ExecuteMode.Sync));
                 Assert.All(objects, p => Assert.Equal(ParameterReadedStatus.AllReaded, p.ReadedState));
@@ -104,6 +107,17 @@ namespace Bravevia.IMotion.Tests.Servo
             {
                 AppService.Clear();
             }
+        }
+
+        /// <summary>
+        /// Taking the target queues background reads of its objects at Low priority; a late one would overwrite the
+        /// values a test sets. A command queued behind them comes up after them all.
+        /// </summary>
+        private static void AwaitBackgroundReads()
+        {
+            var last = new Command(CmdCode.ReadDriverVersion, ExecuteMode.Low);
+            AppService.Driver.Communicator.EnqueueCommandDown(last);
+            Assert.True(SpinWait.SpinUntil(() => last.IsUp, 10000));
         }
 
         [Fact]
