@@ -85,7 +85,7 @@ namespace Bravevia.IMotion.CAN.Analyzer
             if (m.Msg == WM_RBUTTONUP)
             {
                 // lParam: 低 16 位 x，高 16 位 y（相对于列表客户区）
-                int v = m.LParam.ToInt32();
+                int v = unchecked((int)m.LParam.ToInt64());
                 int x = unchecked((short)(v & 0xFFFF));
                 int y = unchecked((short)((v >> 16) & 0xFFFF));
                 int idx = HitTestListItemIndex(new Point(x, y));
