@@ -87,7 +87,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
 						Ican.F("ICAN.DriveTest.Step.EncoderCountdownFmt", _stepDefaultTexts[encIx], remCopy));
 				}
 
-				await Task.Delay(DriveTestStatusPollMs, ct);
+				try { await Task.Delay(DriveTestStatusPollMs, ct); } catch (OperationCanceledException) { }
 			}
 
 			bool finishedOk;
