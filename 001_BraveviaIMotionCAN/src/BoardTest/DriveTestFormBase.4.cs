@@ -232,7 +232,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
                 {
                     var m = host.Hardware.ReadModel(driveIndex, SdoAccessType.SegmentedRpDoBMS);
                     var p = host.Hardware.ReadProduction(driveIndex, SdoAccessType.SegmentedRpDoBMS);
-                    return (m.Success, m.Message ?? string.Empty, p.Message ?? string.Empty);
+                    return (m.Success, m.Message ?? string.Empty, p.Success ? (p.Message ?? string.Empty) : null);
                 });
 
                 if (!ok)
@@ -242,7 +242,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
                 }
 
                 txtTargetModel.Text = modelText;
-                txtProductNo.Text = prodText;
+                txtProductNo.Text = prodText ?? txtProductNo.Text;
             }
             finally
             {
