@@ -478,6 +478,17 @@ public partial class DriveTestFormBase : CanOffice2007FormBase
             }
             finally
             {
+                if (segmentMotorOn && !segmentStopped)
+                {
+                    try
+                    {
+                        host.SpeedControl(driveIndex, 0x00, numericsOff);
+                    }
+                    catch
+                    {
+                        // ignored
+                    }
+                }
                 if (waveCaptureArmed)
                 {
                     try
