@@ -276,7 +276,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
             int safeLast = Math.Min(lastIndex, speedSamples.Count - 1);
             for (int i = firstIndex; i <= safeLast; i++)
             {
-                destination.Add(Math.Abs(speedSamples[i]));
+                destination.Add(Math.Abs((int)speedSamples[i]));
             }
         }
 
