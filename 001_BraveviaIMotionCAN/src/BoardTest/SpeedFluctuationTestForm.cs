@@ -355,8 +355,9 @@ namespace Bravevia.IMotion.CAN.BoardTest
             int targetSpeed = (int)numTargetSpeed.Value;
             int holdTimeMs = (int)numHoldTimeMs.Value;
             int accelDecel = (int)numAccelDecel.Value;
-            // The target spin box has no minimum set, so 0 can be entered and is rejected here.
-            if (targetSpeed <= 0)
+            // The target spin box has no minimum set, so 0 can be entered; a target above
+            // short.MaxValue cannot be reached by the 16-bit samples. Both are rejected here.
+            if (targetSpeed <= 0 || targetSpeed > short.MaxValue)
             {
                 MessageBox.Show(this, Ican.T("ICAN.SpeedFluct.Err.InvalidTarget"), Text, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 return;
@@ -1391,6 +1392,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
                     {
                     }
                 }
+                FinalizeWaveChartAfterRun();
                 throw;
             }
             catch
@@ -1417,6 +1419,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
                     {
                     }
                 }
+                FinalizeWaveChartAfterRun();
                 throw;
             }
 
@@ -1442,12 +1445,12 @@ namespace Bravevia.IMotion.CAN.BoardTest
                 }
             }
 
-            // Three outcomes. Both directions analysed gives the combined result, its display,
-            // window lines and a saved record. Neither gives a failure. Only one leaves its
-            // per-direction lines logged and saves nothing.
+            // Four outcomes. Both directions analysed gives the combined result, its display,
+            // window lines and a saved record, or fails with the combined analysis' error. Neither
+            // gives a failure. Only one leaves its per-direction lines logged and saves nothing.
             bool hasAnyDirectionResult = forwardAnalysisLogged || reverseAnalysisResult != null;
             double combinedFluctuationPct;
-            string combinedAnalysisError;
+            string combinedAnalysisError = null;
             if (forwardAnalysisLogged && reverseAnalysisResult != null
                 && SpeedFluctuationRunAnalysis.TryComputeCombined(speedSeries, forwardAnalysisResult, reverseAnalysisResult,
                     out combinedAverageRpm, out combinedFluctuationPct, out combinedAnalysisError))
@@ -1481,11 +1484,18 @@ namespace Bravevia.IMotion.CAN.BoardTest
             }
             else if (!hasAnyDirectionResult)
             {
-                // The not-reached line is added only when no segment reached its target, before
-                // the run fails for lack of data.
-                if (!forwardReachOk && !reverseReachOk)
+                // The not-reached line is added only when no segment reached its target and it was
+                // not already logged at the end of acquisition. A pending timeout message takes
+                // precedence over the lack-of-data failure.
+                if (!forwardReachOk && !reverseReachOk && !reachFailureWasForward)
                     LogTargetNotReachedEnd(targetSpeed, Log);
+                if (!string.IsNullOrEmpty(pendingReachFailureMessage))
+                    throw new InvalidOperationException(pendingReachFailureMessage);
                 Fail(Ican.T("ICAN.SpeedFluct.Err.NoSpeedData"));
+            }
+            else if (forwardAnalysisLogged && reverseAnalysisResult != null)
+            {
+                Fail(string.IsNullOrEmpty(combinedAnalysisError) ? Ican.T("ICAN.SpeedFluct.Err.NoSpeedData") : combinedAnalysisError);
             }
 
             Log(Ican.T("ICAN.SpeedFluct.Log.Done"));
