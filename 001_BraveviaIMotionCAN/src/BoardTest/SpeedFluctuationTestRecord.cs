@@ -157,11 +157,11 @@ namespace Bravevia.IMotion.CAN.BoardTest
 
                     if (!int.TryParse(header[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out int target) ||
                         !int.TryParse(header[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out int hold) ||
-                        !double.TryParse(header[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double avg) ||
-                        !double.TryParse(header[3], NumberStyles.Float, CultureInfo.InvariantCulture, out double fluct) ||
+                        !TryParseCsvDouble(header[2], out double avg) ||
+                        !TryParseCsvDouble(header[3], out double fluct) ||
                         !int.TryParse(header[4], NumberStyles.Integer, CultureInfo.InvariantCulture, out int firstIdx) ||
                         !int.TryParse(header[5], NumberStyles.Integer, CultureInfo.InvariantCulture, out int lastIdx) ||
-                        !double.TryParse(header[6], NumberStyles.Float, CultureInfo.InvariantCulture, out double sampleMs) ||
+                        !TryParseCsvDouble(header[6], out double sampleMs) ||
                         !int.TryParse(header[7], NumberStyles.Integer, CultureInfo.InvariantCulture, out int margin))
                     {
                         continue;
@@ -280,6 +280,17 @@ namespace Bravevia.IMotion.CAN.BoardTest
             }
 
             return value.ToString(format, CultureInfo.InvariantCulture);
+        }
+
+        private static bool TryParseCsvDouble(string text, out double value)
+        {
+            if (string.IsNullOrWhiteSpace(text))
+            {
+                value = double.NaN;
+                return true;
+            }
+
+            return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
         }
     }
 }
