@@ -453,6 +453,7 @@ public sealed class CanTrafficLogForm : CanOffice2007FormBase, Bravevia.IMotion.
             case "colAnalyzer":
             case "colTime":
             case "colDir":
+                yield return changed;
                 yield return grid.Columns["colDir"]!;
                 yield return grid.Columns["colProto"]!;
                 yield return grid.Columns["colId"]!;
