@@ -9,6 +9,7 @@ namespace Bravevia.IMotion.CAN.Common.Device
     {
         private readonly object sync = new object();
         private SerialPort port;
+        private Exception lastOpenError;
 
         public bool IsOpen
         {
@@ -46,16 +47,19 @@ namespace Bravevia.IMotion.CAN.Common.Device
                 candidate = null;
                 return true;
             }
-            catch (UnauthorizedAccessException)
+            catch (UnauthorizedAccessException ex)
             {
+                lastOpenError = ex;
                 return false;
             }
-            catch (IOException)
+            catch (IOException ex)
             {
+                lastOpenError = ex;
                 return false;
             }
-            catch (ArgumentException)
+            catch (ArgumentException ex)
             {
+                lastOpenError = ex;
                 return false;
             }
             finally
@@ -92,7 +96,7 @@ namespace Bravevia.IMotion.CAN.Common.Device
                 throw new IOException(string.Format(
                     System.Globalization.CultureInfo.InvariantCulture,
                     "无法打开串口「{0}」。端口不存在、已被其他程序占用、或当前用户无访问权限。",
-                    portName.Trim()));
+                    portName.Trim()), lastOpenError);
         }
 
         public void Close()
