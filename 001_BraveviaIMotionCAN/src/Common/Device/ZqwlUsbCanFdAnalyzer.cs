@@ -260,6 +260,9 @@ namespace Bravevia.IMotion.CAN.Common.Device
                 }
                 catch (Exception)
                 {
+                    IsOpen = false;
+                    session.Close();
+                    rxBuffer.Clear();
                 }
             }
         }
