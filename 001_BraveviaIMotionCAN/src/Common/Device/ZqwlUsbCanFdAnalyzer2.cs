@@ -90,7 +90,7 @@ namespace Bravevia.IMotion.CAN.Common.Device
         {
             device_handle_ = zlgcandll.ZCAN_OpenDevice((uint)ZLGCAN.ZCAN_DEV_TYPE.ZCAN_USBCANFD_100U, Index, 0);
 
-            if (1 != (int)device_handle_)
+            if (IntPtr.Zero == device_handle_)
             {
                 zlgcandll.ZCAN_CloseDevice(device_handle_);
                 return false;
@@ -129,7 +129,7 @@ namespace Bravevia.IMotion.CAN.Common.Device
 
             Marshal.FreeHGlobal(pinitdata);
 
-            if (1L != (long)channel_handle_)
+            if (IntPtr.Zero == channel_handle_)
             {
                 zlgcandll.ZCAN_CloseDevice(device_handle_);
                 return false;
@@ -162,12 +162,9 @@ namespace Bravevia.IMotion.CAN.Common.Device
         {
             uint ret = zlgcandll.ZCAN_CloseDevice(device_handle_);
 
-            zlgcandll.ZCAN_CloseDevice(device_handle_);
-            zlgcandll.ZCAN_CloseDevice(device_handle_);
-
             IsOpen = false;
 
-            return (0 == ret);
+            return (1 == ret);
         }
 
         public bool Transmit(uint canId, byte[] data)
