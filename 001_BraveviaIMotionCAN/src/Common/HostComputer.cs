@@ -596,18 +596,38 @@ namespace Bravevia.IMotion.CAN.Common
         /// <summary>读取参数Value。</summary>
         public bool ReadValue(byte targetNodeId, IEnumerable<DataInfo> dataInfos)
         {
-            return ReadParamTwoway(targetNodeId, 0x01A1, dataInfos, null, ParameterReadMergeDestination.Value, null);
+            return ReadParamTwoway(targetNodeId, 0x01A1, dataInfos, BuildMergeTarget(dataInfos), ParameterReadMergeDestination.Value, null);
         }
 
         /// <summary>读取Attribute。</summary>
         public bool ReadAttribute(byte targetNodeId, IEnumerable<DataInfo> dataInfos)
         {
             // 读属性依次请求 0x01A2～0x01A5（默认/最小/最大/属性）。
-            var ok1 = ReadParamTwoway(targetNodeId, 0x01A2, dataInfos, null, ParameterReadMergeDestination.Default, null);
-            var ok2 = ReadParamTwoway(targetNodeId, 0x01A3, dataInfos, null, ParameterReadMergeDestination.Min, null);
-            var ok3 = ReadParamTwoway(targetNodeId, 0x01A4, dataInfos, null, ParameterReadMergeDestination.Max, null);
-            var ok4 = ReadParamTwoway(targetNodeId, 0x01A5, dataInfos, null, ParameterReadMergeDestination.Attribute, null);
+            var target = BuildMergeTarget(dataInfos);
+            var ok1 = ReadParamTwoway(targetNodeId, 0x01A2, dataInfos, target, ParameterReadMergeDestination.Default, null);
+            var ok2 = ReadParamTwoway(targetNodeId, 0x01A3, dataInfos, target, ParameterReadMergeDestination.Min, null);
+            var ok3 = ReadParamTwoway(targetNodeId, 0x01A4, dataInfos, target, ParameterReadMergeDestination.Max, null);
+            var ok4 = ReadParamTwoway(targetNodeId, 0x01A5, dataInfos, target, ParameterReadMergeDestination.Attribute, null);
             return ok1 && ok2 && ok3 && ok4;
+        }
+
+        private static Dictionary<(byte index, byte subIndex), DataInfo> BuildMergeTarget(IEnumerable<DataInfo> items)
+        {
+            var target = new Dictionary<(byte index, byte subIndex), DataInfo>();
+            if (items == null)
+            {
+                return target;
+            }
+
+            foreach (var it in items)
+            {
+                if (it != null)
+                {
+                    target[(it.Index, it.SubIndex)] = it;
+                }
+            }
+
+            return target;
         }
 
         private static string DescribeReadParamPhase(ushort requestFunc)
