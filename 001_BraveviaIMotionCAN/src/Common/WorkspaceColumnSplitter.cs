@@ -97,5 +97,20 @@ namespace Bravevia.IMotion.CAN.Common
                 SplitDragEnd();
             }
         }
+
+        protected override void OnMouseCaptureChanged(EventArgs e)
+        {
+            base.OnMouseCaptureChanged(e);
+            if (!dragging || Capture)
+            {
+                return;
+            }
+
+            dragging = false;
+            if (SplitDragEnd != null)
+            {
+                SplitDragEnd();
+            }
+        }
     }
 }
