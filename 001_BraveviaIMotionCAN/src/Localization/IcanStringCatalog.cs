@@ -24,6 +24,8 @@ namespace Bravevia.IMotion.CAN.Localization
         /// </summary>
         private readonly Dictionary<string, Dictionary<string, string>> _byLocale = new(StringComparer.OrdinalIgnoreCase);
 
+        private bool _lastMergeLoaded;
+
         public IReadOnlyList<string> LoadedFileNames { get; private set; } = new string[0];
 
         /// <summary>
@@ -58,7 +60,8 @@ namespace Bravevia.IMotion.CAN.Localization
             foreach (string path in jsonFiles)
             {
                 catalog.MergeFile(path);
-                loadedNames.Add(Path.GetFileName(path));
+                if (catalog._lastMergeLoaded)
+                    loadedNames.Add(Path.GetFileName(path));
             }
 
             catalog.LoadedFileNames = loadedNames;
@@ -67,6 +70,7 @@ namespace Bravevia.IMotion.CAN.Localization
 
         private void MergeFile(string path)
         {
+            _lastMergeLoaded = false;
             string json;
             try
             {
@@ -92,6 +96,8 @@ namespace Bravevia.IMotion.CAN.Localization
 
             if (root?.Entries is null)
                 return;
+
+            _lastMergeLoaded = true;
 
             foreach (IcanStringEntry entry in root.Entries)
             {
