@@ -39,8 +39,8 @@ namespace Bravevia.IMotion.CAN.Localization
 
             CultureInfo culture = IcanLocalization.GetWinFormsResourceCulture();
             var resources = new ComponentResourceManager(resourceType);
-            if (root is Form form)
-                ApplyResourcesSafe(resources, form, "$this", culture);
+            if (root is Form || root.GetType() == resourceType)
+                ApplyResourcesSafe(resources, root, "$this", culture);
             else
                 ApplyResourcesSafe(resources, root, root.Name, culture);
 
