@@ -237,6 +237,7 @@ namespace Bravevia.IMotion.CAN.MotionControl
 
         private void btnStart_Click(object sender, EventArgs e)
         {
+            if (_statusDisplayPollInProgress || (_loopThread != null && _loopThread.IsAlive)) return;
             var host = _mainForm.GetHostComputer();
             if (host == null || !host.Analyzer.IsOpen)
             {
@@ -328,7 +329,8 @@ namespace Bravevia.IMotion.CAN.MotionControl
             var cts = _loopCts;
             _loopCts = null;
             cts?.Dispose();
-            _loopThread = null;
+            if (_loopThread != null && !_loopThread.IsAlive)
+                _loopThread = null;
 
             var host = _mainForm.GetHostComputer();
             var open = host != null && host.Analyzer.IsOpen;
