@@ -487,6 +487,7 @@ namespace Bravevia.IMotion.CAN.Parameter
             // EtherCAT 自己的属性尚未解析前，先保留有效 Attribute 缓冲区。
             // 不能保留 null：需要区分“EtherCAT 属性 0”和“属性数据缺失”。
             item.BufAttribute = UIntToLittleEndianBytes(0u, 4);
+            item.DataLength = (byte)dataLength;
 
             return item;
         }
