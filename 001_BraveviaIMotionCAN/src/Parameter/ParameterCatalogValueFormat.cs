@@ -119,7 +119,11 @@ namespace Bravevia.IMotion.CAN.Parameter
                     return false;
                 }
 
-                unsignedValue &= mask;
+                if (unsignedValue > mask)
+                {
+                    return false;
+                }
+
                 value = unchecked((long)unsignedValue);
                 return true;
             }
