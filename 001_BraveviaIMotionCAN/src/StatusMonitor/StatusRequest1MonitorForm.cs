@@ -143,7 +143,11 @@ namespace Bravevia.IMotion.CAN.StatusMonitor
             if (_host == null || !_monitoring)
                 return;
             if (_pollInProgress)
+            {
+                if (armTimerAfterSuccess)
+                    pollTimer.Start();
                 return;
+            }
             _pollInProgress = true;
             HostComputer host = _host;
             int driveIndex = _driveIndex;
