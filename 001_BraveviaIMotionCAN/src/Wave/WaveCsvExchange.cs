@@ -386,7 +386,7 @@ namespace Bravevia.IMotion.CAN.Wave
         internal static string JoinCsvRow(List<object> cells) => string.Join(",", cells.Select(q =>
         {
             var t = "\"";
-            return t + (q?.ToString() ?? string.Empty).Replace("\"", "\"\"") + t;
+            return t + (Convert.ToString(q, CultureInfo.InvariantCulture) ?? string.Empty).Replace("\"", "\"\"") + t;
         }));
 
         private static bool StringEquals(string s1, string s2) => string.Equals(s1?.Trim(), s2?.Trim(), StringComparison.InvariantCultureIgnoreCase);
