@@ -111,16 +111,36 @@ namespace hcanbus
         public static extern int CAN_Receive(uint devNum, ref Can_Msg msg, ushort length, uint timeout);
 
         [DllImport(DLLPATH, EntryPoint = "CAN_Transmit")]
-        public static extern int CAN_Transmit(uint devNum, ref Can_Msg[] msg, ushort length, uint timeout);
+        private static extern int CAN_TransmitArray(uint devNum, [In, Out] Can_Msg[] msg, ushort length, uint timeout);
 
         [DllImport(DLLPATH, EntryPoint = "CAN_Receive")]
-        public static extern int CAN_Receive(uint devNum, ref Can_Msg[] msg, ushort length, uint timeout);
+        private static extern int CAN_ReceiveArray(uint devNum, [In, Out] Can_Msg[] msg, ushort length, uint timeout);
 
         [DllImport(DLLPATH, EntryPoint = "CANFD_Transmit")]
-        public static extern int CANFD_Transmit(uint devNum, ref CanFD_Msg[] msgs, ushort length, uint timeout);
+        private static extern int CANFD_TransmitArray(uint devNum, [In, Out] CanFD_Msg[] msgs, ushort length, uint timeout);
 
         [DllImport(DLLPATH, EntryPoint = "CANFD_Receive")]
-        public static extern int CANFD_Receive(uint devNum, ref CanFD_Msg[] msgs, ushort length, uint timeout);
+        private static extern int CANFD_ReceiveArray(uint devNum, [In, Out] CanFD_Msg[] msgs, ushort length, uint timeout);
+
+        public static int CAN_Transmit(uint devNum, ref Can_Msg[] msg, ushort length, uint timeout)
+        {
+            return CAN_TransmitArray(devNum, msg, length, timeout);
+        }
+
+        public static int CAN_Receive(uint devNum, ref Can_Msg[] msg, ushort length, uint timeout)
+        {
+            return CAN_ReceiveArray(devNum, msg, length, timeout);
+        }
+
+        public static int CANFD_Transmit(uint devNum, ref CanFD_Msg[] msgs, ushort length, uint timeout)
+        {
+            return CANFD_TransmitArray(devNum, msgs, length, timeout);
+        }
+
+        public static int CANFD_Receive(uint devNum, ref CanFD_Msg[] msgs, ushort length, uint timeout)
+        {
+            return CANFD_ReceiveArray(devNum, msgs, length, timeout);
+        }
 
         [DllImport("hcanbus.dll", EntryPoint = "CANFD_Transmit")]
         public static extern int CANFD_Transmit(uint devNum, IntPtr Receive, ushort length, uint timeout);
