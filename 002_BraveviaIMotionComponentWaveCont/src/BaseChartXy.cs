@@ -258,8 +258,8 @@ namespace Bravevia.IMotion.Component.WaveControl
                 var size = graphics.MeasureString(HeadMarker, HeadMarkerFont);
                 graphics.DrawString(HeadMarker, HeadMarkerFont, Brushes.Red, headR.Left + (headR.Width - size.Width) / 2, headR.Top + (headR.Height - size.Height) / 2);
 
-                var pen = new Pen(Color.DarkGray, LineWidth) { DashOffset = 1, DashStyle = DashStyle.Dot };
-                graphics.DrawLine(pen, p1, p2);
+                using (var pen = new Pen(Color.DarkGray, LineWidth) { DashOffset = 1, DashStyle = DashStyle.Dot })
+                    graphics.DrawLine(pen, p1, p2);
             }
 
             public bool IsPointHit(Point point)
@@ -591,7 +591,8 @@ namespace Bravevia.IMotion.Component.WaveControl
 
                 var rectangle = Rectangle.Intersect(ContentBounds, Rectangle.FromLTRB(minX, minY, maxX, maxY));
 
-                renderInfo.Graphics.FillRectangle(new SolidBrush(Color.FromArgb(100, Color.Red)), rectangle);
+                using (var brush = new SolidBrush(Color.FromArgb(100, Color.Red)))
+                    renderInfo.Graphics.FillRectangle(brush, rectangle);
 
                 return true;
             }
@@ -648,8 +649,8 @@ namespace Bravevia.IMotion.Component.WaveControl
 
                     var location = base.GetPointFromValue(series, xValue, yValue);
 
-                    graphics.FillEllipse(new SolidBrush(Color.Yellow), location.X - 2, location.Y - 2, 5, 5);
-                    graphics.FillEllipse(new SolidBrush(Color.Red), location.X - 1, location.Y - 1, 3, 3);
+                    graphics.FillEllipse(Brushes.Yellow, location.X - 2, location.Y - 2, 5, 5);
+                    graphics.FillEllipse(Brushes.Red, location.X - 1, location.Y - 1, 3, 3);
                 }
 
                 var lines = GetVernierLines(infos);
@@ -678,12 +679,14 @@ namespace Bravevia.IMotion.Component.WaveControl
                 foreach (var (text, color, bold) in lines)
                 {
                     var sizeF = graphics.MeasureString(text, font);
-                    graphics.DrawString(text.ToString(), font, new SolidBrush(color), 0, y1);
+                    using (var brush = new SolidBrush(color))
+                        graphics.DrawString(text.ToString(), font, brush, 0, y1);
 
                     y1 += sizeF.Height + lineSpace;
                 }
 
                 graphics.ResetTransform();
+                font.Dispose();
             }
 
             return false;
