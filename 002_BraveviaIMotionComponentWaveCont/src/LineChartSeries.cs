@@ -135,6 +135,10 @@ namespace Bravevia.IMotion.Component.WaveControl
             current.ComputeImage(this.snapshot);
 
             renderInfo.Graphics.DrawImage(current.Image, chart.Bounds.Location);
+            if (this.snapshot?.Image != null && this.snapshot.Image != current.Image)
+            {
+                this.snapshot.Image.Dispose();
+            }
             this.snapshot = current;
 
             this.Repaintable = false;
@@ -451,19 +455,22 @@ namespace Bravevia.IMotion.Component.WaveControl
 
                     if (Points != null && Points.Count > 0)
                     {
-                        Graphics g = Graphics.FromImage(this.Image);
-                        g.SmoothingMode = SmoothingMode.AntiAlias;
-
-                        g.TranslateTransform(-Bounds.Left, -Bounds.Top);
-
-                        using (var path = new GraphicsPath())
+                        using (Graphics g = Graphics.FromImage(this.Image))
                         {
-                            path.AddLines(Points.ToArray());
+                            g.SmoothingMode = SmoothingMode.AntiAlias;
 
-                            g.DrawPath(new Pen(this.LineColor), path);
+                            g.TranslateTransform(-Bounds.Left, -Bounds.Top);
+
+                            using (var path = new GraphicsPath())
+                            using (var pen = new Pen(this.LineColor))
+                            {
+                                path.AddLines(Points.ToArray());
+
+                                g.DrawPath(pen, path);
+                            }
+
+                            g.ResetTransform();
                         }
-
-                        g.ResetTransform();
                     }
                     return true;
                 }
