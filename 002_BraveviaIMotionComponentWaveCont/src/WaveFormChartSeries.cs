@@ -110,7 +110,7 @@ namespace Bravevia.IMotion.Component.WaveControl
             this.RawDatas.AddRange(values);
             int num = Math.Max(0, this.RawDatas.Count - this.DataCapacity);
             this.RawDatas.RemoveRange(0, num);
-            this.SeriesPoints.RemoveRange(0, num);
+            this.SeriesPoints.RemoveRange(0, Math.Min(num, this.SeriesPoints.Count));
             this.droppedNumber += num;
             int firstIndex = this.droppedNumber + this.RawDatas.Count - values.Count;
             this.SeriesPoints.AddRange(values.Select((p, i) => new SeriesPoint((firstIndex + i) * this.Interval + this.OffsetX, p * this.Magnification + this.Offset)));
