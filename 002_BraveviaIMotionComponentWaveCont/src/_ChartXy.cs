@@ -219,7 +219,11 @@ namespace Bravevia.IMotion.Component.WaveControl
                     }
                     if (axisY != chartSeries.AxisY)
                     {
-                        AncillaryAxesY.Remove(chartSeries.AxisY);
+                        if (!_ChartSeries.Any(p => p != chartSeries && p.AxisY == chartSeries.AxisY))
+                        {
+                            AncillaryAxesY.Remove(chartSeries.AxisY);
+                        }
+                        (chartSeries.AxisY as _ChartAxisY)?.MonitorItems.Remove(monitorItem);
                         axisY.MonitorItems.Add(monitorItem);
                     }
                     chartSeries.AxisY = axisY;
