@@ -183,10 +183,10 @@ namespace Bravevia.IMotion.Config
                 var indexValues = new Dictionary<string, object[]>();
                 for (int i = mids.Length - 1; i >= 0; i--)
                 {
-                    var rows = dataTable.Select().Where(row => mids[i].ToString() == row[tableInfo.MIdColumn.CID].ToString());
+                    var rows = dataTable.Select().Where(row => mids[i].ToString() == row[tableInfo.MIdColumn.Name].ToString());
                     foreach (var row in rows)
                     {
-                        var id = string.Join("|", indexColumns.Select(idxCol => row[idxCol.CID]));
+                        var id = string.Join("|", indexColumns.Select(idxCol => row[idxCol.Name]));
                         var access = row[tableInfo.InheritColumn.Name].ToString().ToLower();
                         switch (access)
                         {
