@@ -405,6 +405,7 @@ namespace Bravevia.IMotion.Config
 								var options = this.SpecificationOptions;
 								Array.Resize(ref options, options.Length + 1);
 								options[options.Length - 1] = specificationConfig = new BaseConfigItem() { Code = value, Description = value };
+								this.SpecificationOptions = options;
 							}
 							break;
 					}
@@ -457,6 +458,16 @@ namespace Bravevia.IMotion.Config
 					case "C":
 						fillIns.Add(tyep);
 						pattern = regex.Replace(pattern, @"(" + string.Join("|", this.CommOptions.Select(p => p.Code).Where(p => p.Length == length)) + @")", 1);
+						score += fl.Length + fb.Length;
+						break;
+					case "E":
+						fillIns.Add(tyep);
+						pattern = regex.Replace(pattern, @"(" + string.Join("|", this.EncoderOptions.Select(p => p.Code).Where(p => p.Length == length)) + @")", 1);
+						score += fl.Length + fb.Length;
+						break;
+					case "M":
+						fillIns.Add(tyep);
+						pattern = regex.Replace(pattern, @"(" + string.Join("|", this.MotorOptions.Select(p => p.Code).Where(p => p.Length == length)) + @")", 1);
 						score += fl.Length + fb.Length;
 						break;
 					case "S":
