@@ -163,7 +163,7 @@ namespace Bravevia.IMotion.Config
                 return null;
             }
 
-            var result = driveModels.Values.FirstOrDefault(p => p.Model == model && p.ServoAxis == servoAxis && PowersEqual(p.Powers, powers) && p.Voltage == voltage && p.Comm == comm && (encoder == null || p.Encoder == encoder) && (p.Specification == specification))
+            var result = driveModels.Values.FirstOrDefault(p => p.Model == model && p.ServoAxis == servoAxis && PowersEqual(p.Powers, powers) && p.Voltage == voltage && p.Comm == comm && (encoder == null || p.Encoder == encoder) && p.Motor == motor && (p.Specification == specification))
                 ?? model.NewDriverModelConfigItem(servoAxis, powers, voltage, comm, encoder, motor, specification);
 
             if (ModuleConfigs.TryGetValue(result.Model.Id, out var md))
