@@ -97,12 +97,17 @@ namespace Bravevia.IMotion.Config
 			}
 			else
 			{
-				var match = regex.Matches(wiseModel)[0];
+				var match = regex.Matches(wiseModel.ToUpper())[0];
 				var inertia = MotorConfig.GetBaseConfigItem(InertiaConfigs, match.Groups[1].Value);
 				var supplier = inertia.Supplier;
 				var power = MotorConfig.GetBaseConfigItem(MotorConfig.PowerConfigs, match.Groups[2].Value);
 				var voltage = MotorConfig.GetBaseConfigItem(MotorConfig.VoltageConfigs, match.Groups[3].Value);
 				var encoder = MotorConfig.GetEncoderConfigItem(MotorConfig.EncoderConfigs, match.Groups[4].Value);
+				if (encoder == null)
+				{
+					result = null;
+					return false;
+				}
 				var sequence = MotorConfig.GetBaseConfigItem(supplier, MotorConfig.SequenceConfigs, match.Groups[5].Value);
 				var structure = MotorConfig.GetBaseConfigItem(MotorConfig.StructureConfigs, match.Groups[6].Value);
 				result = new MotorConfigItem(inertia, power, voltage, encoder, sequence, structure);
