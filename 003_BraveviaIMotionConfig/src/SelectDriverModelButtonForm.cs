@@ -75,9 +75,13 @@ namespace Bravevia.IMotion.Config
 
             // Removes the label and button panel a previous call put in this row, so calling
             // InitPanel again for the same index replaces the row instead of stacking controls.
-            tablePanelLayout.Controls.Remove(tablePanelLayout.GetControlFromPosition(0, index));
+            var oldLabel = tablePanelLayout.GetControlFromPosition(0, index);
+            tablePanelLayout.Controls.Remove(oldLabel);
+            oldLabel?.Dispose();
 
-            tablePanelLayout.Controls.Remove(tablePanelLayout.GetControlFromPosition(1, index));
+            var oldPanel = tablePanelLayout.GetControlFromPosition(1, index);
+            tablePanelLayout.Controls.Remove(oldPanel);
+            oldPanel?.Dispose();
 
             // For example, items B(Id 2), null, A(Id 1), B give A then B; duplicates are judged by
             // T's own equality.
