@@ -153,6 +153,7 @@ namespace Bravevia.IMotion.Config
             {
                 StartPosition = FormStartPosition.CenterParent,
             };
+            using (form)
             if (DialogResult.OK == form.ShowDialog(this.father ?? this))
             {
                 this.SelectedModel = form.SelectedModel;
