@@ -259,6 +259,7 @@ namespace Bravevia.IMotion.Data
         public override BaseParameterManagement Clone(IEnumerable<Byte> axes, Func<IParameter, Boolean> predicate = null)
         {
             var clone = (MultipleSetsParameterManagement<T>)base.Clone(axes, predicate);
+            clone.SetParameters(clone.Parameters);
             clone.SetIndex = SetIndex;
             // Expressions are parsed again so that the assertions refer to the clone's own
             // parameter list.
