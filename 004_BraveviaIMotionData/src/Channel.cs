@@ -117,7 +117,11 @@ namespace Bravevia.IMotion.Data
             this.Transmitter = transmitter ?? throw new ArgumentNullException(nameof(transmitter));
             // Creating a channel clears the shared timing history for its device, which also
             // affects other channels on the same device.
-            GetElapseds(Transmitter).Clear();
+            var history = GetElapseds(Transmitter);
+            lock (history)
+            {
+                history.Clear();
+            }
         }
 
         /// <summary>
@@ -1880,13 +1884,16 @@ namespace Bravevia.IMotion.Data
         public static List<(double elapsed, bool timeout)> GetElapseds(DeviceType deviceType, string deviceID)
         {
             var key = (deviceType, deviceID);
-            // The dictionary is not locked here, so concurrent first access for new keys is not
-            // guarded.
-            if (!elapseds.ContainsKey(key))
+            // The dictionary is locked here, so concurrent first access for new keys yields one
+            // list per device.
+            lock (elapseds)
             {
-                elapseds[key] = new List<(double elapsed, bool timeout)>();
+                if (!elapseds.ContainsKey(key))
+                {
+                    elapseds[key] = new List<(double elapsed, bool timeout)>();
+                }
+                return elapseds[key];
             }
-            return elapseds[key];
         }
 
     }
