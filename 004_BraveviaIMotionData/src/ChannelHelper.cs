@@ -105,6 +105,8 @@ namespace Bravevia.IMotion.Data
                         }
                         else if (tInfos.Length > 1)
                             Array.ForEach(tInfos, item => WriteElementsValue<TIndex, TSubIndex>(channel, axis, new[] { item }, commandCode, capacity));
+                        else
+                            return false;
                     }
                 }
             }
