@@ -322,8 +322,8 @@ namespace Bravevia.IMotion.Data
         protected static String TransferToXml(String content)
         {
             // Any text containing an XML special character is wrapped in a CDATA section rather
-            // than escaped. Null content throws here.
-            if (content.Contains("<") || content.Contains(">") || content.Contains("&") || content.Contains("\'") || content.Contains("\""))
+            // than escaped. Null content is returned as it is.
+            if (content != null && (content.Contains("<") || content.Contains(">") || content.Contains("&") || content.Contains("\'") || content.Contains("\"")))
                 return $"<![CDATA[{content}]]>";
             else
                 return content;
@@ -352,9 +352,8 @@ namespace Bravevia.IMotion.Data
         {
             get => GetContentWithGroup(Names);
             // Assigning a value writes into the slot of the current SetIndex. The array is created
-            // only when none exists yet, so a SetIndex beyond an existing array's length throws
-            // IndexOutOfRangeException.
-            set => (Names ?? (Names = new String[Math.Max(0, SetIndex) + 1]))[SetIndex] = value;
+            // when none exists yet, and grown when SetIndex lies beyond its length.
+            set => (Names = GrowToSetIndex(Names))[SetIndex] = value;
         }
 
         /// <summary>
@@ -394,6 +393,17 @@ namespace Bravevia.IMotion.Data
             // If the current set has no entry, the value falls back to element 0. A null or empty
             // array gives null.
             return array?.Length > 0 ? array.Length > SetIndex ? array[SetIndex] : array[0] : null;
+        }
+
+        /// <summary>
+        /// 确保数组长度足以容纳当前参数组索引
+        /// </summary>
+        /// <param name="array">需要扩展的数组</param>
+        private String[] GrowToSetIndex(String[] array)
+        {
+            if (array == null || array.Length <= SetIndex)
+                Array.Resize(ref array, Math.Max(0, SetIndex) + 1);
+            return array;
         }
 
         /// <summary>
