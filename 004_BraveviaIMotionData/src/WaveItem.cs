@@ -51,7 +51,7 @@ namespace Bravevia.IMotion.Data
         }
         public override bool Equals(object obj)
         {
-            return (obj is WaveItem) && (GetHashCode() == obj.GetHashCode());
+            return (obj is WaveItem) && (ToString() == obj.ToString());
         }
         /// <summary>
         /// Object.Equals treats two nulls as equal and a single null as unequal.
