@@ -33,9 +33,8 @@ namespace Bravevia.IMotion.Lib
         public static DataTable CSVToDataTable(FileInfo fileInfo)
         {
             if (fileInfo == null || !fileInfo.Exists) return null;
-            // FileMode.Open with no FileAccess asks for read/write access, so a read-only file
-            // throws here.
-            using (FileStream stream = fileInfo.Open(FileMode.Open))
+            // The file is opened for reading only and shared, so read-only or open files can be read.
+            using (FileStream stream = fileInfo.Open(FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 return CSVToDataTable(stream);
             }
@@ -181,9 +180,9 @@ namespace Bravevia.IMotion.Lib
                     }
                     if (column.Length >= 2 && column[0] == '"' && column[column.Length - 1] == '"')
                     {
-                        // Only the outer quotes are removed; doubled quotes inside a field stay
-                        // doubled.
-                        column = column.Substring(1, column.Length - 2);
+                        // The outer quotes are removed and doubled quotes inside a field become
+                        // single quotes.
+                        column = column.Substring(1, column.Length - 2).Replace("\"\"", "\"");
                     }
                     rowList.Add(column);
                     column = null;
@@ -230,9 +229,9 @@ namespace Bravevia.IMotion.Lib
                             string column = dataTable.Rows[i][j].ToString();
                             if (column.Contains(',') || column.Contains('"') || column.Contains('\r') || column.Contains('\n'))
                             {
-                                // The value is wrapped in quotes, but quotes inside it are not
+                                // The value is wrapped in quotes, and quotes inside it are
                                 // doubled.
-                                column = string.Format("\"{0}\"", column);
+                                column = string.Format("\"{0}\"", column.Replace("\"", "\"\""));
                             }
                             colLine += column;
                             if (j < dataTable.Columns.Count - 1)
