@@ -44,6 +44,10 @@ namespace Bravevia.IMotion.Lib
                 foreach (ExcelWorksheet worksheet in excelPackage.Workbook.Worksheets)
                 {
                     DataTable dataTable = dataSet.Tables.Add(worksheet.Name);
+                    if (worksheet.Dimension == null)
+                    {
+                        continue;
+                    }
 
                     // Columns are named by their 1-based sheet index, not by the header text; the
                     // header is used only to choose and dedupe columns.
@@ -125,8 +129,8 @@ namespace Bravevia.IMotion.Lib
             file.Delete();
             using (ExcelPackage excelPackage = new ExcelPackage(file))
             {
-                // An empty TableName is not null, so it reaches Worksheets.Add as it is.
-                ExcelWorksheet worksheet = excelPackage.Workbook.Worksheets.Add(tableName ?? dataTable.TableName ?? "Sheet1");
+                // An empty TableName falls back to Sheet1.
+                ExcelWorksheet worksheet = excelPackage.Workbook.Worksheets.Add(tableName ?? (string.IsNullOrEmpty(dataTable.TableName) ? "Sheet1" : dataTable.TableName));
                 worksheet.Cells.LoadFromDataTable(dataTable, true);
                 worksheet.DefaultRowHeight = 30;
                 worksheet.CustomHeight = false;
