@@ -101,13 +101,23 @@ namespace Bravevia.IMotion.Servo
                 // Target types must have a constructor that takes a Driver.
                 if (Types.TryGetValue(name, out var tuple) && Activator.CreateInstance(tuple.Type, Driver) is Target target1)
                 {
+                    // Cached before init, as upload handlers reach it through AppService while it
+                    // initializes; a failed init takes it out again.
                     Targets[name] = target1;
-                    // The initialization order is config analysis, primary init, secondary init,
-                    // then refresh.
-                    target1.Config?.Analyse();
-                    target1.PrimaryInit();
-                    target1.SecondaryInit();
-                    target1.Refresh();
+                    try
+                    {
+                        // The initialization order is config analysis, primary init, secondary init,
+                        // then refresh.
+                        target1.Config?.Analyse();
+                        target1.PrimaryInit();
+                        target1.SecondaryInit();
+                        target1.Refresh();
+                    }
+                    catch
+                    {
+                        Targets.Remove(name);
+                        throw;
+                    }
                     return target1;
                 }
                 return null;
@@ -142,6 +152,11 @@ namespace Bravevia.IMotion.Servo
         }
         public static bool Initialize(DeviceInfo deviceInfo, Driver driver)
         {
+            if (driver != null && driver == AppService.driver)
+            {
+                // The connected driver is reused, so it is detached without being disposed.
+                AppService.driver = null;
+            }
             Clear();
             if (driver == null)
             {
