@@ -93,10 +93,10 @@ namespace Bravevia.IMotion.Servo
             if (freq < MINFREQ || freq > MAXFREQ) return 0;
             // This is the bin width of 4000 / 512. Bin k sits at k * 7.8125.
             const double stepping = 7.8125; //频率间隔
-            // This is linear interpolation between bin k and bin k+1, so data must hold at least
-            // k+2 entries. For example, freq 100 gives k = 12 at 93.75, and the result is data[12]
-            // + 6.25 * (data[13] - data[12]) / 7.8125.
-            var indexUp = (int)(freq / stepping);
+            // This is linear interpolation between bin k and bin k+1; k stops at the last pair of
+            // bins, whose line carries on up to 4000. For example, freq 100 gives k = 12 at 93.75,
+            // and the result is data[12] + 6.25 * (data[13] - data[12]) / 7.8125.
+            var indexUp = Math.Min((int)(freq / stepping), data.Length - 2);
             double value1 = data[indexUp];
             double value2 = data[indexUp + 1];
             var slope = (value2 - value1) / stepping;
