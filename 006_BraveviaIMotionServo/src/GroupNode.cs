@@ -39,7 +39,7 @@ namespace Bravevia.IMotion.Servo
         /// <summary>
         /// 参数写入驱动器
         /// </summary>
-        public override bool Push() { return Simu || SdoInfos.Count(p => p.WriteValue()) > 0; }
+        public override bool Push() { return Simu || (SdoInfos.Length > 0 && SdoInfos.Count(p => p.WriteValue()) == SdoInfos.Length); }
 
         /// <summary>
         /// 以字符串形式返回名称
