@@ -124,8 +124,7 @@ namespace Bravevia.IMotion.Servo
                         {
                             return MotorFuncPrepareStatus.Failed;
                         }
-                        // A single expected value outside Min..Max is not written. It falls
-                        // through to the reboot check below.
+                        // A single expected value outside Min..Max is not written, so it fails.
                         if (item.Expect[0] >= parameter.Min && item.Expect[0] <= parameter.Max)
                         {
                             parameter.WriteSync(item.Expect[0]);
@@ -134,6 +133,7 @@ namespace Bravevia.IMotion.Servo
                             reboot |= parameter.IsRebootEffect();
                             continue;
                         }
+                        return MotorFuncPrepareStatus.Failed;
                     }
                     // Items that are not rewritten still need a reboot when a reboot-effect
                     // parameter's RAM value differs from its EEP value, or when the EEP value is
