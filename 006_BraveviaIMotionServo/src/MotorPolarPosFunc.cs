@@ -26,8 +26,8 @@ namespace Bravevia.IMotion.Servo
             {
                 return result;
             }
-            // A successful start command is reported as Reboot.
-            return Driver.Communicator.MotorPolarPos(axis, 1, out _) ? MotorFuncPrepareStatus.Reboot : MotorFuncPrepareStatus.Failed;
+            // A successful start command is reported as Success.
+            return Driver.Communicator.MotorPolarPos(axis, 1, out _) ? MotorFuncPrepareStatus.Success : MotorFuncPrepareStatus.Failed;
         }
         public override MotorFuncExecuteStatus Monitor(byte axis)
         {
