@@ -27,7 +27,7 @@ namespace Bravevia.IMotion.Servo
         {
             get
             {
-                var groupNames = Categories.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                var groupNames = (Categories ?? string.Empty).Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (var gn in groupNames)
                 {
                     // RemoveEmptyEntries keeps whitespace-only entries such as " ", so they are
