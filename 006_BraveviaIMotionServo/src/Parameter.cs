@@ -164,7 +164,7 @@ namespace Bravevia.IMotion.Servo
                     // true bool Tag, or when no initial value exists yet, so later reads leave it
                     // alone.
                     bool isInitialValue = tag is bool && (bool)tag;
-                    if (isInitialValue || InitialValue == null)
+                    if (isInitialValue || initialValue == null)
                     {
                         this.InitialValue = parameter.EEPValue;
                     }
