@@ -266,10 +266,11 @@ namespace Bravevia.IMotion.Servo
 
             void SetValue<T>(ref T[] array, T value)
             {
-                // Missing arrays are created and short ones grown, and existing entries are kept.
+                // Missing arrays are created and short ones grown, and existing entries are kept in a
+                // copy, as the axis copies of an item share its arrays.
                 // For example, Names of length 1 with Index 2 becomes length 3, with slot 1 left
                 // null.
-                array = array ?? new T[minSize];
+                array = array?.ToArray() ?? new T[minSize];
                 if (array.Length < minSize)
                 {
                     Array.Resize(ref array, minSize);
