@@ -204,7 +204,6 @@ namespace Bravevia.IMotion.Servo
                     return;
                 dspVersion = value;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(DSPVersion)));
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DSPVersion)));
             }
         }
         #endregion DSPVersion
@@ -239,7 +238,6 @@ namespace Bravevia.IMotion.Servo
                     return;
                 fpgaVersion = value;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(FPGAVersion)));
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(FPGAVersion)));
             }
         }
         #endregion
