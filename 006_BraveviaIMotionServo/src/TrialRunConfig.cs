@@ -102,7 +102,7 @@ namespace Bravevia.IMotion.Servo
                     Description = DataTableHelper.GetFieldContent<string>(row, "Description"),
                     Displayed = DataTableHelper.GetFieldContent<bool>(row, "Modify")
                 })
-                .Distinct()
+                .Distinct(new ConfigItem())
                 .ToArray());
         }
 
