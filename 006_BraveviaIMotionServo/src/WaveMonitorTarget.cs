@@ -48,8 +48,8 @@ namespace Bravevia.IMotion.Servo
                 for (int i = 0; i < this.Driver.DriveModel.ServoAxisNum; i++)
                 {
                     BaseValue bv;
-                    // The read stops at the first axis that fails. The value read into bv is not
-                    // stored in BaseValue.
+                    // The read stops at the first axis that fails. The upload handler stores each
+                    // value read in BaseValue.
                     if (!this.Driver.Communicator.ReadBaseValue((byte)i, ExecuteMode.Sync, out bv))
                         break;
                 }
@@ -217,7 +217,7 @@ namespace Bravevia.IMotion.Servo
                 return false;
             }
             // Condition 1 compares only TriggerA and condition 2 only TriggerB. Condition 3 needs
-            // both to match, while condition 4 needs either one to match. Any other condition
+            // both to match, and so does condition 4. Any other condition
             // value is never equal.
             switch (x.Condition)
             {
@@ -228,7 +228,7 @@ namespace Bravevia.IMotion.Servo
                 case 3:
                     return new WaveTriggerItemEqualityComparer().Equals(x.TriggerA, y.TriggerA) && new WaveTriggerItemEqualityComparer().Equals(x.TriggerB, y.TriggerB);
                 case 4:
-                    return new WaveTriggerItemEqualityComparer().Equals(x.TriggerA, y.TriggerA) || new WaveTriggerItemEqualityComparer().Equals(x.TriggerB, y.TriggerB);
+                    return new WaveTriggerItemEqualityComparer().Equals(x.TriggerA, y.TriggerA) && new WaveTriggerItemEqualityComparer().Equals(x.TriggerB, y.TriggerB);
                 default: return false;
             }
         }
