@@ -449,7 +449,7 @@ namespace Bravevia.IMotion.CAN.Wave
                 }
                 if (x.Condition == 4)
                 {
-                    return ItemEquals(x.TriggerA, y.TriggerA) || ItemEquals(x.TriggerB, y.TriggerB);
+                    return ItemEquals(x.TriggerA, y.TriggerA) && ItemEquals(x.TriggerB, y.TriggerB);
                 }
                 return false;
             }
