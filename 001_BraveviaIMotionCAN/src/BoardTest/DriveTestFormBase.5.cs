@@ -426,7 +426,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
                     SafeUi(() => StepUiShowTail(encIx, Ican.F("ICAN.DriveTest.Log.EncoderZeroTailMonthFmt", remCopy)));
                 }
 
-                await Task.Delay(DriveTestStatusPollMs, ct);
+                try { await Task.Delay(DriveTestStatusPollMs, ct); } catch (OperationCanceledException) { }
             }
 
             (bool, byte) r;
