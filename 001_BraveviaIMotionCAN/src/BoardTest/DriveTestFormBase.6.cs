@@ -446,7 +446,7 @@ public partial class DriveTestFormBase : CanOffice2007FormBase
                     }
                     IReadOnlyList<short> torqueForAnalysis = (segTorque != null && segTorque.Count == segSpeed.Count) ? segTorque : null;
                     IReadOnlyList<short> speedForAnalysis = target < 0
-                        ? segSpeed.Select(s => (short)Math.Abs(s)).ToList()
+                        ? segSpeed.Select(s => (short)Math.Min(short.MaxValue, Math.Abs((int)s))).ToList()
                         : segSpeed;
                     int analyzeTarget = Math.Abs(target);
                     if (!DriveTestSpeedRunAnalysis.TryAnalyzeSpeedRun(
