@@ -1125,9 +1125,6 @@ namespace Bravevia.IMotion.CAN.BoardTest
                 return true;
             }
 
-            // Blocking call, so the speed series exists before the first chunk is flushed to it.
-            SafeUi(() => PrepareWaveChartForRun());
-
             // Reset first, so a failed folder creation does not reuse an earlier run's folder.
             _sessionLogDir = null;
             string sessionDir;
@@ -1173,6 +1170,9 @@ namespace Bravevia.IMotion.CAN.BoardTest
             acqStartUtc = DateTime.UtcNow;
             motorOnDueUtc = acqStartUtc.AddMilliseconds(WaveMotorOnDelayMs);
             Log(Ican.T("ICAN.SpeedFluct.Log.WaveStarted"));
+
+            // Blocking call, so the speed series exists before the first chunk is flushed to it.
+            SafeUi(() => PrepareWaveChartForRun());
 
             try
             {
