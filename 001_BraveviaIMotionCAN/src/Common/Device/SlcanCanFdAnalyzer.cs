@@ -419,6 +419,9 @@ namespace Bravevia.IMotion.CAN.Common.Device
                 }
                 catch
                 {
+                    IsOpen = false;
+                    session.Close();
+                    rxRaw.Clear();
                 }
             }
         }
