@@ -160,6 +160,8 @@ namespace Bravevia.IMotion.CAN.Common.Device
 
         public bool Close()
         {
+            if (!IsOpen)
+                return true;
             uint ret = zlgcandll.ZCAN_CloseDevice(device_handle_);
 
             IsOpen = false;
