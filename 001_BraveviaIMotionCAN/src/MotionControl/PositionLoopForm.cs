@@ -116,7 +116,7 @@ namespace Bravevia.IMotion.CAN.MotionControl
         private void ScheduleReadCurrentStatusDisplayOnce()
         {
             if (IsDisposed || _formClosingShutdown) return;
-            if (_loopRunning) return;
+            if (_loopRunning || (_loopThread != null && _loopThread.IsAlive)) return;
             if (_statusDisplayPollInProgress) return;
 
             var host = _mainForm.GetHostComputer();
