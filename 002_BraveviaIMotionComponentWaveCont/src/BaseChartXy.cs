@@ -670,7 +670,8 @@ namespace Bravevia.IMotion.Component.WaveControl
                 graphics.TranslateTransform(draw1 ? padding : -width - padding * 3, 0);
                 graphics.TranslateTransform(0, -height / 2 - padding);
 
-                graphics.FillRectangle(new SolidBrush(Color.FromArgb(190, Color.White)), 0, 0, width + padding * 2, height + padding * 2);
+                using (var brush = new SolidBrush(Color.FromArgb(190, Color.White)))
+                    graphics.FillRectangle(brush, 0, 0, width + padding * 2, height + padding * 2);
                 graphics.DrawRectangle(Pens.Gray, 0, 0, width + padding * 2, height + padding * 2);
 
                 graphics.TranslateTransform(padding, padding);
