@@ -367,7 +367,7 @@ namespace Bravevia.IMotion.Data
         public override String Description
         {
             get => GetContentWithGroup(Descriptions);
-            set => (Descriptions ?? (Descriptions = new String[Math.Max(0, SetIndex) + 1]))[SetIndex] = value;
+            set => (Descriptions = GrowToSetIndex(Descriptions))[SetIndex] = value;
         }
 
         /// <summary>
@@ -381,7 +381,7 @@ namespace Bravevia.IMotion.Data
         public override String Unit
         {
             get => GetContentWithGroup(Units);
-            set => (Units ?? (Units = new String[Math.Max(0, SetIndex) + 1]))[SetIndex] = value;
+            set => (Units = GrowToSetIndex(Units))[SetIndex] = value;
         }
 
         /// <summary>
