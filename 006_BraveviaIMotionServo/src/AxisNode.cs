@@ -66,8 +66,9 @@ namespace Bravevia.IMotion.Servo
         {
             if (Simu) { return true; }
             // Returns false when no parameter reports a successful write, so the save is only
-            // requested after at least one write.
-            if (SdoInfos.Count(p => p.WriteValue()) == 0) { return false; }
+            // requested after at least one write; a partial write is saved but reported as failed.
+            var written = SdoInfos.Count(p => p.WriteValue());
+            if (written == 0) { return false; }
             byte[] bytes = { 0x73, 0x61, 0x76, 0x65 };//save
             // Writes the bytes of "save" to object 0x1010 with sub-index axis + 1, so axis 0 uses
             // sub-index 1.
@@ -80,7 +81,7 @@ namespace Bravevia.IMotion.Servo
                 if (SOEMHelper.SDOread(Slave, 0x1010, (byte)(Axis + 1), false, bytes.Length, bytes)
                     && bytes[0] == 1 && bytes[1] == 0 && bytes[2] == 0 && bytes[3] == 0)
                 {
-                    return true;
+                    return written == SdoInfos.Length;
                 }
                 System.Threading.Thread.Sleep(50);
             }
