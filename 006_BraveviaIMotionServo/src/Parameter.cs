@@ -260,7 +260,6 @@ namespace Bravevia.IMotion.Servo
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Name"));
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Description"));
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Unit"));
-                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("SetIndex"));
                 }
             }
         }
@@ -378,7 +377,6 @@ namespace Bravevia.IMotion.Servo
                 // converted one.
                 defValue = EC_Utils.GetValue(this.DataType, value);
                 RaisePropertyChanged(nameof(DEFValue));
-                this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("DEFValue"));
             }
         }
 
@@ -396,7 +394,6 @@ namespace Bravevia.IMotion.Servo
                 initialValue = EC_Utils.GetValue(this.DataType, value);
                 // Dirty depends on InitialValue, so it is notified too.
                 RaisePropertyChanged(nameof(Dirty), nameof(InitialValue));
-                this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("InitialValue"));
             }
         }
 
@@ -413,7 +410,6 @@ namespace Bravevia.IMotion.Servo
                     return;
                 this.ramValue = EC_Utils.GetValue(this.DataType, value);
                 RaisePropertyChanged(nameof(RAMValue));
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("RAMValue"));
             }
         }
 
