@@ -160,6 +160,10 @@ namespace Bravevia.IMotion.Tests.BoardTest
             Assert.InRange(res.CombinedFluctuationPct, 1.99, 2.01);
             Assert.Equal("0.493", SpeedFluctuationRunAnalysis.FormatFluctuationPct(5.0 / 1015 * 100));
             Assert.Equal("1015.0", SpeedFluctuationRunAnalysis.FormatRpm(1014.96));
+            // A saturated reverse sample (-32768) inside the window counts as 32768.
+            rev[950] = short.MinValue;
+            Assert.True(SpeedFluctuationRunAnalysis.TryComputeDirection(rev, 1000, 0, rev.Count - 1, SpeedFluctuationRunDirection.Reverse, out var saturated, out err), err);
+            Assert.True(saturated.AverageRpmMagnitude > 1000);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Bravevia.IMotion.CAN.BoardTest;
+using Bravevia.IMotion.CAN.Localization;
 using Bravevia.IMotion.Tests.Drive;
 using Xunit;
 
@@ -79,7 +80,10 @@ namespace Bravevia.IMotion.Tests.BoardTest
                 Assert.True(Workbench.Pump(() => !Workbench.Get<bool>(form, "_testRunning") && wb.MessageCount > before, 60), wb.Sim.Log);
                 Assert.Equal("_", Workbench.Get<Label>(form, "lblFluctuationValue").Text);
                 var log = BoardTestJobTests.Results(form);
-                Assert.Contains(Workbench.Txt("ICAN.SpeedFluct.Log.TargetNotReachedEndFmt"), log);
+                // The not-reached line is logged once, and the box shows the timeout, not "no speed data".
+                var notReached = Ican.F("ICAN.SpeedFluct.Log.TargetNotReachedEndFmt", (int)Workbench.Get<NumericUpDown>(form, "numTargetSpeed").Value);
+                Assert.Single(log.Split('\n'), l => l.Contains(notReached));
+                lock (wb.Messages) Assert.Contains(Workbench.Txt("ICAN.SpeedFluct.Err.ReachTargetTimeoutFmt"), wb.Messages.Last());
                 var dir = Workbench.Get<string>(form, "s_lastSpeedFluctRecordsBrowseDirectory");
                 if (dir != null && Directory.Exists(dir)) Directory.Delete(dir, true);
             }

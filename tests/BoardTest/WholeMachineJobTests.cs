@@ -83,6 +83,17 @@ namespace Bravevia.IMotion.Tests.BoardTest
                 Assert.True(double.Parse(row[1]) > 0 && double.Parse(row[2]) > 0, csv[1]);
                 Assert.Equal(param, row[3]);
                 Directory.Delete(dir, true);
+
+                // Stop while the motor turns forward: the motor is switched off on the way out.
+                int before = wb.MessageCount;
+                Workbench.Click(form, "btnStart_Click");
+                Assert.True(Workbench.Pump(() => BoardTestJobTests.Results(form).Contains(Workbench.Txt("ICAN.DriveTest.Log.WholeMachine2BidirectionalRunFmt")), 90));
+                Workbench.Click(form, "btnStop_Click");
+                Assert.True(Workbench.Pump(() => wb.MessageCount > before && !Workbench.Get<bool>(form, "_testRunning"), 30));
+                int Speed() { Assert.True(wb.Sim.Host.ReadStatus1(0, out var s)); return BitConverter.ToInt32(s, 7); }
+                Assert.True(Workbench.Pump(() => Math.Abs(Speed()) <= 10, 15), Speed().ToString());
+                var stopped = Workbench.Get<string>(form, "LastRecordsBrowseDirectory");
+                if (stopped != null && Directory.Exists(stopped)) Directory.Delete(stopped, true);
             }
             File.Delete(param);
         });

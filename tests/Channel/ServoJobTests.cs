@@ -68,6 +68,8 @@ namespace Bravevia.IMotion.Tests.Channel
             Assert.Equal(0, code);
             Assert.Equal(480, drive.Parameters[(1, 0)].Eep);
             Assert.Equal("480", gain.ReadEEPValueSync().ToString());
+            // a parameter the drive does not hold: the write is refused
+            Assert.False(AppService.Driver.Communicator.WriteParametersValue(new[] { new ParameterInfo { Axis = Axis, Index = 250, SubIndex = 250, EEPValue = 1 } }, ExecuteMode.Sync));
         }
 
         [Fact]
@@ -203,6 +205,7 @@ namespace Bravevia.IMotion.Tests.Channel
             var bins = Enumerable.Range(0, FFTAnalysisTarget.DATALENGTH).Select(k => BitConverter.ToInt32(ft.FFTDataStreams[Axis].ToArray(), 4 * k)).ToArray();
             Assert.Equal(1000, ft.GetValueFromFreq(bins, 125), 0);   // 64 samples a period at 8 kHz
             Assert.Equal(0, ft.GetValueFromFreq(bins, 250), 0);
+            Assert.Equal(bins[511], ft.GetValueFromFreq(bins, 3992.1875), 0);   // the last bin
         }
 
         [Fact]
@@ -236,7 +239,7 @@ namespace Bravevia.IMotion.Tests.Channel
             Assert.Equal(0, drive.Position);
             foreach (var func in new MotorFunc[] { new MotorAutoSettingFunc(), new MotorPolarPosFunc(), new MotorStudyFunc(), new InstSincalibFunc() })
             {
-                Assert.Contains(func.Start(Axis), new[] { MotorFuncPrepareStatus.Success, MotorFuncPrepareStatus.Reboot });
+                Assert.Equal(MotorFuncPrepareStatus.Success, func.Start(Axis));
                 Assert.True(SpinWait.SpinUntil(() => func.Monitor(Axis) == MotorFuncExecuteStatus.Success, 10000), func.Name);
                 Assert.True(func.Stop(Axis));
             }

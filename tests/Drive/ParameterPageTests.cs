@@ -52,6 +52,8 @@ namespace Bravevia.IMotion.Tests.Drive
                 Workbench.Click(form, "btnWrite_Click");
                 Assert.True(Workbench.Pump(() => status.Text == Ican.T("ICAN.Param.Msg.WriteFailed"), 10), status.Text);
                 Assert.Equal(old + 1, DriveValue(sim.Host, row));
+                // a typed value wider than an unsigned row is refused, not wrapped (70000 in two bytes is 4464)
+                Assert.False(ParameterCatalogValueFormat.TryParseNumeric("70000", 2, false, true, out _));
 
                 Workbench.Click(form, "btnSaveEeprom_Click");
                 Assert.True(Workbench.Pump(() => status.Text == Ican.T("ICAN.DriveTest.Log.ParamEepromOk"), 10), status.Text);

@@ -17,14 +17,16 @@ namespace Bravevia.IMotion.Tests.Lib
             table.Columns.Add("Text");
             table.Rows.Add("a", "1,2");
             table.Rows.Add("b", "say \"hi\"\nagain");
+            table.Rows.Add("c", "5\"");
             string path = Path.GetTempFileName();
 
             CSVHelper.DataTableToCSV(path, table);
             var read = CSVHelper.CSVToDataTable(path);
 
-            Assert.Equal(2, read.Rows.Count);
+            Assert.Equal(3, read.Rows.Count);
             Assert.Equal("1,2", read.Rows[0]["Text"]);
             Assert.Equal("say \"hi\"\nagain", read.Rows[1]["Text"]);
+            Assert.Equal("5\"", read.Rows[2]["Text"]);
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Bravevia.IMotion.CAN.Wave;
 using Bravevia.IMotion.Component.WaveControl;
+using Bravevia.IMotion.Lib;
 using Bravevia.IMotion.Tests.BoardTest;
 using Bravevia.IMotion.Tests.Drive;
 using DevComponents.DotNetBar;
@@ -57,6 +58,9 @@ namespace Bravevia.IMotion.Tests.Wave
                 Workbench.Click(form, "btnSaveCsv_Click");
                 Assert.True(File.Exists(csv), "not saved: " + string.Join("; ", wb.Messages));
                 Assert.True(WaveCsvExchange.TryParseFile(csv, out var ctx), "unreadable: " + File.ReadAllText(csv).Substring(0, 300));
+                // Files whose A-or-B triggers differ in B are not merged.
+                WaveCsvExchange.WaveCsvContext With(WaveTrigger t) => new WaveCsvExchange.WaveCsvContext(ctx.Interval, ctx.Items, ctx.YValues, t, true);
+                Assert.NotNull(WaveCsvExchange.ValidateContextsForMerge(new[] { With(new WaveTrigger { Condition = 4 }), With(new WaveTrigger { Condition = 4, TriggerB = { Level = 1 } }) }));
                 chart.ClearSeries();
                 Workbench.Click(form, "btnLoadCsv_Click");
                 series = chart._ChartSeries;
