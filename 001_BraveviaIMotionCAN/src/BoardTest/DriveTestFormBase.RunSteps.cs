@@ -344,16 +344,16 @@ namespace Bravevia.IMotion.CAN.BoardTest
             HostComputer host, int driveIndex, Action<string> log, CancellationToken ct, string stepTitle)
         {
             log(stepTitle);
-            log(Ican.F("ICAN.DriveTest.Log.SoftRebootPendingFmt", (byte)0));
+            log(Ican.F("ICAN.DriveTest.Log.SoftRebootPendingFmt", SoftRebootAppMode));
 
             byte execFlag;
-            if (!host.SoftReboot(driveIndex, (byte)0, out execFlag))
+            if (!host.SoftReboot(driveIndex, SoftRebootAppMode, out execFlag))
             {
-                return (false, Ican.F("ICAN.DriveTest.Err.SoftRebootFailFmt", (byte)0, execFlag));
+                return (false, Ican.F("ICAN.DriveTest.Err.SoftRebootFailFmt", SoftRebootAppMode, execFlag));
             }
 
             log(Ican.T("ICAN.DriveTest.Log.SoftRebootSent"));
-            await Task.Delay(2500, ct);
+            await Task.Delay(PostSoftRebootSettleMs, ct);
             log(Ican.T("ICAN.DriveTest.Log.SoftRebootOk"));
             return (true, null);
         }

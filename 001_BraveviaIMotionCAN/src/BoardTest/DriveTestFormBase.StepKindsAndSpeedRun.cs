@@ -112,8 +112,8 @@ namespace Bravevia.IMotion.CAN.BoardTest
                 }
 
                 var waveCtrl = NodeProtocolPayload.BuildWaveform01A6Payload(
-                    1,
-                    40,
+                    WaveControlStart,
+                    DriveTestWaveCycleByte,
                     segAddr,
                     segFmt);
                 if (!host.WaveformControl01A6(driveIndex, waveCtrl))
@@ -129,13 +129,13 @@ namespace Bravevia.IMotion.CAN.BoardTest
                 }
 
                 log(Ican.F("ICAN.DriveTest.Log.WaveAcquirePlanFmt",
-                    DriveTestWaveAcquireTotalMs, DriveTestWaveIntervalMs, DriveTestWaveMotorOnDelayMs, DriveTestWaveMotorRunMs, 2500, 1500));
+                    DriveTestWaveAcquireTotalMs, DriveTestWaveIntervalMs, DriveTestWaveMotorOnDelayMs, DriveTestWaveMotorRunMs, DriveTestCoastMsTargetZeroEnableOn, DriveTestWavePostStopAcquireMs));
 
                 var tSeg0 = DateTime.UtcNow;
-                var tSegEnd = tSeg0.AddMilliseconds(9000d);
-                var tMotorOn = tSeg0.AddMilliseconds(1000d);
-                var tRunEnd = tMotorOn.AddMilliseconds(4000d);
-                var tCoastEnd = tRunEnd.AddMilliseconds(2500d);
+                var tSegEnd = tSeg0.AddMilliseconds(DriveTestWaveAcquireTotalMs);
+                var tMotorOn = tSeg0.AddMilliseconds(DriveTestWaveMotorOnDelayMs);
+                var tRunEnd = tMotorOn.AddMilliseconds(DriveTestWaveMotorRunMs);
+                var tCoastEnd = tRunEnd.AddMilliseconds(DriveTestCoastMsTargetZeroEnableOn);
 
                 var coastZeroSent = false;
                 long nextStatusPollMs = 0;
@@ -175,7 +175,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
                         }
 
                         coastZeroSent = true;
-                        log(Ican.F("ICAN.DriveTest.Log.CoastZeroFmt", 2500));
+                        log(Ican.F("ICAN.DriveTest.Log.CoastZeroFmt", DriveTestCoastMsTargetZeroEnableOn));
                     }
 
                     if (runOk && !enableOffSent && coastZeroSent && DateTime.UtcNow >= tCoastEnd)
@@ -210,7 +210,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
                             return (false, Ican.F("ICAN.DriveTest.Err.RunAlarmFmt", aNow));
                         }
 
-                        nextStatusPollMs += 200;
+                        nextStatusPollMs += DriveTestStatusPollMs;
                     }
 
                     if (host.WaveformTransferPoll(driveIndex, out var wtPayload)
@@ -281,7 +281,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
                         }
                     }
 
-                    await Task.Delay(5, ct);
+                    await Task.Delay(DriveTestWavePollSleepMs, ct);
                 }
 
                 if (runOk && !enableOffSent)
@@ -303,7 +303,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
                     await WaitRemainingMsAfterEnableOffBeforeWaveStopAsync(enableOffUtc, ct);
                     try
                     {
-                        host.WaveformControl01A6(driveIndex, NodeProtocolPayload.BuildWaveformControlPayload(0));
+                        host.WaveformControl01A6(driveIndex, NodeProtocolPayload.BuildWaveformControlPayload(WaveControlStop));
                     }
                     catch
                     {
@@ -572,7 +572,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
                 if (waveTransStarted)
                 {
                     await WaitRemainingMsAfterEnableOffBeforeWaveStopAsync(enableOffUtc, ct);
-                    try { host.WaveformControl01A6(driveIndex, NodeProtocolPayload.BuildWaveformControlPayload(0)); } catch { }
+                    try { host.WaveformControl01A6(driveIndex, NodeProtocolPayload.BuildWaveformControlPayload(WaveControlStop)); } catch { }
                     waveTransStarted = false;
                 }
 

@@ -199,7 +199,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
             var elapsed = (DateTime.UtcNow - utcWhenEnableOff.Value).TotalMilliseconds;
             // Elapsed time is rounded up before subtracting. For example, 412.3 ms elapsed becomes
             // 413 and gives a 1087 ms delay, while 1500 ms or more already passed returns at once.
-            var remain = 1500 - (int)Math.Ceiling(elapsed);
+            var remain = DriveTestDelayMsAfterEnableOffBeforeWaveStop - (int)Math.Ceiling(elapsed);
             if (remain <= 0)
                 return;
             // Cancellation only ends the delay early; the exception is absorbed so the caller sees

@@ -287,12 +287,12 @@ public partial class DriveTestFormBase : CanOffice2007FormBase
             uint[] waveAddresses = { DriveTestWaveAddrSpeedRpm, DriveTestWaveAddrTorquePct, DriveTestWaveAddrCurrentMa };
             int preDelayMs = DriveTestWaveMotorOnDelayMs;
             int runMs = WholeMachine2BidirectionalRunMs;
-            int pauseMs = 500;
-            int coastMs = 2500;
-            int postMs = 1500;
+            int pauseMs = WholeMachine2BidirectionalPauseMs;
+            int coastMs = DriveTestCoastMsTargetZeroEnableOn;
+            int postMs = DriveTestWavePostStopAcquireMs;
 
             int segmentIndex = 0;
-            int segmentTarget = 500;
+            int segmentTarget = WholeMachine2BidirectionalSpeedRpm;
             DateTime segmentMotorOnUtc = DateTime.MinValue;
             DateTime segmentRunEndUtc = DateTime.MinValue;
             DateTime segmentCoastEndUtc = DateTime.MinValue;
@@ -312,13 +312,13 @@ public partial class DriveTestFormBase : CanOffice2007FormBase
                 if (!host.WaveformSetTrigger(driveIndex, null))
                     return (false, Ican.T("ICAN.DriveTest.Err.WaveTriggerFail"));
                 byte[] startWave = NodeProtocolPayload.BuildWaveform01A6Payload(
-                    0x01, 40, waveAddresses, waveWidths);
+                    WaveControlStart, DriveTestWaveCycleByte, waveAddresses, waveWidths);
                 if (!host.WaveformControl01A6(driveIndex, startWave))
                     return (false, Ican.T("ICAN.DriveTest.Err.WaveStartFail"));
                 waveCaptureArmed = true;
                 void ResetSegment()
                 {
-                    segmentTarget = segmentIndex == 0 ? 500 : -500;
+                    segmentTarget = segmentIndex == 0 ? WholeMachine2BidirectionalSpeedRpm : -WholeMachine2BidirectionalSpeedRpm;
                     segmentMotorOnUtc = DateTime.UtcNow.AddMilliseconds(preDelayMs);
                     segmentRunEndUtc = segmentMotorOnUtc.AddMilliseconds(runMs);
                     segmentCoastEndUtc = segmentRunEndUtc.AddMilliseconds(coastMs);
@@ -414,7 +414,7 @@ public partial class DriveTestFormBase : CanOffice2007FormBase
                             }
                         }
                     }
-                    await Task.Delay(5, ct).ConfigureAwait(false);
+                    await Task.Delay(DriveTestWavePollSleepMs, ct).ConfigureAwait(false);
                 }
 
                 try
@@ -493,7 +493,7 @@ public partial class DriveTestFormBase : CanOffice2007FormBase
                 {
                     try
                     {
-                        host.WaveformControl01A6(driveIndex, NodeProtocolPayload.BuildWaveformControlPayload(0x00));
+                        host.WaveformControl01A6(driveIndex, NodeProtocolPayload.BuildWaveformControlPayload(WaveControlStop));
                     }
                     catch
                     {

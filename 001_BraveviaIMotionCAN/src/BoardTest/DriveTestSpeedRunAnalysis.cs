@@ -141,7 +141,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
                     plateauLastIndex = num3;
                     num5 = Math.Abs(plateauAverageSpeedRpm - targetSpeed);
                     line2 = string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.AnalysisWindowFmt"), num2 + 1, num3 + 1, num);
-                    var speedOk = num5 <= 150.0;
+                    var speedOk = num5 <= SpeedPlateauMeanPassMaxAbsDiffRpm;
                     if (!speedOk) {
                         failReason = SpeedRunVerdictFailReason.SpeedMean;
                         BuildSpeedRunFailLines(failReason, plateauAverageSpeedRpm, num5, targetSpeed, torquePctSamples, num2, num3, null, 0.0, 0.0, out string speedLine4, out string torqueLine2, out string currentFail);

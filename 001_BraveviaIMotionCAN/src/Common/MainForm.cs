@@ -1468,7 +1468,7 @@ namespace Bravevia.IMotion.CAN.Common
             }
 
             var sortedIds = responders
-                .Where(static n => n != 0xFF && n >= 1 && n <= 254)
+                .Where(static n => n != 0xFF && n >= MinNodeId && n <= MaxNodeId)
                 .Distinct()
                 .OrderBy(static n => n)
                 .ToList();
@@ -2346,9 +2346,9 @@ namespace Bravevia.IMotion.CAN.Common
                 return;
             }
 
-            if (deviceId < 1 || deviceId > 254)
+            if (deviceId < MinNodeId || deviceId > MaxNodeId)
             {
-                MessageBox.Show(F("ICAN.Main.Msg.NodeIdRangeFmt", (byte)1, (byte)254), T("ICAN.Common.Msg.Prompt"));
+                MessageBox.Show(F("ICAN.Main.Msg.NodeIdRangeFmt", MinNodeId, MaxNodeId), T("ICAN.Common.Msg.Prompt"));
                 return;
             }
 

@@ -127,7 +127,7 @@ namespace Bravevia.IMotion.CAN.Common.Device
                 {
                     int t = hcanbusdll.CAN_GetDevType(n);
                     int p = hcanbusdll.CAN_GetDevPlck(n);
-                    bool fd = t == 1;
+                    bool fd = t == DevTypeCanFd;
                     isCanFd[i] = fd;
 
                     plckPerDevice[i] = p > 0 ? (uint)p : 0u;

@@ -139,7 +139,7 @@ namespace Bravevia.IMotion.CAN.Common.Protocol
                 throw new ArgumentNullException("firmwareChunk");
             }
 
-            int lenField = 4 + firmwareChunk.Length;
+            int lenField = FirmwareUpgradeHeaderBytes + firmwareChunk.Length;
             if (lenField > 255 || 1 + lenField > DataFieldLength)
             {
                 throw new ArgumentException(Localization.Ican.T("ICAN.Protocol.Payload.Err.FirmwareChunkTooLong"), "firmwareChunk");
