@@ -219,7 +219,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
         /// <summary>
         /// 没有可用平台段时的裁决显示：清除参考线；无法给出明细，因此让步骤返回的失败说明照常记入结果列表。
         /// </summary>
-        private void TryUpdateDriveWaveVerdictAppearanceException()
+        private void UpdateDriveWaveVerdictAppearanceWithoutPlateau()
         {
             ClearDriveTestWaveReferenceLines();
             chartDriveTest.Refresh();

@@ -70,8 +70,8 @@ namespace Bravevia.IMotion.CAN.BoardTest
             var runOk = false;
             var enableOffSent = false;
             DateTime? enableOffUtc = null;
-            var segFmt = new byte[] { 2, 2, 2 };
-            var segRaw = new WaveformCvf[3];
+            var segWidths = new byte[] { 2, 2, 2 };
+            var segFormats = new WaveformCvf[3];
             var segAddr = new uint[]
             {
                 DriveTestWaveAddrSpeedRpm,
@@ -115,7 +115,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
                     WaveControlStart,
                     DriveTestWaveCycleByte,
                     segAddr,
-                    segFmt);
+                    segWidths);
                 if (!host.WaveformControl01A6(driveIndex, waveCtrl))
                 {
                     AppendTestErrorLine(Ican.T("ICAN.DriveTest.Err.WaveStartFail"));
@@ -224,7 +224,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
                             new List<double>()
                         };
                         if (Waveform02A7PayloadPresentation.TryParseMultiWavePayload(
-                            wtPayload, segFmt, segRaw, segSeries, out var addedSampleCount)
+                            wtPayload, segWidths, segFormats, segSeries, out var addedSampleCount)
                             && addedSampleCount > 0)
                         {
                             var addedSpeedSampleValues = new List<double>(addedSampleCount);
@@ -251,22 +251,22 @@ namespace Bravevia.IMotion.CAN.BoardTest
                                 var xyRef = _driveWaveChartXy;
                                 SafeUiBegin(() =>
                                 {
-                                    DriveChartBand.EnsureSpeedCurrentCounterBandOverlay(
+                                    DriveChartBand.EnsureAllEnabled(
                                         monSpeed, monTorque, monCurrent);
 
-                                    var ordersCx = Common.DriveWaveComponentLanguage.ResolveCounterchartOrdinalsFor3Series(
+                                    var ordinals = Common.DriveWaveComponentLanguage.ResolveSeriesOrdinals(
                                         monSpeed, monTorque, monCurrent);
-                                    var sSpd = Common.DriveWaveComponentLanguage.TryGetCounterchartSeriesInitIndex(ordersCx, 0) ?? 0;
-                                    var sTq = Common.DriveWaveComponentLanguage.TryGetCounterchartSeriesInitIndex(ordersCx, 1) ?? 1;
+                                    var sSpd = Common.DriveWaveComponentLanguage.TryGetSeriesOrdinal(ordinals, 0) ?? 0;
+                                    var sTq = Common.DriveWaveComponentLanguage.TryGetSeriesOrdinal(ordinals, 1) ?? 1;
 
                                     monSpeed.AppendDataValues(sSpd, addedSpeedSampleValues);
                                     monTorque.AppendDataValues(sTq, addedTorqueSampleValues);
                                     monCurrent.AppendDataValues(0, addedCurrentSampleValuesA);
 
-                                    var wXSec = AbscissaWindowPreset.GetCounterchartSlideWindowSpanSeconds();
+                                    var wXSec = AbscissaWindowPreset.GetSlideWindowSpanSeconds();
                                     if (xyRef != null && wXSec > 0.05)
                                     {
-                                        DriveChartAbscissaXRange.TryPinCounterchartColumnAxisAndXyElaXWindow(
+                                        DriveChartAbscissaXRange.TryPinXAxisToLatestWindow(
                                             chartDriveTest,
                                             xyRef,
                                             !chkDriveWaveScrollPauseForScope.Checked,
@@ -375,7 +375,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
                         }
                         else
                         {
-                            SafeUi(() => TryUpdateDriveWaveVerdictAppearanceException());
+                            SafeUi(() => UpdateDriveWaveVerdictAppearanceWithoutPlateau());
                         }
                     }
 
@@ -450,22 +450,22 @@ namespace Bravevia.IMotion.CAN.BoardTest
                         }
                         else
                         {
-                            SafeUi(() => TryUpdateDriveWaveVerdictAppearanceException());
+                            SafeUi(() => UpdateDriveWaveVerdictAppearanceWithoutPlateau());
                         }
                     }
 
                     return (false, currFailBody);
                 }
 
-                GetUserSpeedBandRpm(out var bandUsr, out var _bandUsr2);
+                GetUserSpeedBandRpm(out var bandLowerRpm, out var bandUpperRpm);
                 if (IsAnySupplierWholeMachine
                     && targetSpeed == DriveTestSpeedRunAnalysis.SpeedBandCheckTarget
                     && !DriveTestSpeedRunAnalysis.TryCheckSpeedBandInPlateau(
                                     speedSeries,
                                     plateauFirst,
                                     plateauLast,
-                                    bandUsr,
-                                    _bandUsr2,
+                                    bandLowerRpm,
+                                    bandUpperRpm,
                                     out var bandReasonEnum,
                                     out var bandFailLine,
                                     out _,
@@ -508,7 +508,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
                         }
                         else
                         {
-                            SafeUi(() => TryUpdateDriveWaveVerdictAppearanceException());
+                            SafeUi(() => UpdateDriveWaveVerdictAppearanceWithoutPlateau());
                         }
                     }
 

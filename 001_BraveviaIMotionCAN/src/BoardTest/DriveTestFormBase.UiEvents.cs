@@ -449,25 +449,25 @@ namespace Bravevia.IMotion.CAN.BoardTest
                         out _,
                         out _,
                         out _,
-                        out var aIdx,
-                        out var bIdx,
-                        out var iFlat,
+                        out var plateauFirst,
+                        out var plateauLast,
+                        out var plateauAvgRpm,
                         torqueList)
-                    && aIdx >= 0
-                    && bIdx >= 0
-                    && !double.IsNaN(iFlat))
+                    && plateauFirst >= 0
+                    && plateauLast >= 0
+                    && !double.IsNaN(plateauAvgRpm))
                 {
                     double? meanTqPreview = null;
-                    if (torqueList != null && bIdx >= aIdx)
+                    if (torqueList != null && plateauLast >= plateauFirst)
                     {
-                        var mm = DriveTestSpeedRunAnalysis.MeanTorqueInPlateau(torques, aIdx, bIdx);
-                        if (!double.IsNaN(mm))
+                        var meanTq = DriveTestSpeedRunAnalysis.MeanTorqueInPlateau(torques, plateauFirst, plateauLast);
+                        if (!double.IsNaN(meanTq))
                         {
-                            meanTqPreview = mm;
+                            meanTqPreview = meanTq;
                         }
                     }
 
-                    ApplyDriveTestPlateauReferenceLines(iFlat, meanTqPreview, aIdx, bIdx);
+                    ApplyDriveTestPlateauReferenceLines(plateauAvgRpm, meanTqPreview, plateauFirst, plateauLast);
                 }
                 else
                 {

@@ -209,10 +209,10 @@ public partial class DriveTestFormBase : CanOffice2007FormBase
         {
             if (!IsWholeMachine2 || targetSpeedRpm != 10000 || plateauFirst < 0 || plateauLast < plateauFirst)
                 return;
-            double majorityA = DriveTestSpeedRunAnalysis.MeanCurrentInPlateau(currentASamples, plateauFirst, plateauLast);
-            if (double.IsNaN(majorityA))
+            double meanCurrentA = DriveTestSpeedRunAnalysis.MeanCurrentInPlateau(currentASamples, plateauFirst, plateauLast);
+            if (double.IsNaN(meanCurrentA))
                 return;
-            _wholeMachine2ConstSpeedAvgCurrentMa = majorityA * 1000.0;
+            _wholeMachine2ConstSpeedAvgCurrentMa = meanCurrentA * 1000.0;
             SafeUi(() => SetWholeMachine2CurrentDisplay(_lblConstSpeedAvgCurrentValue, _lblConstSpeedAvgCurrentUnit, _wholeMachine2ConstSpeedAvgCurrentMa));
         }
 

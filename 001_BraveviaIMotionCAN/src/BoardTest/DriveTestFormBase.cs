@@ -25,7 +25,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
     /// </summary>
     public partial class DriveTestFormBase : CanOffice2007FormBase
     {
-        #region =========icamn 参数地址=========
+        #region =========测试时序与波形常量=========
         /// <summary>波形采样间隔（ms），用于将采样下标换算为时间。</summary>
         private static double DriveTestWaveIntervalMs => 2.0;
 
@@ -50,7 +50,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
         private const byte SoftRebootAppMode = 0x00;
         private const int PostSoftRebootSettleMs = 2500;
 
-        #endregion =========icamn 参数地址=========
+        #endregion =========测试时序与波形常量=========
 
         #region =========详设域模型/基础资源=========
         private readonly MainForm _owner;

@@ -331,7 +331,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
                 num += Math.Abs(currentA[i]);
             }
 
-            return MathHelper.Foo(num / (double)(to - from + 1), 4);
+            return MathHelper.RoundAwayFromZero(num / (double)(to - from + 1), 4);
         }
 
         /// <summary>平台段（与速度/转矩分析同一 plateau 索引）内瞬时电流绝对值最大值（A，保留四位小数）。</summary>
@@ -345,7 +345,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
                 num = Math.Max(num, Math.Abs(currentA[i]));
             }
 
-            return MathHelper.Foo(num, 4);
+            return MathHelper.RoundAwayFromZero(num, 4);
         }
 
         /// <summary>平台段（与速度/转矩分析同一 plateau 索引）内瞬时电流绝对值最小值（A，保留四位小数）。</summary>
@@ -359,7 +359,7 @@ namespace Bravevia.IMotion.CAN.BoardTest
                 num = Math.Min(num, Math.Abs(currentA[i]));
             }
 
-            return MathHelper.Foo(num, 4);
+            return MathHelper.RoundAwayFromZero(num, 4);
         }
 
         public static bool TryMinMaxShortInPlateau(IReadOnlyList<short> samples, int from, int to, out int min, out int max) {

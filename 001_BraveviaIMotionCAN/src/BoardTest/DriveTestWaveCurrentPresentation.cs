@@ -14,13 +14,13 @@ namespace Bravevia.IMotion.CAN.BoardTest
         /// <summary>原始采样值 -&gt; 电流（A）的展示用数值。</summary>
         internal static double RawSampleToCurrentA(double rawSample)
         {
-            return MathHelper.Foo(rawSample / RawToADivisor, SignificantDigits);
+            return MathHelper.RoundAwayFromZero(rawSample / RawToADivisor, SignificantDigits);
         }
 
         /// <summary>电流（A） -&gt; 展示用字符串。</summary>
         internal static string FormatCurrentA(double currentA)
         {
-            return MathHelper.Foo(currentA, SignificantDigits).ToString("G", CultureInfo.InvariantCulture);
+            return MathHelper.RoundAwayFromZero(currentA, SignificantDigits).ToString("G", CultureInfo.InvariantCulture);
         }
     }
 }

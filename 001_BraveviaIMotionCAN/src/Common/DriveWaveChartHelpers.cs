@@ -10,7 +10,7 @@ namespace Bravevia.IMotion.CAN.Common
     internal static class DriveChartBand
     {
         /// <summary>确保三条曲线都处于显示状态（叠加在同一图表）。</summary>
-        public static void EnsureSpeedCurrentCounterBandOverlay(CanWaveMonitorItem speed, CanWaveMonitorItem torque, CanWaveMonitorItem current)
+        public static void EnsureAllEnabled(CanWaveMonitorItem speed, CanWaveMonitorItem torque, CanWaveMonitorItem current)
         {
             foreach (var m in new[] { speed, torque, current })
             {
@@ -26,7 +26,7 @@ namespace Bravevia.IMotion.CAN.Common
     internal static class DriveWaveComponentLanguage
     {
         /// <summary>按顺序为非空的监控项编号（0 起）；空项为 null。</summary>
-        public static int?[] ResolveCounterchartOrdinalsFor3Series(CanWaveMonitorItem speed, CanWaveMonitorItem torque, CanWaveMonitorItem current)
+        public static int?[] ResolveSeriesOrdinals(CanWaveMonitorItem speed, CanWaveMonitorItem torque, CanWaveMonitorItem current)
         {
             var items = new[] { speed, torque, current };
             var orders = new int?[items.Length];
@@ -42,7 +42,7 @@ namespace Bravevia.IMotion.CAN.Common
         }
 
         /// <summary>第 <paramref name="position"/> 个监控项的曲线序号；无则 null。</summary>
-        public static int? TryGetCounterchartSeriesInitIndex(int?[] orders, int position)
+        public static int? TryGetSeriesOrdinal(int?[] orders, int position)
         {
             if (orders == null || position < 0 || position >= orders.Length)
             {
@@ -56,11 +56,11 @@ namespace Bravevia.IMotion.CAN.Common
     internal static class AbscissaWindowPreset
     {
         /// <summary>横轴滑动窗口宽度（秒）：一个测速段的采集时长 9 s。</summary>
-        private const double CounterchartSlideWindowSpanSeconds = 9.0;
+        private const double SlideWindowSpanSeconds = 9.0;
 
-        public static double GetCounterchartSlideWindowSpanSeconds()
+        public static double GetSlideWindowSpanSeconds()
         {
-            return CounterchartSlideWindowSpanSeconds;
+            return SlideWindowSpanSeconds;
         }
     }
 
@@ -71,7 +71,7 @@ namespace Bravevia.IMotion.CAN.Common
         /// <paramref name="follow"/> 为真时把横轴固定为 [max(0, 最新X − 窗口), max(窗口, 最新X)]（毫秒）；
         /// 最新 X 取各曲线（<paramref name="excludeFromValueAxis"/> 除外）的最后一个点。暂停滚动时不改动横轴并返回 false。
         /// </summary>
-        public static bool TryPinCounterchartColumnAxisAndXyElaXWindow(BaseChartControl chart, _ChartXy xy, bool follow, long windowMs,
+        public static bool TryPinXAxisToLatestWindow(BaseChartControl chart, _ChartXy xy, bool follow, long windowMs,
             IMonitorItem excludeFromValueAxis = null)
         {
             if (!follow || xy == null || windowMs <= 0)

@@ -66,7 +66,7 @@ namespace Bravevia.IMotion.CAN.Common
             ("g|posloop", "ICAN.Main.Action.PositionLoop")
         };
         /// <summary>Device index of the analyzer channel selected for connection.</summary>
-        private byte index = 0;
+        private byte analyzerDevIndex = 0;
         /// <summary>Drive index → node ID.</summary>
         private readonly Dictionary<int, byte> nodeIdByDriveIndex = new Dictionary<int, byte>();
         /// <summary>Drive node index → node radio bound in <c>flowLayoutPanelDriveRadios</c>.</summary>
@@ -927,8 +927,8 @@ namespace Bravevia.IMotion.CAN.Common
                 }
             }
 
-            index = item.ConnectionDevIndex;
-            var newAnalyzer = item.Create(index);
+            analyzerDevIndex = item.ConnectionDevIndex;
+            var newAnalyzer = item.Create(analyzerDevIndex);
             newAnalyzer.TrafficRecorder = canTrafficRecorder;
 
             if (HostComputer == null)
@@ -1229,7 +1229,7 @@ namespace Bravevia.IMotion.CAN.Common
 
             if (TryGetSelectedVendorItem(out var item))
             {
-                index = item.ConnectionDevIndex;
+                analyzerDevIndex = item.ConnectionDevIndex;
             }
 
             btnConnect.Enabled = SelectedVendorHasDevice();

@@ -6,7 +6,7 @@ namespace Bravevia.IMotion.Lib
     internal static class MathHelper
     {
         /// <summary>按小数位数四舍五入（远离零）。</summary>
-        public static double Foo(double value, int digits)
+        public static double RoundAwayFromZero(double value, int digits)
         {
             if (double.IsNaN(value) || double.IsInfinity(value))
             {

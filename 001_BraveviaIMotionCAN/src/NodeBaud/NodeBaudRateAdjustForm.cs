@@ -502,15 +502,15 @@ namespace Bravevia.IMotion.CAN.NodeBaud
             {
                 ushort cp1, cp2, cp3, cp4;
                 byte cp5, cp6, cp7, cp8;
-                double ach, sp, adach, adsp;
+                double nomBpsAchieved, nomSamplePct, datBpsAchieved, datSamplePct;
                 string cerr;
-                if (!TryGetCase2Registers(out cp1, out cp2, out cp3, out cp4, out cp5, out cp6, out cp7, out cp8, out ach, out sp, out adach, out adsp, out cerr))
+                if (!TryGetCase2Registers(out cp1, out cp2, out cp3, out cp4, out cp5, out cp6, out cp7, out cp8, out nomBpsAchieved, out nomSamplePct, out datBpsAchieved, out datSamplePct, out cerr))
                 {
                     MessageBox.Show(this, string.IsNullOrEmpty(cerr) ? Ican.T("ICAN.NodeBaud.Err.CustomInvalid") : cerr, Ican.T("ICAN.NodeBaud.Caption"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return;
                 }
 
-                if (sp < 80d || adsp < 80d)
+                if (nomSamplePct < 80d || datSamplePct < 80d)
                 {
                     DialogResult dr = MessageBox.Show(this,
                         Ican.T("ICAN.NodeBaud.Warn.LowSamplePoint"),

@@ -650,34 +650,34 @@ namespace Bravevia.IMotion.CAN.Parameter
             return !IsAttributeResearch() || !Program.ParameterUiCustomerBuild;
         }
 
-        private void SetBuffer(ref byte[] buffer1, byte[] buffer2, ref long? value2, params string[] properties)
+        private void SetBuffer(ref byte[] storage, byte[] newBuffer, ref long? decodedValue, params string[] properties)
         {
-            if ((buffer1 = buffer2) == null) return;
-            DataLength = (byte)buffer1.Length;
+            if ((storage = newBuffer) == null) return;
+            DataLength = (byte)storage.Length;
 
             long v = 0;
-            for (var i = 0; i < DataLength; i++) v |= (buffer1[i] << (i * 8));
-            var previous = value2;
-            value2 = v;
-            if (DataLength == 1) value2 = (byte)v;
-            if (DataLength == 2) value2 = (short)v;
-            if (DataLength > 2 && DataLength <= 4) value2 = (int)v;
+            for (var i = 0; i < DataLength; i++) v |= (storage[i] << (i * 8));
+            var previous = decodedValue;
+            decodedValue = v;
+            if (DataLength == 1) decodedValue = (byte)v;
+            if (DataLength == 2) decodedValue = (short)v;
+            if (DataLength > 2 && DataLength <= 4) decodedValue = (int)v;
 
             var isEepPropertyUpdate = properties != null && properties.Length > 0 && string.Equals(properties[0], nameof(EEPValue), StringComparison.Ordinal);
             if (isEepPropertyUpdate)
             {
                 if (BulkDriverMergeNotificationsSuppressed)
                 {
-                    if (!value2.HasValue)
+                    if (!decodedValue.HasValue)
                         ReplaceSessionInitialValueSilent(null);
                     else if (!previous.HasValue)
-                        ReplaceSessionInitialValueSilent(value2);
+                        ReplaceSessionInitialValueSilent(decodedValue);
 
                     SyncStagingToMatchDeviceSilent();
                 }
                 else
                 {
-                    OnSessionEepDisplayValueChanged(previous, value2);
+                    OnSessionEepDisplayValueChanged(previous, decodedValue);
                     SyncStagingToMatchDevice();
                 }
             }

@@ -77,7 +77,7 @@ namespace hcanbus
         public static extern int CAN_Reset(uint devNum);
 
         [DllImport(DLLPATH, EntryPoint = "CAN_SetFilter")]
-        public static extern int CAN_SetFilter(uint devNum, byte namber, byte type, uint ftID, uint ftMask,
+        public static extern int CAN_SetFilter(uint devNum, byte number, byte type, uint ftID, uint ftMask,
             byte enable);
 
         [DllImport(DLLPATH, EntryPoint = "CAN_GetReceiveNum")]
