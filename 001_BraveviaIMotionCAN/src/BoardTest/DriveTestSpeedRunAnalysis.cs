@@ -40,9 +40,9 @@ namespace Bravevia.IMotion.CAN.BoardTest
             if (string.IsNullOrWhiteSpace(path)) {
                 return default(System.Nullable<int>);
             } else {
-                string b = Path.GetFileNameWithoutExtension(path) ?? string.Empty;
-                Match a = Regex.Match(b, "Target(\\d+)rpm", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
-                return !a.Success ? default(System.Nullable<int>) : int.TryParse(a.Groups[1].Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int c) && c > 0 ? new System.Nullable<int>(c) : default(System.Nullable<int>);
+                string fileName = Path.GetFileNameWithoutExtension(path) ?? string.Empty;
+                Match match = Regex.Match(fileName, "Target(\\d+)rpm", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+                return !match.Success ? default(System.Nullable<int>) : int.TryParse(match.Groups[1].Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int rpm) && rpm > 0 ? new System.Nullable<int>(rpm) : default(System.Nullable<int>);
             }
         }
 
@@ -94,11 +94,11 @@ namespace Bravevia.IMotion.CAN.BoardTest
             plateauFirstIndex = -1;
             plateauLastIndex = -1;
             plateauAverageSpeedRpm = double.NaN;
-            int num;
-            int num2;
-            int num3;
-            int num4;
-            double num5;
+            int reachRpm;
+            int firstIdx;
+            int lastIdx;
+            int marginSamples;
+            double speedDiff;
             string speedLine;
             string torqueLine;
             string text;
@@ -108,60 +108,60 @@ namespace Bravevia.IMotion.CAN.BoardTest
                 line1 = speedLine;
                 return false;
             } else {
-                num = Math.Max(1, targetSpeed);
-                num2 = -1;
-                num3 = -1;
+                reachRpm = Math.Max(1, targetSpeed);
+                firstIdx = -1;
+                lastIdx = -1;
                 for (int i = 0; i < speedSamples.Count; i++) {
-                    if (!(speedSamples[i] < num)) {
-                        num2 = i;
+                    if (!(speedSamples[i] < reachRpm)) {
+                        firstIdx = i;
                         break;
                     }
                 }
 
-                for (int num6 = speedSamples.Count - 1; num6 >= 0; num6--) {
-                    if (!(speedSamples[num6] < num)) {
-                        num3 = num6;
+                for (int i = speedSamples.Count - 1; i >= 0; i--) {
+                    if (!(speedSamples[i] < reachRpm)) {
+                        lastIdx = i;
                         break;
                     }
                 }
 
-                if (!(num2 >= 0 && num3 >= 0) || num2 > num3) {
+                if (!(firstIdx >= 0 && lastIdx >= 0) || firstIdx > lastIdx) {
                     failReason = SpeedRunVerdictFailReason.NoPlateau;
-                    BuildSpeedRunFailLines(failReason, double.NaN, double.NaN, targetSpeed, torquePctSamples, -1, -1, null, 0.0, 0.0, out string speedLine3, out text, out torqueLine);
+                    BuildSpeedRunFailLines(failReason, double.NaN, double.NaN, targetSpeed, torquePctSamples, -1, -1, null, 0.0, 0.0, out string speedLine3, out torqueLine, out text);
                     line1 = speedLine3;
                     return false;
                 } else {
-                    num4 = (int)Math.Round(250.0, MidpointRounding.AwayFromZero);
-                    if (num4 > 0 && num2 + num4 <= num3) {
-                        num2 += num4;
+                    marginSamples = (int)Math.Round(250.0, MidpointRounding.AwayFromZero);
+                    if (marginSamples > 0 && firstIdx + marginSamples <= lastIdx) {
+                        firstIdx += marginSamples;
                     }
 
-                    plateauAverageSpeedRpm = MeanSpeedInPlateau(speedSamples, num2, num3);
-                    plateauFirstIndex = num2;
-                    plateauLastIndex = num3;
-                    num5 = Math.Abs(plateauAverageSpeedRpm - targetSpeed);
-                    line2 = string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.AnalysisWindowFmt"), num2 + 1, num3 + 1, num);
-                    var speedOk = num5 <= SpeedPlateauMeanPassMaxAbsDiffRpm;
+                    plateauAverageSpeedRpm = MeanSpeedInPlateau(speedSamples, firstIdx, lastIdx);
+                    plateauFirstIndex = firstIdx;
+                    plateauLastIndex = lastIdx;
+                    speedDiff = Math.Abs(plateauAverageSpeedRpm - targetSpeed);
+                    line2 = string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.AnalysisWindowFmt"), firstIdx + 1, lastIdx + 1, reachRpm);
+                    var speedOk = speedDiff <= SpeedPlateauMeanPassMaxAbsDiffRpm;
                     if (!speedOk) {
                         failReason = SpeedRunVerdictFailReason.SpeedMean;
-                        BuildSpeedRunFailLines(failReason, plateauAverageSpeedRpm, num5, targetSpeed, torquePctSamples, num2, num3, null, 0.0, 0.0, out string speedLine4, out string torqueLine2, out string currentFail);
+                        BuildSpeedRunFailLines(failReason, plateauAverageSpeedRpm, speedDiff, targetSpeed, torquePctSamples, firstIdx, lastIdx, null, 0.0, 0.0, out string speedLine4, out string torqueLine2, out string currentFail);
                         line1 = JoinSpeedRunVerdictLines(speedLine4, torqueLine2, currentFail);
                         return false;
                     } else {
-                        if (torquePctSamples != null && torquePctSamples.Count > num3) {
-                            double num7 = GetTorquePlateauMeanPassBelowPct(targetSpeed);
-                            double num8 = MeanTorqueInPlateau(torquePctSamples, num2, num3);
-                            if (num8 >= num7) {
+                        if (torquePctSamples != null && torquePctSamples.Count > lastIdx) {
+                            double torqueThresholdPct = GetTorquePlateauMeanPassBelowPct(targetSpeed);
+                            double torqueMeanPct = MeanTorqueInPlateau(torquePctSamples, firstIdx, lastIdx);
+                            if (torqueMeanPct >= torqueThresholdPct) {
                                 failReason = SpeedRunVerdictFailReason.TorqueMean;
-                                BuildSpeedRunFailLines(failReason, plateauAverageSpeedRpm, num5, targetSpeed, torquePctSamples, num2, num3, null, 0.0, 0.0, out string speedLine5, out string torqueLine3, out string currFail2);
+                                BuildSpeedRunFailLines(failReason, plateauAverageSpeedRpm, speedDiff, targetSpeed, torquePctSamples, firstIdx, lastIdx, null, 0.0, 0.0, out string speedLine5, out string torqueLine3, out string currFail2);
                                 line1 = JoinSpeedRunVerdictLines(speedLine5, torqueLine3, currFail2);
                                 return false;
                             }
 
-                            BuildSpeedRunPassLines(plateauAverageSpeedRpm, num5, targetSpeed, torquePctSamples, num2, num3, out string speedLine6, out string torqueLine4);
+                            BuildSpeedRunPassLines(plateauAverageSpeedRpm, speedDiff, targetSpeed, torquePctSamples, firstIdx, lastIdx, out string speedLine6, out string torqueLine4);
                             line1 = speedLine6 + Environment.NewLine + SpeedRunPassDetailIndent + torqueLine4;
                         } else {
-                            BuildSpeedRunPassLines(plateauAverageSpeedRpm, num5, targetSpeed, null, num2, num3, out string speedLine7, out string torqueLine5);
+                            BuildSpeedRunPassLines(plateauAverageSpeedRpm, speedDiff, targetSpeed, null, firstIdx, lastIdx, out string speedLine7, out string torqueLine5);
                             line1 = speedLine7 + Environment.NewLine + SpeedRunPassDetailIndent + torqueLine5;
                         }
 
@@ -202,19 +202,19 @@ namespace Bravevia.IMotion.CAN.BoardTest
                 } else {
                     var speedMeanFail = failReason == SpeedRunVerdictFailReason.SpeedMean;
                     var torqueMeanFail = failReason == SpeedRunVerdictFailReason.TorqueMean;
-                    string bead = string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.SpeedMeanBodyFmt"), plateauAverageSpeedRpm, speedDiff);
-                    string beadTail = speedMeanFail
+                    string speedMeanText = string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.SpeedMeanBodyFmt"), plateauAverageSpeedRpm, speedDiff);
+                    string speedTail = speedMeanFail
                         ? string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.ReqLeFmt"), SpeedPlateauMeanPassMaxAbsDiffRpm)
                         : string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.LeFmt"), SpeedPlateauMeanPassMaxAbsDiffRpm);
-                    speedLine = SpeedRunFailLinePrefix + bead + beadTail;
+                    speedLine = SpeedRunFailLinePrefix + speedMeanText + speedTail;
                     if (torquePctSamples != null && plateauLastIndex >= 0 && torquePctSamples.Count > plateauLastIndex) {
-                        double num7 = GetTorquePlateauMeanPassBelowPct(targetSpeed);
-                        double num8 = MeanTorqueInPlateau(torquePctSamples, plateauFirstIndex, plateauLastIndex);
-                        string speedTorqueMeanText = string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.TorqueMeanFmt"), num8);
+                        double torqueThresholdPct = GetTorquePlateauMeanPassBelowPct(targetSpeed);
+                        double torqueMeanPct = MeanTorqueInPlateau(torquePctSamples, plateauFirstIndex, plateauLastIndex);
+                        string torqueMeanText = string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.TorqueMeanFmt"), torqueMeanPct);
                         string torqueTail = torqueMeanFail
-                            ? string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.ReqLtPctFmt"), num7)
-                            : string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.LtPctFmt"), num7);
-                        torqueLine = speedTorqueMeanText + torqueTail;
+                            ? string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.ReqLtPctFmt"), torqueThresholdPct)
+                            : string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.LtPctFmt"), torqueThresholdPct);
+                        torqueLine = torqueMeanText + torqueTail;
                     } else {
                         torqueLine = Ican.T("ICAN.DriveTest.Verdict.TorqueNotChecked");
                     }
@@ -292,30 +292,30 @@ namespace Bravevia.IMotion.CAN.BoardTest
             } else if (!(currentASamples != null && plateauFirst >= 0 && plateauLast >= plateauFirst) || currentASamples.Count <= plateauLast) {
                 return Ican.T("ICAN.DriveTest.Verdict.CurrentNoColumn");
             } else {
-                double num = MaxCurrentInPlateau(currentASamples, plateauFirst, plateauLast);
-                double num2 = MeanCurrentInPlateau(currentASamples, plateauFirst, plateauLast);
-                if (double.IsNaN(num) || double.IsNaN(num2)) {
+                double maxA = MaxCurrentInPlateau(currentASamples, plateauFirst, plateauLast);
+                double meanA = MeanCurrentInPlateau(currentASamples, plateauFirst, plateauLast);
+                if (double.IsNaN(maxA) || double.IsNaN(meanA)) {
                     return Ican.T("ICAN.DriveTest.Verdict.CurrentInvalid");
                 }
 
-                string text = DriveTestWaveCurrentPresentation.FormatCurrentA(num);
-                string text2 = DriveTestWaveCurrentPresentation.FormatCurrentA(num2);
+                string maxText = DriveTestWaveCurrentPresentation.FormatCurrentA(maxA);
+                string meanText = DriveTestWaveCurrentPresentation.FormatCurrentA(meanA);
                 if (maxThresholdA <= 0.0 && meanThresholdA <= 0.0) {
-                    return string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.CurrentNoThresholdFmt"), text, text2);
+                    return string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.CurrentNoThresholdFmt"), maxText, meanText);
                 } else {
                     var maxFail = failReason == SpeedRunVerdictFailReason.CurrentMax;
                     var meanFail = failReason == SpeedRunVerdictFailReason.CurrentMean;
-                    string text3 = (maxThresholdA > 0.0)
-                        ? string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.CurrentMaxFmt"), text, maxFail
+                    string maxPart = (maxThresholdA > 0.0)
+                        ? string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.CurrentMaxFmt"), maxText, maxFail
                             ? string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.ReqLeCurrentFmt"), DriveTestWaveCurrentPresentation.FormatCurrentA(maxThresholdA))
                             : string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.LeCurrentFmt"), DriveTestWaveCurrentPresentation.FormatCurrentA(maxThresholdA)))
-                        : string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.CurrentMaxNoThresholdFmt"), text);
-                    string text4 = (meanThresholdA > 0.0)
-                        ? string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.CurrentMeanFmt"), text2, meanFail
+                        : string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.CurrentMaxNoThresholdFmt"), maxText);
+                    string meanPart = (meanThresholdA > 0.0)
+                        ? string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.CurrentMeanFmt"), meanText, meanFail
                             ? string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.ReqLeCurrentFmt"), DriveTestWaveCurrentPresentation.FormatCurrentA(meanThresholdA))
                             : string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.LeCurrentFmt"), DriveTestWaveCurrentPresentation.FormatCurrentA(meanThresholdA)))
-                        : string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.CurrentMeanNoThresholdFmt"), text2);
-                    return text3 + "，" + text4;
+                        : string.Format(CultureInfo.InvariantCulture, Ican.T("ICAN.DriveTest.Verdict.CurrentMeanNoThresholdFmt"), meanText);
+                    return maxPart + "，" + meanPart;
                 }
             }
         }
@@ -466,13 +466,13 @@ namespace Bravevia.IMotion.CAN.BoardTest
             if (!(speedSamples != null && speedSamples.Count > plateauLastIndex && plateauFirstIndex >= 0) || plateauLastIndex < plateauFirstIndex) {
                 return true;
             } else {
-                for (int num2 = plateauFirstIndex; num2 <= plateauLastIndex; num2++) {
-                    int num3 = speedSamples[num2];
-                    if (num3 < lowerRpm || num3 > upperRpm) {
+                for (int i = plateauFirstIndex; i <= plateauLastIndex; i++) {
+                    int rpm = speedSamples[i];
+                    if (rpm < lowerRpm || rpm > upperRpm) {
                         failReason = SpeedRunVerdictFailReason.SpeedBand;
-                        offendingIndex = num2;
-                        offendingRpm = num3;
-                        failLine = SpeedRunFailLinePrefix + string.Format(CultureInfo.InvariantCulture, "第 {0} 点速度 {1} rpm 超出允许范围（要求 {2}～{3} rpm）", num2 + 1, num3, lowerRpm, upperRpm);
+                        offendingIndex = i;
+                        offendingRpm = rpm;
+                        failLine = SpeedRunFailLinePrefix + string.Format(CultureInfo.InvariantCulture, "第 {0} 点速度 {1} rpm 超出允许范围（要求 {2}～{3} rpm）", i + 1, rpm, lowerRpm, upperRpm);
                         return false;
                     }
                 }
