@@ -439,8 +439,8 @@ namespace Bravevia.IMotion.Component.WaveControl
 
             public bool ComputeImage(Snapshot other = null)
             {
-                bool series = this.Series.Repaintable;
-                if (!series
+                bool repaintable = this.Series.Repaintable;
+                if (!repaintable
                     && other != null
                     && other.Image != null
                     && this.LineColor == other.LineColor

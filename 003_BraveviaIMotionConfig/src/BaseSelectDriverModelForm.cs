@@ -18,7 +18,7 @@ namespace Bravevia.IMotion.Config
         #region Variables
 
         private readonly Form father;
-        private readonly string seriedid;
+        private readonly string seriesId;
         private readonly Func<PowerConfigItem, bool> predicate_power;
         private readonly Func<VoltageConfigItem, bool> predicate_voltage;
         private readonly Func<CommConfigItem, bool> predicate_comm;
@@ -55,7 +55,7 @@ namespace Bravevia.IMotion.Config
         }
 
         public BaseSelectDriverModelForm(Form father,
-                                         string seriedid,
+                                         string seriesId,
                                          Func<PowerConfigItem, bool> predicate_power = null,
                                          Func<VoltageConfigItem, bool> predicate_voltage = null,
                                          Func<CommConfigItem, bool> predicate_comm = null,
@@ -63,7 +63,7 @@ namespace Bravevia.IMotion.Config
                                          Func<BaseConfigItem, bool> predicate_motor = null,
                                          Func<BaseConfigItem, bool> predicate_size = null) : this()
         {
-            this.father = father; this.seriedid = seriedid; this.predicate_power = predicate_power; this.predicate_voltage = predicate_voltage; this.predicate_comm = predicate_comm; this.predicate_encoder = predicate_encoder; this.predicate_motor = predicate_motor; this.predicate_size = predicate_size;
+            this.father = father; this.seriesId = seriesId; this.predicate_power = predicate_power; this.predicate_voltage = predicate_voltage; this.predicate_comm = predicate_comm; this.predicate_encoder = predicate_encoder; this.predicate_motor = predicate_motor; this.predicate_size = predicate_size;
         }
 
         #endregion
@@ -102,7 +102,7 @@ namespace Bravevia.IMotion.Config
                 return;
             }
             Lang.SetLanguage(System.Threading.Thread.CurrentThread.CurrentUICulture.Name);
-            this.models = (from p in DriveConfig.ModelConfigs.Values where p.Series != null && p.Series.Id == seriedid select p).ToArray();
+            this.models = (from p in DriveConfig.ModelConfigs.Values where p.Series != null && p.Series.Id == seriesId select p).ToArray();
             int panelindex = 0;
             //尺寸
             var pa = (from p in this.models from q in p.SizeOptions ?? new BaseConfigItem[0] select q).Distinct().Where(p => p != null && (this.predicate_size == null || this.predicate_size(p))).ToArray();

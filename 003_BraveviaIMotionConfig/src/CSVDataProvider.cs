@@ -187,8 +187,8 @@ namespace Bravevia.IMotion.Config
                     foreach (var row in rows)
                     {
                         var id = string.Join("|", indexColumns.Select(idxCol => row[idxCol.Name]));
-                        var access = row[tableInfo.InheritColumn.Name].ToString().ToLower();
-                        switch (access)
+                        var inherit = row[tableInfo.InheritColumn.Name].ToString().ToLower();
+                        switch (inherit)
                         {
                             case "":
                             case "new":

@@ -368,11 +368,11 @@ namespace Bravevia.IMotion.Config
             {
                 var mid = kv.Key;
                 var fid = kv.Value.fid;
-                var father = kv.Value.model;
+                var child = kv.Value.model;
 
                 if (mid != fid && result.ContainsKey(fid))
                 {
-                    father.Father = result[fid].model;
+                    child.Father = result[fid].model;
                 }
             }
 

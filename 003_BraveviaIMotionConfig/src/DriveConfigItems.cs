@@ -434,46 +434,46 @@ namespace Bravevia.IMotion.Config
 			var matches = regex.Matches(str);
 			foreach (Match match in matches)
 			{
-				var fl = match.Groups[1].Value;
-				var tyep = match.Groups[2].Value;
+				var prefix = match.Groups[1].Value;
+				var type = match.Groups[2].Value;
 				var length = int.Parse(match.Groups[3].Value);
-				var fb = match.Groups[4].Value;
-				switch (tyep)
+				var suffix = match.Groups[4].Value;
+				switch (type)
 				{
 					case "A":
-						fillIns.Add(tyep);
+						fillIns.Add(type);
 						pattern = regex.Replace(pattern, @"(" + string.Join("|", this.ServoAxisConfigs.Select(p => p.Code).Where(p => p.Length == length)) + @")", 1);
-						score += fl.Length + fb.Length;
+						score += prefix.Length + suffix.Length;
 						break;
 					case "P":
-						fillIns.Add(tyep);
+						fillIns.Add(type);
 						pattern = regex.Replace(pattern, @"(" + string.Join("|", this.PowerOptions.Select(p => p.Code).Where(p => p.Length == length)) + @")", 1);
-						score += fl.Length + fb.Length;
+						score += prefix.Length + suffix.Length;
 						break;
 					case "V":
-						fillIns.Add(tyep);
+						fillIns.Add(type);
 						pattern = regex.Replace(pattern, @"(" + string.Join("|", this.VoltageOptions.Select(p => p.Code).Where(p => p.Length == length)) + @")", 1);
-						score += fl.Length + fb.Length;
+						score += prefix.Length + suffix.Length;
 						break;
 					case "C":
-						fillIns.Add(tyep);
+						fillIns.Add(type);
 						pattern = regex.Replace(pattern, @"(" + string.Join("|", this.CommOptions.Select(p => p.Code).Where(p => p.Length == length)) + @")", 1);
-						score += fl.Length + fb.Length;
+						score += prefix.Length + suffix.Length;
 						break;
 					case "E":
-						fillIns.Add(tyep);
+						fillIns.Add(type);
 						pattern = regex.Replace(pattern, @"(" + string.Join("|", this.EncoderOptions.Select(p => p.Code).Where(p => p.Length == length)) + @")", 1);
-						score += fl.Length + fb.Length;
+						score += prefix.Length + suffix.Length;
 						break;
 					case "M":
-						fillIns.Add(tyep);
+						fillIns.Add(type);
 						pattern = regex.Replace(pattern, @"(" + string.Join("|", this.MotorOptions.Select(p => p.Code).Where(p => p.Length == length)) + @")", 1);
-						score += fl.Length + fb.Length;
+						score += prefix.Length + suffix.Length;
 						break;
 					case "S":
-						fillIns.Add(tyep);
-						pattern = regex.Replace(pattern, string.Format("({1}\\d{{{0}}}{2})", length, fl, fb), 1);
-						score += fl.Length + fb.Length;
+						fillIns.Add(type);
+						pattern = regex.Replace(pattern, string.Format("({1}\\d{{{0}}}{2})", length, prefix, suffix), 1);
+						score += prefix.Length + suffix.Length;
 						break;
 				}
 			}
@@ -495,11 +495,11 @@ namespace Bravevia.IMotion.Config
 				var matches = regex.Matches(target);
 				foreach (Match match in matches)
 				{
-					var fl = match.Groups[1].Value;
-					var tyep = match.Groups[2].Value;
+					var prefix = match.Groups[1].Value;
+					var type = match.Groups[2].Value;
 					var length = int.Parse(match.Groups[3].Value);
-					var fb = match.Groups[4].Value;
-					switch (tyep)
+					var suffix = match.Groups[4].Value;
+					switch (type)
 					{
 						case "A":
 							target = regex.Replace(target, servoAxis?.Code ?? string.Empty, 1);
@@ -519,9 +519,9 @@ namespace Bravevia.IMotion.Config
 							{
 								spec = specification.Code;
 							}
-							else if (!string.IsNullOrEmpty(fl) || !string.IsNullOrEmpty(fb))
+							else if (!string.IsNullOrEmpty(prefix) || !string.IsNullOrEmpty(suffix))
 							{
-								spec = fl + string.Empty.PadRight(length, '0') + fb;
+								spec = prefix + string.Empty.PadRight(length, '0') + suffix;
 							}
 							else
 							{

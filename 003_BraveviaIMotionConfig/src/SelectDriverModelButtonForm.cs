@@ -35,8 +35,8 @@ namespace Bravevia.IMotion.Config
             this.ClearPanel(this.panelOptions);
             this.ClearPanel(this.panelDriveType);
         }
-        public SelectDriverModelButtonForm(Form father, string seriedid, Func<PowerConfigItem, bool> predicate_power = null, Func<VoltageConfigItem, bool> predicate_voltage = null, Func<CommConfigItem, bool> predicate_comm = null, Func<BaseConfigItem, bool> predicate_encoder = null, Func<BaseConfigItem, bool> predicate_motor = null, Func<BaseConfigItem, bool> predicate_size = null)
-            : base(father, seriedid, predicate_power, predicate_voltage, predicate_comm, predicate_encoder, predicate_motor, predicate_size)
+        public SelectDriverModelButtonForm(Form father, string seriesId, Func<PowerConfigItem, bool> predicate_power = null, Func<VoltageConfigItem, bool> predicate_voltage = null, Func<CommConfigItem, bool> predicate_comm = null, Func<BaseConfigItem, bool> predicate_encoder = null, Func<BaseConfigItem, bool> predicate_motor = null, Func<BaseConfigItem, bool> predicate_size = null)
+            : base(father, seriesId, predicate_power, predicate_voltage, predicate_comm, predicate_encoder, predicate_motor, predicate_size)
         {
             this.InitializeComponent();
 

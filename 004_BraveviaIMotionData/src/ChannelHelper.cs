@@ -30,11 +30,11 @@ namespace Bravevia.IMotion.Data
         /// </summary>
         public static bool ReadElementsValue<TIndex, TSubIndex, TValue>(this Channel channel, byte axis, ParameterInfo[] infos, Action<ParameterInfo, TValue> action, CommandCode commandCode, int capacity)
         {
-            foreach (var tGroups in infos.GroupBy(p => p.Axis))
+            foreach (var axisGroup in infos.GroupBy(p => p.Axis))
             {
-                foreach (var tInfos in tGroups.Split( capacity))
+                foreach (var tInfos in axisGroup.Split( capacity))
                 {
-                    var tTx = new ReadElementsTx<TIndex, TSubIndex>(commandCode, capacity, tGroups.Key, tInfos.Select(p => (
+                    var tTx = new ReadElementsTx<TIndex, TSubIndex>(commandCode, capacity, axisGroup.Key, tInfos.Select(p => (
                         (TIndex)Convert.ChangeType(p.Index, typeof(TIndex)),
                         (TSubIndex)Convert.ChangeType(p.SubIndex, typeof(TSubIndex)))).ToArray());
                     var tRx = channel.Request<ReadElementsTx<TIndex, TSubIndex>, ReadElementsRx<TValue>>(tTx);
@@ -77,11 +77,11 @@ namespace Bravevia.IMotion.Data
         /// </summary>
         public static bool WriteElementsValue<TIndex, TSubIndex>(this Channel channel, byte axis, ParameterInfo[] infos, CommandCode commandCode, int capacity)
         {
-            foreach (var tGroups in infos.GroupBy(p => p.Axis))
+            foreach (var axisGroup in infos.GroupBy(p => p.Axis))
             {
-                foreach (var tInfos in tGroups.Split( capacity))
+                foreach (var tInfos in axisGroup.Split( capacity))
                 {
-                    var tTx = new WriteElementsTx<TIndex, TSubIndex>(commandCode, capacity, tGroups.Key, tInfos.Select(p => (
+                    var tTx = new WriteElementsTx<TIndex, TSubIndex>(commandCode, capacity, axisGroup.Key, tInfos.Select(p => (
                         (TIndex)Convert.ChangeType(p.Index, typeof(TIndex)),
                         (TSubIndex)Convert.ChangeType(p.SubIndex, typeof(TSubIndex)),
                         p.EEPValue)).ToArray());

@@ -9,12 +9,12 @@ namespace Bravevia.IMotion.Lib
     /// </summary>
     internal static class NativeMethods
     {
-        private const string dll_kernal32 = "kernel32";
+        private const string Kernel32 = "kernel32";
         /// <summary>
         /// SetLastError keeps the Win32 error code, and Unicode picks the wide MoveFileExW entry
         /// point.
         /// </summary>
-        [DllImport(dll_kernal32, SetLastError = true, CharSet = CharSet.Unicode)]
+        [DllImport(Kernel32, SetLastError = true, CharSet = CharSet.Unicode)]
         internal static extern bool MoveFileEx([In] string lpExistingFileName, [In] string lpNewFileName, [In] MoveFileFlags dwFlags);
     }
 }

@@ -2085,8 +2085,8 @@ namespace Bravevia.IMotion.Servo
         private void ReadMotorModelDown(Command command)
         {
             // Reads for the axis on the command.
-            command.Status = Channel.ReadMotorModel(command.Axis, out var driverModel);
-            command.Result = driverModel;
+            command.Status = Channel.ReadMotorModel(command.Axis, out var motorModel);
+            command.Result = motorModel;
         }
         //客户端 - >驱动器 - 注册信息
         [CommuDown(CmdCode.ReadRegisterInfo)]
@@ -2933,8 +2933,8 @@ namespace Bravevia.IMotion.Servo
             var allParams = (ParameterInfo[])command.Data;
 
             // Entries of up to 4 bytes are read in batches per axis.
-            var dbs_4 = allParams.Where(p => p.DataLength <= 4).ToArray();
-            foreach (var parameter in dbs_4.GroupBy(p => p.Axis))
+            var shortParams = allParams.Where(p => p.DataLength <= 4).ToArray();
+            foreach (var parameter in shortParams.GroupBy(p => p.Axis))
             {
                 // A failed batch ends the handler before any long entries are read.
                 var commandStatus = Channel.ReadObjectsValue(parameter.Key, parameter.ToArray());
@@ -2945,8 +2945,8 @@ namespace Bravevia.IMotion.Servo
                 }
             }
             // Longer entries are read one at a time.
-            var dbs_8 = allParams.Where(p => p.DataLength > 4).ToArray();
-            foreach (var parameter in dbs_8)
+            var longParams = allParams.Where(p => p.DataLength > 4).ToArray();
+            foreach (var parameter in longParams)
             {
                 var commandStatus = Channel.ReadObjectValue(parameter.Axis, (short)parameter.Index, (byte)parameter.SubIndex, out var val,out var error);
                 // Only DataReadFailed aborts. Other error codes are stored per parameter and the

@@ -196,8 +196,8 @@ namespace Bravevia.IMotion.Servo
             var model = DriveConfig.GetDriveModel(info.OriginalModel.Replace("-", string.Empty)) ?? DriveConfigItem.Default;
             // A null IsBoot is treated as normal mode. The serial data from info is applied only
             // after a successful connect; on failure SeriesNo stays empty and RegisterCount zero,
-            // as reset by InitilizeImpl.
-            if (InitilizeImpl(model, commu, info.IsBoot ?? false))
+            // as reset by InitializeImpl.
+            if (InitializeImpl(model, commu, info.IsBoot ?? false))
             {
                 SeriesNo = info.SeriesNo;
                 RegisterCount = info.RegisterCount;
@@ -217,7 +217,7 @@ namespace Bravevia.IMotion.Servo
         {
             get => communicator;
             // Assigning does not stop the old instance or remove its event subscription;
-            // InitilizeImpl does that teardown before it assigns a new one.
+            // InitializeImpl does that teardown before it assigns a new one.
             protected set
             {
                 if (Equals(communicator, value))
@@ -523,7 +523,7 @@ namespace Bravevia.IMotion.Servo
             }
 
             var model = DriveConfig.GetDriveModel(info.OriginalModel.Replace("-", string.Empty)) ?? DriveConfigItem.Default;
-            if (InitilizeImpl(model, commu, info.IsBoot ?? false))
+            if (InitializeImpl(model, commu, info.IsBoot ?? false))
             {
                 SeriesNo = info.SeriesNo;
                 RegisterCount = info.RegisterCount;
@@ -536,7 +536,7 @@ namespace Bravevia.IMotion.Servo
         {
             // Always uses a fresh SimuTransmitter and normal mode; no serial number or register
             // count is applied.
-            return InitilizeImpl(driveModel, new Communicator(this, new SimuTransmitter()), false);
+            return InitializeImpl(driveModel, new Communicator(this, new SimuTransmitter()), false);
         }
 
         /// <summary>
@@ -544,7 +544,7 @@ namespace Bravevia.IMotion.Servo
         /// because the per-axis arrays take their size from ServoAxisNum, and only then is the link
         /// swapped. Setting Mode here can raise OnModeChanged before any connection exists.
         /// </summary>
-        internal bool InitilizeImpl(DriveConfigItem driveModel, Communicator commu, bool isBootMode)
+        internal bool InitializeImpl(DriveConfigItem driveModel, Communicator commu, bool isBootMode)
         {
             SeriesNo = string.Empty;
             RegisterCount = 0;

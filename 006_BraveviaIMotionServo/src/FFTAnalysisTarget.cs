@@ -101,8 +101,7 @@ namespace Bravevia.IMotion.Servo
             double value2 = data[indexUp + 1];
             var slope = (value2 - value1) / stepping;
             var freq1 = indexUp * stepping;
-            var detal = (freq - freq1) * slope + value1;
-            return detal;
+            return (freq - freq1) * slope + value1;
         }
     }
 }

@@ -67,9 +67,9 @@ namespace Bravevia.IMotion.Servo
         public GainTarget(Driver driver)
             : base(driver)
         {
-            var cfg = this.Driver.DriveModel; int axses = cfg.ServoAxisNum;
-            GainVibFrequencys = new int[axses];
-            RubCompensateParams = Enumerable.Range(0, axses).Select(p => new List<short>()).ToArray();
+            var cfg = this.Driver.DriveModel; int axisCount = cfg.ServoAxisNum;
+            GainVibFrequencys = new int[axisCount];
+            RubCompensateParams = Enumerable.Range(0, axisCount).Select(p => new List<short>()).ToArray();
         }
 
         public override void PrimaryInit()
@@ -321,11 +321,11 @@ namespace Bravevia.IMotion.Servo
             Func<bool> action = () => this.Driver.Communicator.RubCompensateWaveData(axis, 0, ExecuteMode.Sync);
             // Each wait polls every 500 ms for up to 5 s: first until the drive reports the
             // capture data, then until enough samples have arrived.
-            if (!await LoopMehthod(action, 5000, 500)) message = "摩擦补偿数据采集错误！";
+            if (!await LoopMethod(action, 5000, 500)) message = "摩擦补偿数据采集错误！";
             else
             {
                 action = () => HaveEnoughData();
-                if (!await LoopMehthod(action, 5000, 500)) message = "波形数据采集失败！";
+                if (!await LoopMethod(action, 5000, 500)) message = "波形数据采集失败！";
                 else result = CalcValue(axis, accuracy, out message); //立即
             }
 
@@ -345,7 +345,7 @@ namespace Bravevia.IMotion.Servo
         /// <param name="timeout"></param>
         /// <param name="timespan"></param>
         /// <returns></returns>
-        private async Task<bool> LoopMehthod(Func<bool> func, int timeout, int timespan)
+        private async Task<bool> LoopMethod(Func<bool> func, int timeout, int timespan)
         {
             // Uses wall-clock time, so a clock change during the wait makes it longer or shorter;
             // func is called at least once unless timeout is zero or less.
@@ -443,20 +443,20 @@ namespace Bravevia.IMotion.Servo
             var result = calctor.Fric_CofCal();
             double vis = result.VisFricGain;
             double cou = result.CoulFricPer;
-            double ierstionRatio = calctor.Fric_InertiaRatioCal();
-            double torgAdd = calctor.Fric_TorqAddValCal();
+            double inertiaRatio = calctor.Fric_InertiaRatioCal();
+            double torqueAdd = calctor.Fric_TorqAddValCal();
 
             // Relies on the configured order of this axis's friction parameters: inertia ratio,
             // torque add, +Coulomb, -Coulomb, viscous gain. It needs at least five entries, and
             // the values are truncated toward zero.
             var target = RubCompensateParameters.FindAll(p => p.Axis == axis);
-            target[0].EEPValue = (int)ierstionRatio;
-            target[1].EEPValue = (int)torgAdd;
+            target[0].EEPValue = (int)inertiaRatio;
+            target[1].EEPValue = (int)torqueAdd;
             target[2].EEPValue = (int)cou;
             target[3].EEPValue = (int)(-cou);
             target[4].EEPValue = (int)vis;
 
-            message = $"计算结果：{vis}  {cou} {ierstionRatio} {torgAdd}";
+            message = $"计算结果：{vis}  {cou} {inertiaRatio} {torqueAdd}";
             return true;
         }
 

@@ -22,11 +22,9 @@ namespace Bravevia.IMotion.Servo
         /// <summary>
         /// 写入双轴配置
         /// </summary>
-        public bool WriteGantryConfig(ExecuteMode cycle, GantryConfig mode)
+        public bool WriteGantryConfig(ExecuteMode mode, GantryConfig gantry)
         {
-            // Parameter names are swapped here: cycle is the execute mode and mode is the config,
-            // and the communicator gets them in the opposite order.
-            return Driver.Communicator.WriteGantryConfig(mode, cycle);
+            return Driver.Communicator.WriteGantryConfig(gantry, mode);
         }
     }
 }

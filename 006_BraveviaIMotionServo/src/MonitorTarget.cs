@@ -102,14 +102,14 @@ namespace Bravevia.IMotion.Servo
             var result = new List<MonitorItemFunc>[resource.Count()];
             for (int i = 0; i < resource.Count(); i++)
             {
-                result[i] = Construnct(target, resource[i]).ToList();
+                result[i] = Construct(target, resource[i]).ToList();
             }
             return result;
         }
 
         // Name and Descript both come from the function code's name. OrigFunc is kept so that
         // UpdateMonitorItems can read Enable again later.
-        private IEnumerable<MonitorItemFunc> Construnct(Target target, IEnumerable<Function> funcs)
+        private IEnumerable<MonitorItemFunc> Construct(Target target, IEnumerable<Function> funcs)
         {
             foreach (var fn in funcs)
             {

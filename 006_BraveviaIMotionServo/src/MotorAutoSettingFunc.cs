@@ -30,10 +30,10 @@ namespace Bravevia.IMotion.Servo
 
         public override MotorFuncPrepareStatus Start(byte axis)
         {
-            MotorFuncPrepareStatus num = base.Start(axis);
-            if (num != MotorFuncPrepareStatus.Success)
+            MotorFuncPrepareStatus status = base.Start(axis);
+            if (status != MotorFuncPrepareStatus.Success)
             {
-                return num;
+                return status;
             }
 
             MotorAutoSettingResult result;
@@ -45,7 +45,7 @@ namespace Bravevia.IMotion.Servo
                     case MotorFuncExecuteStatus.Success:
                     case MotorFuncExecuteStatus.Executing:
                         // Never lowered; a shorter time from the drive keeps the current value.
-                        CostTime = Math.Max(CostTime, (int)result.CostTime);
+                        CostTime = Math.Max(CostTime, result.CostTime);
                         return MotorFuncPrepareStatus.Success;
                 }
             }

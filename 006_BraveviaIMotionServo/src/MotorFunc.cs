@@ -180,7 +180,7 @@ namespace Bravevia.IMotion.Servo
             {
                 // Parameters are looked up again on every call instead of being cached, so each
                 // lookup goes to the current ParameterTarget.
-                Func<int, int, Parameter> parameter = (index, subIndex) => AppService.ParameterTarget.GetParameter((byte)axis, index, subIndex);
+                Func<int, int, Parameter> parameter = (index, subIndex) => AppService.ParameterTarget.GetParameter(axis, index, subIndex);
                 FuncParamItem funcParam = new FuncParamItem
                 {
                     Axis = axis,

@@ -25,10 +25,10 @@ namespace Bravevia.IMotion.Servo
         public override MotorFuncPrepareStatus Start(byte axis)
         {
             // The base checks must pass before the study is requested.
-            MotorFuncPrepareStatus num = base.Start(axis);
-            if (num != MotorFuncPrepareStatus.Success)
+            MotorFuncPrepareStatus status = base.Start(axis);
+            if (status != MotorFuncPrepareStatus.Success)
             {
-                return num;
+                return status;
             }
 
             MotorStudyResult result;

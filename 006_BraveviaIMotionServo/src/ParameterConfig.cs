@@ -479,7 +479,7 @@ namespace Bravevia.IMotion.Servo
                 var prSubIndex = dataRow.GetFieldContent<int>("PrSubIndex");
                 // Axes are parsed before the Enabled check, so a malformed Axis cell throws even
                 // on a disabled row.
-                var axes = this.GetActuaAxes(dataRow.GetFieldContent<string>("Axis"));
+                var axes = this.GetActualAxes(dataRow.GetFieldContent<string>("Axis"));
                 if (!dataRow.GetFieldContent<bool>("Enabled", true)) continue;
                 var pcs = new ParameterConfigItem(dataRow, isMappedObject, Formats).Reproduce(axes);
                 // A later row with the same index pair replaces the earlier one.
@@ -524,7 +524,7 @@ namespace Bravevia.IMotion.Servo
                 var ecIndex = dataRow.GetFieldContent<int>("ECIndex");
                 var ecSubIndex = dataRow.GetFieldContent<int>("ECSubIndex");
                 if (!dataRow.GetFieldContent<bool>("Enabled", true)) continue;
-                dic_params[(ecIndex, ecSubIndex)] = new EtherCATParameterConfigItem(dataRow, Formats).Reproduce(this.GetActuaAxes(dataRow.GetFieldContent<string>("Axis")));
+                dic_params[(ecIndex, ecSubIndex)] = new EtherCATParameterConfigItem(dataRow, Formats).Reproduce(this.GetActualAxes(dataRow.GetFieldContent<string>("Axis")));
             }
             for (int i = 0; descriptionTable != null && i < descriptionTable.Rows.Count; i++)
             {
@@ -572,7 +572,7 @@ namespace Bravevia.IMotion.Servo
                     // A non-numeric entry makes int.Parse throw, and the catch below then discards
                     // every category.
                     var prIndices = Array.ConvertAll(row.GetFieldContent<string>("Category").Split(','), int.Parse);
-                    var axes = GetActuaAxes(row.GetFieldContent<string>("Axis"));
+                    var axes = GetActualAxes(row.GetFieldContent<string>("Axis"));
                     foreach (byte axis in axes.Select(p=>(byte)p))
                     {
                         if (!dic_categories.ContainsKey(axis))
@@ -612,16 +612,16 @@ namespace Bravevia.IMotion.Servo
                       q => q.ECIndex & 0xF000,
                       q => q.ECIndex & 0xFF00);
                     // Slot 0 is reserved for an "All" category listing each address once.
-                    var categorys = new Category[subs.Length + 1];
-                    categorys[0] = new Category
+                    var categories = new Category[subs.Length + 1];
+                    categories[0] = new Category
                     {
                         Axis = p.Key,
                         Index = -1,
                         Name = "All",
                         PrIndexes = p.Select(q => q.ECIndex).Distinct().ToArray(),
                     };
-                    Array.Copy(subs, 0, categorys, 1, subs.Length);
-                    return categorys;
+                    Array.Copy(subs, 0, categories, 1, subs.Length);
+                    return categories;
                 });
         }
         /// <summary>
@@ -650,7 +650,7 @@ namespace Bravevia.IMotion.Servo
         /// </summary>
         /// <param name="cell_axis"></param>
         /// <returns></returns>
-        private int[] GetActuaAxes(string cell_axis)
+        private int[] GetActualAxes(string cell_axis)
         {
             // A non-integer entry throws. When the drive model is known, axes are limited to
             // 0..AllAxisNum-1, and Intersect also removes duplicates; otherwise the list is

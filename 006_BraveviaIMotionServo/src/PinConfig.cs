@@ -83,12 +83,12 @@ namespace Bravevia.IMotion.Servo
 
         private void InitializeSupportFuncCodes(DataTable table)
         {
-            var suppertPinFuncs = table.Select().Select(row => (Direction: DataTableHelper.GetFieldContent<Direction>(row, "DIR"), Token: DataTableHelper.GetFieldContent<string>(row, "Token"))).ToArray();
+            var supportedPinFuncs = table.Select().Select(row => (Direction: DataTableHelper.GetFieldContent<Direction>(row, "DIR"), Token: DataTableHelper.GetFieldContent<string>(row, "Token"))).ToArray();
             // A function counts as supported only when both its direction and its token match an
             // "IOFuncs" row. Rows with no match are dropped, and duplicate "IOFuncs" rows repeat
             // the function.
             this.SupportPinFuncs = (from p in this.PinFuncs
-                                    join q in suppertPinFuncs on (p.Direction, p.Token) equals (q.Direction, q.Token)
+                                    join q in supportedPinFuncs on (p.Direction, p.Token) equals (q.Direction, q.Token)
                                     select p).ToArray();
         }
 

@@ -129,10 +129,10 @@ namespace Bravevia.IMotion.Servo
                 // The results of these reads are not checked here. Pin values are updated through
                 // the OnEEPValueRead handler.
                 Driver.Communicator.ReadParametersEEPValue(infos, cycle);//读取EEP值
-                PortInfo d;
-                Driver.Communicator.ReadInPort(axis, cycle, out d);//刷新输入引脚
-                PortInfo s;
-                Driver.Communicator.ReadOutPort(axis, cycle, out s);//刷新输出引脚
+                PortInfo inPort;
+                Driver.Communicator.ReadInPort(axis, cycle, out inPort);//刷新输入引脚
+                PortInfo outPort;
+                Driver.Communicator.ReadOutPort(axis, cycle, out outPort);//刷新输出引脚
             }
         }
         /// <summary>

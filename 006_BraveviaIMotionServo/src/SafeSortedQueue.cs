@@ -154,17 +154,17 @@ namespace Bravevia.IMotion.Servo
                 loopCommands.RemoveAll(p => p.ExecuteMode.HasFlag(ExecuteMode.Revoke));
                 loopCommands.Sort();
                 // -1 marks an empty lane. On a tie the async command wins.
-                var asyncCommandWay = asyncCommands.FirstOrDefault()?.Weight ?? -1;
-                var loopCommandWay = loopCommands.FirstOrDefault()?.Weight ?? -1;
+                var asyncHeadWeight = asyncCommands.FirstOrDefault()?.Weight ?? -1;
+                var loopHeadWeight = loopCommands.FirstOrDefault()?.Weight ?? -1;
                 //1: 无命令则返回 false
-                if (asyncCommandWay < 0 && loopCommandWay < 0)
+                if (asyncHeadWeight < 0 && loopHeadWeight < 0)
                 {
                     command = null;
                     semaphore.Release();
                     return false;
                 }
 
-                if (asyncCommandWay >= loopCommandWay)
+                if (asyncHeadWeight >= loopHeadWeight)
                 {
                     command = asyncCommands[0];
                     asyncCommands.RemoveAt(0);

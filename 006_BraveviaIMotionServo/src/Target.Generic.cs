@@ -33,14 +33,14 @@ namespace Bravevia.IMotion.Servo
             // Finds the first public constructor of T that takes exactly one DriveConfigItem and
             // builds the config from the driver's model with it. If T has no such constructor,
             // Config is left as the base class had it.
-            var types = typeof(T).GetConstructors();
-            foreach (var type in types)
+            var constructors = typeof(T).GetConstructors();
+            foreach (var constructor in constructors)
             {
-                var paraInfos = type.GetParameters();
+                var paraInfos = constructor.GetParameters();
                 if (paraInfos.Length != 1 || paraInfos[0].ParameterType != typeof(DriveConfigItem)) continue;
                 // The as-cast yields null if the constructed object is not a T; the loop still
                 // stops after the first matching constructor.
-                Config = type.Invoke(new object[] { driver.DriveModel }) as T;
+                Config = constructor.Invoke(new object[] { driver.DriveModel }) as T;
                 break;
             }
         }

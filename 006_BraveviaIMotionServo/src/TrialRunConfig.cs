@@ -120,8 +120,8 @@ namespace Bravevia.IMotion.Servo
             // On a miss, both out values are 0 and false is returned, so callers must check the
             // result before using the index.
             index = subIndex = 0; if (!TrialParamConfigs.TryGetValue((trialRunUse, trialParam), out var result)) return false;
-            index = (int)result.index;
-            subIndex = (int)result.subIndex;
+            index = result.index;
+            subIndex = result.subIndex;
             return true;
         }
 
