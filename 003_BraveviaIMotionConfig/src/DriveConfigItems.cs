@@ -541,7 +541,7 @@ namespace Bravevia.IMotion.Config
 
 		public DriveConfigItem NewDriverModelConfigItem(AxisConfigItem servoAxis, IEnumerable<PowerConfigItem> powers, VoltageConfigItem voltage, CommConfigItem comm, BaseConfigItem encoder, BaseConfigItem motor, BaseConfigItem specification)
 		{
-			var item = new DriveConfigItem()
+			return new DriveConfigItem()
 			{
 				OriginalModel = this.ConvertModelString(this.OriginalFormat, servoAxis, powers, voltage, comm, specification, string.Empty),
 				DisplayedModel = this.ConvertModelString(this.DisplayFormat, servoAxis, powers, voltage, comm, specification, string.Empty),
@@ -559,7 +559,6 @@ namespace Bravevia.IMotion.Config
 				Voltage = voltage,
 				Specification = specification
 			};
-			return item;
 		}
 		/// <summary>
 		/// 是否是父

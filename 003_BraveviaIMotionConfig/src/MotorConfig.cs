@@ -144,8 +144,7 @@ namespace Bravevia.IMotion.Config
 		}
 		private static EncoderConfigItem GetEncoderConfigItem(List<EncoderConfigItem> items, string code)
 		{
-			var item = items.FirstOrDefault(p => p.Code == code);
-			return item;
+			return items.FirstOrDefault(p => p.Code == code);
 		}
 
 		/// <summary>

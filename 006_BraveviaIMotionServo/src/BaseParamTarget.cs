@@ -84,15 +84,13 @@ namespace Bravevia.IMotion.Servo
         /// </summary>
         public List<Parameter> FilterParameters(IEnumerable<(int Index, int SubIndex)> indexes)
         {
-            var parameters = Parameters.Join(indexes, p => (p.Index, p.SubIndex), p => (p.Index, p.SubIndex),
+            return Parameters.Join(indexes, p => (p.Index, p.SubIndex), p => (p.Index, p.SubIndex),
                 (p, q) => p).ToList();
-            return parameters;
         }
         public List<Parameter> FilterParameters(IEnumerable<(byte Axis, int Index, int SubIndex)> indexes)
         {
-            var parameters = Parameters.Join(indexes, p => (p.Axis, p.Index, p.SubIndex), p => (p.Axis, p.Index, p.SubIndex),
+            return Parameters.Join(indexes, p => (p.Axis, p.Index, p.SubIndex), p => (p.Axis, p.Index, p.SubIndex),
                 (p, q) => p).ToList();
-            return parameters;
         }
         public List<Parameter> FilterParameters(IEnumerable<Parameter> parameters)
         {
@@ -101,8 +99,7 @@ namespace Bravevia.IMotion.Servo
         }
         public Parameter GetParameter(byte axis, int actualIndex, int actualSubIndex)
         {
-            var parameter = EffectiveParameters.FirstOrDefault(p => p.Axis == axis && p.Index == actualIndex && p.SubIndex == actualSubIndex);
-            return parameter;
+            return EffectiveParameters.FirstOrDefault(p => p.Axis == axis && p.Index == actualIndex && p.SubIndex == actualSubIndex);
         }
         /// <summary>
         /// Only writable parameters with unsaved changes are returned, so Save never sends
@@ -110,10 +107,9 @@ namespace Bravevia.IMotion.Servo
         /// </summary>
         public List<Parameter> GetDirtyParameters(List<byte> axes)
         {
-            var list = GetParameters(axes)
+            return GetParameters(axes)
                 .Where(p => !ParameterUtil.IsReadOnly(p) && p.Dirty)
                 .ToList();
-            return list;
         }
         public void ReadEEPValues(byte axis, ExecuteMode mode, bool init)
         {
@@ -143,8 +139,7 @@ namespace Bravevia.IMotion.Servo
         public bool Save(byte axis, ExecuteMode mode)
         {
             var parameters = GetDirtyParameters(new List<byte> { axis });
-            var ret = WriteMultipleParams(parameters, mode) & FlushToEEP(axis, mode);
-            return ret;
+            return WriteMultipleParams(parameters, mode) & FlushToEEP(axis, mode);
         }
         #region abstract methods
 
@@ -242,15 +237,13 @@ namespace Bravevia.IMotion.Servo
         /// </summary>
         private IEnumerable<(Parameter parameter, ParameterInfo info)> FilterByFunc(IEnumerable<ParameterInfo> infos)
         {
-            var parameters = Parameters
+            return Parameters
                 .Join(infos, p => (p.Index, p.SubIndex), p => (p.Index, p.SubIndex), (p, q) => (p, q)).ToList();
-            return parameters;
         }
         private IEnumerable<(Parameter parameter, ParameterInfo info)> FilterByIndex(IEnumerable<ParameterInfo> infos)
         {
-            var parameters = Parameters
+            return Parameters
                 .Join(infos, p => (p.Axis, p.Index, p.SubIndex), p => (p.Axis, p.Index, p.SubIndex), (p, q) => (p, q)).ToList();
-            return parameters;
         }
         #endregion
     }

@@ -36,8 +36,7 @@ namespace Bravevia.IMotion.Servo
         /// </summary>
         public override int GetHashCode()
         {
-            var hash = 1 << 30 | Axis << 3 * 8 | Index << 1 * 8 | SubIndex;
-            return hash;
+            return 1 << 30 | Axis << 3 * 8 | Index << 1 * 8 | SubIndex;
         }
 
         public override void InitPropertyInfo(ParameterInfo parameter)

@@ -181,7 +181,7 @@ namespace Bravevia.IMotion.Servo
                 // Parameters are looked up again on every call instead of being cached, so each
                 // lookup goes to the current ParameterTarget.
                 Func<int, int, Parameter> parameter = (index, subIndex) => AppService.ParameterTarget.GetParameter(axis, index, subIndex);
-                FuncParamItem funcParam = new FuncParamItem
+                return new FuncParamItem
                 {
                     Axis = axis,
                     Order = p.Index,
@@ -192,7 +192,6 @@ namespace Bravevia.IMotion.Servo
                     VisibleAssertions = p.VisibleExpression.Parse(parameter),
                     EnabledAssertions = p.EnabledExpression.Parse(parameter)
                 };
-                return funcParam;
             }).ToList();
         }
 

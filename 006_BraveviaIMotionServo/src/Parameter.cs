@@ -134,8 +134,7 @@ namespace Bravevia.IMotion.Servo
             // Packs the axis into bits 24 and up, the index into bits 8 and up, and the sub-index
             // into the low byte; Axis 2, Index 3, SubIndex 4 gives 0x02000304. The fields stay
             // apart only while Index is below 0x10000 and SubIndex below 0x100.
-            int value = this.Axis << 24 | this.Index << 8 | this.SubIndex;
-            return value;
+            return this.Axis << 24 | this.Index << 8 | this.SubIndex;
         }
 
         public virtual void InitRAMValue(ParameterInfo parameter)

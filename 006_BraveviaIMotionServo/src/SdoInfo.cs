@@ -164,7 +164,7 @@ namespace Bravevia.IMotion.Servo
         public override IParameter Clone()
         {
             // The clone is always simulated and takes the current EEP value as its baseline.
-            var param = new SdoInfo
+            return new SdoInfo
             {
                 Axis = Axis,
                 PrIndex = (byte)PrIndex,
@@ -185,7 +185,6 @@ namespace Bravevia.IMotion.Servo
                 InitialValue = EEPValue,
                 EEPValue = EEPValue,
             };
-            return param;
         }
     }
 }

@@ -129,8 +129,7 @@ namespace Bravevia.IMotion.Servo
                 // The loop read is revoked before the operate calls. The second operate call runs
                 // only if the first one succeeds.
                 this.Driver.Communicator.ReadWaveData(ExecuteMode.Revoke, null, 512000);
-                var success = this.Driver.Communicator.WaveOperate(0, 255, null) && this.Driver.Communicator.WaveOperate(2, 255, null);
-                return success;
+                return this.Driver.Communicator.WaveOperate(0, 255, null) && this.Driver.Communicator.WaveOperate(2, 255, null);
             }
             finally
             {
