@@ -3,14 +3,14 @@
 # reachable through an SLCAN pseudo-terminal linked as a serial port and through the stand-in
 # libControlCANFD.so (CX adapter); the stand-ins stop when the program exits.
 # Usage: stubs/run-with-standins.sh [program arguments...]
-# Environment: IMOTION_EXE (program, default 001_BraveviaIMotionCAN/bin/Debug/Bravevia.IMotion.CAN.exe),
+# Environment: IMOTION_EXE (program, default Bravevia.IMotion.CAN/bin/Debug/Bravevia.IMotion.CAN.exe),
 #   DRIVESIM_PTY_LINK (/dev/ttyACM9; "none" = no SLCAN), DRIVESIM_CX_ADDR (127.0.0.1:29536; "none" = no CX),
 #   DRIVESIM_NODE (1), DRIVESIM_MODEL (CDA042), DRIVESIM_ARGS (more simulator arguments, e.g. --verbose),
 #   DRIVESIM_LOG (simulator output file), CXSIM_TYPE (41), CXSIM_SERIAL, CXSIM_CHANNEL (0).
 set -eu
 HERE=$(cd "$(dirname "$0")" && pwd)
 ROOT=$(dirname "$HERE")
-EXE=${IMOTION_EXE:-$ROOT/001_BraveviaIMotionCAN/bin/Debug/Bravevia.IMotion.CAN.exe}
+EXE=${IMOTION_EXE:-$ROOT/Bravevia.IMotion.CAN/bin/Debug/Bravevia.IMotion.CAN.exe}
 SIM=$HERE/DriveSim/bin/Debug/DriveSim.exe
 export DRIVESIM_PTY_LINK="${DRIVESIM_PTY_LINK:-/dev/ttyACM9}"
 export DRIVESIM_CX_ADDR="${DRIVESIM_CX_ADDR:-127.0.0.1:29536}"

@@ -19,7 +19,7 @@ namespace DriveSim
 
     static class Catalog
     {
-        public const string Relative = "003_BraveviaIMotionConfig/data/iMotion(zh-CN).sql";
+        public const string Relative = "Bravevia.IMotion.Config/data/iMotion(zh-CN).sql";
 
         /// <summary><paramref name="given"/>, else the catalog in the nearest folder above the program that holds it; null when none.</summary>
         public static string Find(string given)

@@ -18,7 +18,7 @@ namespace Bravevia.IMotion.Tests.Channel
     {
         private const byte Axis = 0;
         /// <summary>The parameter database's SQL, which the simulated drives read their parameters and objects from.</summary>
-        internal static readonly string CatalogSql = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../003_BraveviaIMotionConfig/data/iMotion(zh-CN).sql"));
+        internal static readonly string CatalogSql = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../Bravevia.IMotion.Config/data/iMotion(zh-CN).sql"));
         private readonly ServoDrive drive = new ServoDrive(CatalogSql);
         private readonly DeviceInfo info;
 
