@@ -24,8 +24,6 @@ namespace Bravevia.IMotion.CAN.Localization
         /// </summary>
         private readonly Dictionary<string, Dictionary<string, string>> _byLocale = new(StringComparer.OrdinalIgnoreCase);
 
-        private bool _lastMergeLoaded;
-
         public IReadOnlyList<string> LoadedFileNames { get; private set; } = new string[0];
 
         /// <summary>
@@ -59,8 +57,7 @@ namespace Bravevia.IMotion.CAN.Localization
             var loadedNames = new List<string>(jsonFiles.Length);
             foreach (string path in jsonFiles)
             {
-                catalog.MergeFile(path);
-                if (catalog._lastMergeLoaded)
+                if (catalog.MergeFile(path))
                     loadedNames.Add(Path.GetFileName(path));
             }
 
@@ -68,9 +65,8 @@ namespace Bravevia.IMotion.CAN.Localization
             return catalog;
         }
 
-        private void MergeFile(string path)
+        private bool MergeFile(string path)
         {
-            _lastMergeLoaded = false;
             string json;
             try
             {
@@ -78,11 +74,11 @@ namespace Bravevia.IMotion.CAN.Localization
             }
             catch
             {
-                return;
+                return false;
             }
 
             if (string.IsNullOrWhiteSpace(json))
-                return;
+                return false;
 
             IcanStringFileRoot? root;
             try
@@ -91,13 +87,11 @@ namespace Bravevia.IMotion.CAN.Localization
             }
             catch
             {
-                return;
+                return false;
             }
 
             if (root?.Entries is null)
-                return;
-
-            _lastMergeLoaded = true;
+                return false;
 
             foreach (IcanStringEntry entry in root.Entries)
             {
@@ -128,6 +122,8 @@ namespace Bravevia.IMotion.CAN.Localization
                     map[key] = value;
                 }
             }
+
+            return true;
         }
 
         /// <summary>
