@@ -502,17 +502,7 @@ namespace Bravevia.IMotion.CAN.Common
             }
 
             var targetNodeId = RequireAssignedNode(driveIndex);
-            var target = new Dictionary<(byte index, byte subIndex), DataInfo>(items.Count);
-            foreach (var it in items)
-            {
-                if (it == null)
-                {
-                    continue;
-                }
-
-                target[(it.Index, it.SubIndex)] = it;
-            }
-
+            var target = BuildMergeTarget(items);
             if (target.Count == 0)
             {
                 return false;
