@@ -90,8 +90,7 @@ namespace Bravevia.IMotion.Tests.BoardTest
                 Assert.True(Workbench.Pump(() => BoardTestJobTests.Results(form).Contains(Workbench.Txt("ICAN.DriveTest.Log.WholeMachine2BidirectionalRunFmt")), 90));
                 Workbench.Click(form, "btnStop_Click");
                 Assert.True(Workbench.Pump(() => wb.MessageCount > before && !Workbench.Get<bool>(form, "_testRunning"), 30));
-                int Speed() { Assert.True(wb.Sim.Host.ReadStatus1(0, out var s)); return BitConverter.ToInt32(s, 7); }
-                Assert.True(Workbench.Pump(() => Math.Abs(Speed()) <= 10, 15), Speed().ToString());
+                Assert.True(Workbench.Pump(() => Math.Abs(MotionTests.Speed(wb.Sim)) <= 10, 15), MotionTests.Speed(wb.Sim).ToString());
                 var stopped = Workbench.Get<string>(form, "LastRecordsBrowseDirectory");
                 if (stopped != null && Directory.Exists(stopped)) Directory.Delete(stopped, true);
             }

@@ -20,7 +20,7 @@ namespace Bravevia.IMotion.Tests.Drive
             return p;
         }
 
-        private static int Speed(SimulatedDrive sim)
+        internal static int Speed(SimulatedDrive sim)
         {
             Assert.True(sim.Host.ReadStatus1(0, out var s));
             return BitConverter.ToInt32(s, 7);
