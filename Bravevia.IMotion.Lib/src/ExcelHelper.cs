@@ -49,8 +49,8 @@ namespace Bravevia.IMotion.Lib
                         continue;
                     }
 
-                    // Columns are named by their 1-based sheet index, not by the header text; the
-                    // header is used only to choose and dedupe columns.
+                    // With a header row, columns are named by the header text; without one, by their
+                    // 1-based sheet index.
                     DataColumn[] dataColumns = GetDataColumns(worksheet, hasColumnRow, out int[] columnIndexes, out int contentRowIndex);
                     dataTable.Columns.AddRange(dataColumns);
 
@@ -112,7 +112,7 @@ namespace Bravevia.IMotion.Lib
                 }
                 columnIndexes = columnDictionary.Values.OrderBy(p => p).ToArray();
                 contentRowIndex = 2;
-                return columnIndexes.Select(p => new DataColumn(p.ToString())).ToArray();
+                return columnDictionary.OrderBy(p => p.Value).Select(p => new DataColumn(p.Key)).ToArray();
             }
         }
 

@@ -30,6 +30,22 @@ namespace Bravevia.IMotion.Tests.Lib
         }
 
         [Fact]
+        public void ExcelImportNamesColumnsByTheirHeader()
+        {
+            var table = new DataTable("Sheet1");
+            table.Columns.Add("Speed(mm/s)");
+            table.Columns.Add("Name");
+            table.Rows.Add("12", "a");
+            string path = Path.GetTempFileName() + ".xlsx";
+
+            ExcelHelper.Export(path, table);
+            var read = ExcelHelper.Import(path).Tables["Sheet1"];
+
+            Assert.Equal("12", read.Rows[0]["Speed"]);
+            Assert.Equal("a", read.Rows[0]["Name"]);
+        }
+
+        [Fact]
         public void FieldsContentTakesTheFirstPresentColumnAndFallsBackToTheDefault()
         {
             var table = new DataTable();
