@@ -119,14 +119,14 @@ namespace Bravevia.IMotion.Servo
         }
 
         /// <summary>
-        /// Wakes any thread waiting on SyncEvent and then drops the event, so a second call signals
-        /// nothing. A null status keeps the current Status.
+        /// Sets Status, then wakes any thread waiting on SyncEvent and drops the event, so a second
+        /// call signals nothing. A null status keeps the current Status.
         /// </summary>
         public void Finalize(bool? status = default)
         {
+            Status = status ?? Status;
             SyncEvent?.Set();
             SyncEvent = null;
-            Status = status ?? Status;
         }
     }
 
