@@ -26,16 +26,14 @@ namespace Bravevia.IMotion.Servo
                 if (string.Equals(addressHex, value, StringComparison.Ordinal))
                     return;
                 addressHex = value;
-                // These notifications fire before the address is written, so a handler reading the
-                // address right away may still see the old one.
-                PopPropertyChanged(nameof(PickWaveItem));
-                PopPropertyChanged(nameof(TriggerAddress));
-                PopPropertyChanged(nameof(AddressHex));
                 // Text that is null, empty or not valid hex gives address 0 rather than an
                 // exception; "1A2B" gives 0x1A2B, 6699.
                 PickWaveItem.Address = uint.TryParse(addressHex, NumberStyles.AllowHexSpecifier, null, out var temp)
                     ? temp
                     : 0;
+                PopPropertyChanged(nameof(PickWaveItem));
+                PopPropertyChanged(nameof(TriggerAddress));
+                PopPropertyChanged(nameof(AddressHex));
             }
         }
 
@@ -56,13 +54,13 @@ namespace Bravevia.IMotion.Servo
                 integerType = value;
                 // The wave item is changed in place, not replaced, so only these explicit
                 // notifications tell views it changed.
-                PopPropertyChanged(nameof(PickWaveItem));
-                PopPropertyChanged(nameof(TriggerAddress));
-                PopPropertyChanged(nameof(IntegerType));
                 PickWaveItem.DataBits = IntegerTypeEnumHelper.DataBits(value);
                 // Length takes the same bit count as DataBits, just cast to int.
                 PickWaveItem.Length = (int)IntegerTypeEnumHelper.DataBits(value);
                 PickWaveItem.Signed = IntegerTypeEnumHelper.Signed(value);
+                PopPropertyChanged(nameof(PickWaveItem));
+                PopPropertyChanged(nameof(TriggerAddress));
+                PopPropertyChanged(nameof(IntegerType));
             }
         }
 
