@@ -419,7 +419,7 @@ namespace Bravevia.IMotion.Servo
         {
             XmlDocument ownerDocument = program.OwnerDocument;
             XmlElement xmlElement = ownerDocument.CreateElement(base.GetType().Name);
-            ownerDocument.AppendChild(xmlElement);
+            program.AppendChild(xmlElement);
             for (int i = 0; i < this.Driver.AllAxisNum; i++)
             {
                 XmlElement xmlElement2 = ownerDocument.CreateElement("Axis");

@@ -126,6 +126,10 @@ namespace Bravevia.IMotion.Tests.Channel
             Assert.Equal(new[] { 0x21 }, at.Alarms[Axis]);
             Assert.Equal("编码器通信异常", at.Config.GetAlarmInfo(AlarmType.Alarm, at.Alarms[Axis][0]).Name);
             Assert.Equal(new[] { 0x10, 0x21 }, at.HistoryAlarms[Axis]);
+            var program = new System.Xml.XmlDocument();
+            program.LoadXml("<Program/>");
+            Assert.True(at.Export(program.DocumentElement));
+            Assert.Equal("33", program.SelectSingleNode("/Program/AlarmTarget/Axis[@Index='0']/Alarms").InnerText);
             Assert.True(at.ClearAlarms(Axis));
             Assert.True(at.ClearHistoryAlarms(Axis));
             Assert.Empty(drive.Alarms);
