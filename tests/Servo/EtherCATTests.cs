@@ -55,7 +55,7 @@ namespace Bravevia.IMotion.Tests.Servo
         [Fact]
         public void ObjectTargetReadsAndWritesTheDrivesObjects()
         {
-            var drive = new ServoDrive { Model = Model };
+            var drive = new ServoDrive(Channel.ServoJobTests.CatalogSql) { Model = Model };   // knows the objects' properties, so the target's background property read keeps them enabled
             drive.Objects[(0x6060, 0)] = 7;
             drive.Objects[(0x6081, 0)] = 120000;
             try
