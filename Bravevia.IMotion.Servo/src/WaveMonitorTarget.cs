@@ -225,7 +225,6 @@ namespace Bravevia.IMotion.Servo
                 case 2:
                     return new WaveTriggerItemEqualityComparer().Equals(x.TriggerB, y.TriggerB);
                 case 3:
-                    return new WaveTriggerItemEqualityComparer().Equals(x.TriggerA, y.TriggerA) && new WaveTriggerItemEqualityComparer().Equals(x.TriggerB, y.TriggerB);
                 case 4:
                     return new WaveTriggerItemEqualityComparer().Equals(x.TriggerA, y.TriggerA) && new WaveTriggerItemEqualityComparer().Equals(x.TriggerB, y.TriggerB);
                 default: return false;

@@ -443,11 +443,7 @@ namespace Bravevia.IMotion.CAN.Wave
                 {
                     return ItemEquals(x.TriggerB, y.TriggerB);
                 }
-                if (x.Condition == 3)
-                {
-                    return ItemEquals(x.TriggerA, y.TriggerA) && ItemEquals(x.TriggerB, y.TriggerB);
-                }
-                if (x.Condition == 4)
+                if (x.Condition == 3 || x.Condition == 4)
                 {
                     return ItemEquals(x.TriggerA, y.TriggerA) && ItemEquals(x.TriggerB, y.TriggerB);
                 }

@@ -260,9 +260,7 @@ namespace Bravevia.IMotion.CAN.Common.Device
                 }
                 catch (Exception)
                 {
-                    IsOpen = false;
-                    session.Close();
-                    rxBuffer.Clear();
+                    Close();
                 }
             }
         }
